@@ -1,0 +1,495 @@
+using Microsoft.UI.Xaml.Markup;
+using Microsoft.UI.Xaml.Media;
+using Microsoft.UI.Xaml.Media.Imaging;
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
+using DraviNia.Models;
+using DraviNia.Services;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Input;
+using Windows.Foundation;
+
+namespace DraviNia.Controls
+{
+    public sealed partial class MessageBubbleControl : UserControl
+    {
+        /// <summary>
+        /// The action is captured at pointer press, so the release handler can act on the state the
+        /// user saw.
+        /// </summary>
+        private AttachmentAction _attachmentPressedAction;
+        private ChatMessage? _attachmentPressedMessage;
+        private Point _lastMessageTextPointerPosition;
+        private bool _hasMessageTextPointerPosition;
+        private ChatMessage? _imagePressedMessage;
+        private ImageTapAction _imagePressedAction;
+        private bool _isReplyHovered;
+        private DispatcherTimer? _replyHoverExitTimer;
+        private int _stickerLoadVersion;
+        private int _imageLoadVersion;
+        private int _videoLoadVersion;
+        private bool _isAttachmentDownloading;
+        private double _attachmentDownloadProgress;
+        private DispatcherTimer? _voiceAnimationTimer;
+        private int _voiceAnimationFrame;
+        private bool _isVoicePlaying;
+        private bool _isTextExpanded;
+        private Windows.Media.Playback.MediaPlayer? _voicePlayer;
+        private Uri? _voiceSourceUri;
+        private Uri? _voiceLoadedUri;
+
+        public string? BubblePaletteId
+        {
+            get { return (string?)GetValue(BubblePaletteIdProperty); }
+            set { SetValue(BubblePaletteIdProperty, value); }
+        }
+
+        private void RefreshAppearanceBrushes()
+        {
+            // Bubble is null until the named elements are created, and the other named elements
+            // are used as soon as it is set.
+            if (Bubble is null) return;
+            Bubble.Background = BubbleBackground;
+            VoicePreviewFrame.Background = VoiceBubbleBackground;
+            CallPreviewFrame.Background = CallBubbleBackground;
+            ReplyQuoteSurface.Background = ReplyQuoteBackground;
+            ReplyQuoteAccent.Background = ReplyQuoteAccentBrush;
+            ReplySenderText.Foreground = ReplyQuoteAccentBrush;
+            AttachmentCard.Background = FileCardBackground;
+            VoicePlayIcon.Foreground = AttachmentActionForeground;
+            AttachmentActionIcon.Foreground = FileActionForeground;
+            AttachmentStateLabel.Foreground = FileDetailForeground;
+            VoiceStateLabel.Foreground = AttachmentStateForeground;
+        }
+
+        private void Bubble_ActualThemeChanged(FrameworkElement sender, object args)
+        {
+            RefreshAppearanceBrushes();
+            // The first pass applies brushes straight away; the queued second pass reapplies them
+            // after the theme change has been handled, so brushes that depend on theme resources
+            // or ActualTheme pick up the new theme.
+            DispatcherQueue.TryEnqueue(RefreshAppearanceBrushes);
+        }
+
+        /// <summary>
+        /// A message still uploading is never shown as failed, even if its status already reads
+        /// failed.
+        /// </summary>
+        public bool IsAttachmentSendFailed =>
+            Message is { IsMine: true, Status: "failed" } && !Message.IsUploadingAttachment;
+
+        public bool IsAttachmentSending =>
+            Message?.IsUploadingAttachment == true ||
+            Message is { IsMine: true, Status: "sending" };
+
+        /// <summary>
+        /// A new brush is built on each read, with a lighter red in the dark theme.
+        /// </summary>
+        public Brush AttachmentFailureForeground =>
+            new SolidColorBrush(ActualTheme == ElementTheme.Dark
+                ? Microsoft.UI.ColorHelper.FromArgb(255, 255, 153, 164)
+                : Microsoft.UI.ColorHelper.FromArgb(255, 180, 35, 24));
+
+        public Brush AttachmentOutlineBrush =>
+            IsAttachmentSendFailed
+                ? AttachmentFailureForeground
+                : ResourceBrush(
+                    "ControlStrongStrokeColorDefaultBrush",
+                    Microsoft.UI.ColorHelper.FromArgb(60, 120, 120, 120));
+
+        public Brush AttachmentActionForeground =>
+            IsAttachmentSendFailed
+                ? AttachmentOutlineBrush
+                : ResourceBrush(
+                    "AccentTextFillColorPrimaryBrush",
+                    Microsoft.UI.ColorHelper.FromArgb(255, 37, 99, 235));
+
+        /// <summary>
+        /// Failure takes priority over sending, so a failed upload always shows the retry glyph.
+        /// </summary>
+        public string AttachmentActionGlyph =>
+            IsAttachmentSendFailed ? "\uE72C"
+                : IsAttachmentSending ? "\uE895"
+                : "\uE896";
+
+        public string AttachmentActionToolTip =>
+            IsAttachmentSendFailed
+                ? Message!.UploadFailureText + "\n点击重新发送"
+                : IsAttachmentSending ? "正在发送，请稍候" : "打开文件";
+
+        public string VoiceActionGlyph =>
+            IsAttachmentSendFailed ? "\uE72C"
+                : IsAttachmentSending ? "\uE895"
+                : _isVoicePlaying ? "\uE769" : "\uE768";
+
+        public Visibility VoiceStateVisibility =>
+            IsAttachmentSendFailed || IsAttachmentSending
+                ? Visibility.Visible
+                : Visibility.Collapsed;
+
+        public Visibility VoiceWaveVisibility =>
+            IsAttachmentSendFailed || IsAttachmentSending
+                ? Visibility.Collapsed
+                : Visibility.Visible;
+
+        public string VoiceStateText
+        {
+            get
+            {
+                if (IsAttachmentSendFailed) return "点击重试";
+                // UploadProgress is a fraction. For example, 0.426 shows as "43%".
+                if (Message?.IsUploadingAttachment == true)
+                    return $"{Math.Round(Message.UploadProgress * 100)}%";
+                if (IsAttachmentSending) return "发送中";
+                return _isVoicePlaying ? "正在播放" : "点击播放";
+            }
+        }
+
+        public string VoiceActionToolTip =>
+            IsAttachmentSendFailed || IsAttachmentSending
+                ? AttachmentActionToolTip
+                : _isVoicePlaying ? "暂停语音" : "播放语音";
+
+        /// <summary>
+        /// Order matters: an upload in progress is checked before CanRetry, and a failed own
+        /// message without CanRetry is ignored rather than opened.
+        /// </summary>
+        private static AttachmentAction GetAttachmentAction(ChatMessage? message)
+        {
+            if (message is null || (!message.IsFile && !message.IsVoice))
+                return AttachmentAction.Ignore;
+            if (message.IsUploadingAttachment ||
+                (message.IsMine && message.Status == "sending"))
+                return AttachmentAction.Ignore;
+            if (message.CanRetry) return AttachmentAction.Retry;
+            if (message.IsMine && message.Status == "failed")
+                return AttachmentAction.Ignore;
+            return AttachmentAction.Open;
+        }
+
+        private void AttachmentAction_PointerPressed(object sender, PointerRoutedEventArgs e)
+        {
+            CaptureAttachmentAction();
+        }
+
+        private void CaptureAttachmentAction()
+        {
+            _attachmentPressedMessage = Message;
+            _attachmentPressedAction = GetAttachmentAction(Message);
+        }
+
+        private bool HandleAttachmentSendAction()
+        {
+            var message = Message;
+            // With no press recorded (for example a keyboard invoke), the action is worked out
+            // now. If the bound message changed between press and release, the release is ignored,
+            // so a recycled bubble never acts on another message.
+            var pressed = _attachmentPressedMessage is null
+                ? GetAttachmentAction(message)
+                : ReferenceEquals(message, _attachmentPressedMessage)
+                    ? _attachmentPressedAction : AttachmentAction.Ignore;
+            // The press is cleared before any early return, so a stale capture can't leak into the
+            // next click.
+            _attachmentPressedMessage = null;
+            // In selection mode a click only toggles selection and never retries or opens.
+            if (TryToggleSelectionInSelectionMode()) return true;
+            // Retry needs the state at both press and release, so a message that stopped being
+            // retryable in between is not resent.
+            if (pressed == AttachmentAction.Retry &&
+                GetAttachmentAction(message) == AttachmentAction.Retry &&
+                RetryCommand?.CanExecute(message) == true)
+            {
+                RetryCommand.Execute(message!);
+            }
+            // Reports the click as the attachment's when either the pressed or the current action
+            // is not Ignore, even if nothing ran.
+            return pressed != AttachmentAction.Ignore ||
+                GetAttachmentAction(message) != AttachmentAction.Ignore;
+        }
+
+        private void MessageText_ContextRequested(UIElement sender, ContextRequestedEventArgs args)
+        {
+            // Marking the event handled keeps the built-in text menu from showing alongside the
+            // bubble's own flyout.
+            args.Handled = true;
+            ShowCustomMessageMenu();
+        }
+
+        private void MessageText_RightTapped(object sender, RightTappedRoutedEventArgs e)
+        {
+            e.Handled = true;
+            ShowCustomMessageMenu();
+        }
+
+        private void ShowCustomMessageMenu()
+        {
+            Bubble.ContextFlyout?.ShowAt(Bubble);
+        }
+
+        private void CopySelectedText_Click(object sender, RoutedEventArgs e)
+        {
+            var text = MessageText.SelectedText;
+            // With no selection, the whole message text is copied; whitespace-only text copies
+            // nothing.
+            if (string.IsNullOrWhiteSpace(text))
+                text = Message?.TextContent ?? "";
+            if (string.IsNullOrWhiteSpace(text)) return;
+            var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+            package.SetText(text);
+            Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
+        }
+
+        private void LongTextToggle_Click(object sender, RoutedEventArgs e)
+        {
+            // The toggle only applies to long texts, so short ones never flip the expanded flag.
+            if (!IsLongTextMessage) return;
+
+            _isTextExpanded = !_isTextExpanded;
+            // The expanded flag raises no change notice, so the x:Bind values are refreshed by
+            // hand.
+            Bindings.Update();
+            // Expanding or collapsing changes the bubble height, so the host is told to relayout.
+            if (Message != null) NotifyMediaLayoutChanged(Message);
+        }
+
+        private void Message_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+        {
+            switch (e.PropertyName)
+            {
+                case nameof(ChatMessage.SenderName):
+                case nameof(ChatMessage.Status):
+                case nameof(ChatMessage.StatusLabel):
+                case nameof(ChatMessage.PayloadJson):
+                case nameof(ChatMessage.TextContent):
+                case nameof(ChatMessage.CanRetry):
+                case nameof(ChatMessage.RetryVisibility):
+                case nameof(ChatMessage.IsSelected):
+                case nameof(ChatMessage.HasReply):
+                case nameof(ChatMessage.ReplyPreview):
+                case nameof(ChatMessage.IsHighlighted):
+                case nameof(ChatMessage.BurnRemaining):
+                case nameof(ChatMessage.IsBurnMessage):
+                case nameof(ChatMessage.AttachmentUrl):
+                case nameof(ChatMessage.BurnLabel):
+                case nameof(ChatMessage.IsBurning):
+                case nameof(ChatMessage.IsAttachmentDownloaded):
+                case nameof(ChatMessage.CachedAttachmentPath):
+                case nameof(ChatMessage.DisplayContent):
+                case nameof(ChatMessage.UploadProgress):
+                case nameof(ChatMessage.UploadProgressText):
+                case nameof(ChatMessage.UploadFailureText):
+                case nameof(ChatMessage.IsUploadingAttachment):
+                case nameof(ChatMessage.UploadProgressVisibility):
+                case nameof(ChatMessage.HasMessageActions):
+                    if (Message != null)
+                    {
+                        ApplyHighlight(Message);
+                        ApplySelectionChrome();
+                        // The media preview is rebuilt only when the payload or attachment URL
+                        // changes, not on every status or progress update.
+                        if (e.PropertyName is nameof(ChatMessage.PayloadJson)
+                            or nameof(ChatMessage.AttachmentUrl))
+                            SetMediaPreview(Message);
+                        if (e.PropertyName is nameof(ChatMessage.TextContent)
+                            or nameof(ChatMessage.DisplayContent)
+                            or nameof(ChatMessage.PayloadJson))
+                            UpdateMessageTextInlines();
+                    }
+                    Bindings.Update();
+                    var message = Message;
+                    // Measure is invalidated only for properties that can change the bubble's
+                    // size.
+                    if (message is not null && IsLayoutProperty(e.PropertyName!))
+                    {
+                        InvalidateMeasure();
+                        NotifyMediaLayoutChanged(message);
+                    }
+                    break;
+            }
+        }
+
+        private static bool IsMediaLayoutProperty(string? propertyName)
+        {
+            switch (propertyName)
+            {
+                case nameof(ChatMessage.PayloadJson):
+                case nameof(ChatMessage.AttachmentUrl):
+                case nameof(ChatMessage.Status):
+                case nameof(ChatMessage.IsFile):
+                case nameof(ChatMessage.HasAttachment):
+                case nameof(ChatMessage.IsUploadingAttachment):
+                case nameof(ChatMessage.UploadProgressVisibility):
+                case nameof(ChatMessage.AttachmentPixelHeight):
+                case nameof(ChatMessage.AttachmentPixelWidth):
+                case nameof(ChatMessage.IsImage):
+                case nameof(ChatMessage.IsVideo):
+                case nameof(ChatMessage.IsVoice):
+                case nameof(ChatMessage.IsSticker):
+                    return true;
+                default:
+                    return false;
+            }
+        }
+
+        private static bool IsLayoutProperty(string? propertyName)
+        {
+            return IsMediaLayoutProperty(propertyName) || propertyName switch {
+                nameof(ChatMessage.SenderName) or
+                nameof(ChatMessage.StatusLabel) or
+                nameof(ChatMessage.TextContent) or
+                nameof(ChatMessage.DisplayContent) or
+                nameof(ChatMessage.HasReply) or
+                nameof(ChatMessage.ReplyPreview) or
+                nameof(ChatMessage.BurnRemaining) or
+                nameof(ChatMessage.IsBurnMessage) or
+                nameof(ChatMessage.BurnLabel) or
+                nameof(ChatMessage.IsBurning) => true,
+                _ => false
+            };
+        }
+
+        private static bool IsLongText(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text)) return false;
+            var lines = 1;
+            var weightedLength = 0;
+            for (var index = 0; index < text.Length; index++)
+            {
+                var ch = text[index];
+                // A CRLF pair counts as one line break. Text with 12 breaks has 13 lines and is
+                // long.
+                if (ch == '\r' || ch == '\n')
+                {
+                    lines++;
+                    if (ch == '\r' && index + 1 < text.Length && text[index + 1] == '\n')
+                        index++;
+                }
+                else
+                {
+                    // Characters above U+2E80 count double. For example, 300 such characters weigh
+                    // 600, which is over 560, so the text is long. 560 Latin characters are not
+                    // long.
+                    weightedLength += ch > 0x2E80 ? 2 : 1;
+                }
+            }
+            return lines > 12 || weightedLength > 560;
+        }
+
+        private void ApplyHighlight(ChatMessage message)
+        {
+            Bubble.BorderBrush = BubbleBorderBrush;
+            Bubble.BorderThickness = BubbleBorderThickness;
+        }
+
+        /// <summary>
+        /// The fallback colour is used when the key is missing or holds something other than a
+        /// Brush.
+        /// </summary>
+        private static Brush ResourceBrush(string resourceKey, Windows.UI.Color fallback)
+        {
+            if (Microsoft.UI.Xaml.Application.Current.Resources.TryGetValue(resourceKey, out var value) &&
+                value is Brush brush)
+            {
+                return brush;
+            }
+            return new SolidColorBrush(fallback);
+        }
+
+        internal double GetContentBottom(UIElement relativeTo)
+        {
+            double Bottom(FrameworkElement element)
+            {
+                return element.TransformToVisual(relativeTo)
+                    .TransformPoint(new Point(0, element.ActualHeight)).Y;
+            }
+
+            // The failure notice can reach below Root, so it is included only while visible.
+            var bottom = Math.Max(Bottom(this), Bottom(Root));
+            if (UploadFailureNotice.Visibility == Visibility.Visible)
+                bottom = Math.Max(bottom, Bottom(UploadFailureNotice));
+            return bottom;
+        }
+
+        private void UploadFailureNotice_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            // Changes under half a pixel are ignored, so rounding jitter doesn't set off repeated
+            // relayouts.
+            if (Math.Abs(e.NewSize.Height - e.PreviousSize.Height) < 0.5 ||
+                Message is not { } message)
+                return;
+            InvalidateMeasure();
+            NotifyMediaLayoutChanged(message);
+        }
+
+        private static void OnMentionMembersChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
+        {
+            ((MessageBubbleControl)dependencyObject).UpdateMessageTextInlines();
+        }
+
+        private void UpdateMessageTextInlines()
+        {
+            // Clearing first means empty text leaves no runs from the previous message.
+            MessageText.Inlines.Clear();
+            var text = Message?.DisplayContent ?? "";
+            if (string.IsNullOrEmpty(text)) return;
+            var mentions = BuildMentionMatches(text);
+            var mentionIndex = 0;
+            var linkScanIndex = 0;
+            while (linkScanIndex < text.Length)
+            {
+                // Skips mentions that start inside a link or number already consumed.
+                while (mentionIndex < mentions.Count && mentions[mentionIndex].Index < linkScanIndex)
+                    mentionIndex++;
+                var markdownMatch = LinkRegex.Match(text, linkScanIndex);
+                var copyableNumberMatch = FindCopyableNumberMatch(text, linkScanIndex);
+                var mentionMatch = mentionIndex < mentions.Count ? mentions[mentionIndex] : null;
+                var hasMarkdownLink = markdownMatch.Success;
+                var hasCopyableNumber = copyableNumberMatch.Success;
+                var hasMention = mentionMatch != null;
+                if (!hasMarkdownLink && !hasMention && !hasCopyableNumber) break;
+                // The earliest match wins. On equal start positions a link beats a number and a
+                // number beats a mention, because the mention and number checks need a strictly
+                // smaller index.
+                if (hasMention &&
+                    (!hasMarkdownLink || mentionMatch!.Index < markdownMatch.Index) &&
+                    (!hasCopyableNumber || mentionMatch!.Index < copyableNumberMatch.Index))
+                {
+                    AddPlainRun(text[linkScanIndex..mentionMatch!.Index]);
+                    AddMentionRun(mentionMatch.Mention, mentionMatch.Text);
+                    linkScanIndex = mentionMatch.Index + mentionMatch.Length;
+                    mentionIndex++;
+                    continue;
+                }
+                if (hasCopyableNumber &&
+                    (!hasMarkdownLink || copyableNumberMatch.Index < markdownMatch.Index))
+                {
+                    AddPlainRun(text[linkScanIndex..copyableNumberMatch.Index]);
+                    AddCopyableNumberRun(copyableNumberMatch.Value);
+                    linkScanIndex = copyableNumberMatch.Index + copyableNumberMatch.Length;
+                    continue;
+                }
+                var target = TrimTrailingPunctuation(markdownMatch.Value, out var trailing);
+                // When trimming leaves nothing, the whole match stays plain text and scanning
+                // moves past it, so the loop always advances.
+                if (target.Length == 0)
+                {
+                    AddPlainRun(text[linkScanIndex..(markdownMatch.Index + markdownMatch.Length)]);
+                    linkScanIndex = markdownMatch.Index + markdownMatch.Length;
+                    continue;
+                }
+                AddPlainRun(text[linkScanIndex..markdownMatch.Index]);
+                AddLinkRun(target);
+                // Punctuation trimmed off a link is put back as plain text, so no characters are
+                // lost.
+                if (trailing.Length > 0) AddPlainRun(trailing);
+                linkScanIndex = markdownMatch.Index + markdownMatch.Length;
+            }
+            // Appends the tail after the last match; this is empty when the last match ended the
+            // text.
+            AddPlainRun(text[linkScanIndex..]);
+        }
+    }
+}

@@ -1,0 +1,36 @@
+namespace DraviNia.Views;
+
+using System;
+using DraviNia.Controls;
+using DraviNia.Models;
+using DraviNia.ViewModels;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
+
+public sealed class DetachedChatWindow : Window
+{
+    private readonly ChatPanelControl _chatPanel;
+    private readonly ShellViewModel _viewModel;
+    private readonly bool _ownsViewModel;
+
+    public DetachedChatWindow(ShellViewModel viewModel, ConversationItem conversation, bool ownsViewModel = false)
+    {
+        _viewModel = viewModel; _ownsViewModel = ownsViewModel;
+        // A blank or whitespace-only name gives just the app name, with no leading " - ".
+        Title = string.IsNullOrWhiteSpace(conversation.Name) ? "兔工通" : $"{conversation.Name} - 兔工通";
+        _chatPanel = new ChatPanelControl { ViewModel = viewModel, HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
+        Content = new Grid { Background = Application.Current.Resources["LayerFillColorDefaultBrush"] as Brush, Children = { _chatPanel } };
+        InitializeWindow();
+        AppLockHost.ProtectWindow(this);
+        Closed += DetachedChatWindow_Closed;
+    }
+
+    /// <summary>
+    /// Saves the scroll position before any disposal, while the view model is still usable. The
+    /// view model is disposed only when this window was given ownership; a shared one is left to
+    /// its owner.
+    /// </summary>
+    private void DetachedChatWindow_Closed(object sender, WindowEventArgs args) { _chatPanel.PersistConversationScrollPosition(); if (_ownsViewModel) { _viewModel.Dispose(); } }
+    private void InitializeWindow() { var appWindow = Microsoft.UI.Windowing.AppWindow.GetFromWindowId(Microsoft.UI.Win32Interop.GetWindowIdFromWindow(WinRT.Interop.WindowNative.GetWindowHandle(this))); appWindow.Title = Title; appWindow.SetIcon(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "AppIcon", "AppIcon.ico")); appWindow.Resize(new Windows.Graphics.SizeInt32(920, 720)); }
+}
