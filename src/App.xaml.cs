@@ -36,7 +36,7 @@ public partial class App : Application
         WriteStartupCrashLog("XAML", e.Exception);
     }
 
-    private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+    private static void CurrentDomain_UnhandledException(object sender, System.UnhandledExceptionEventArgs e)
     {
         // ExceptionObject need not be an Exception; the cast then yields null and the entry is
         // written without details.

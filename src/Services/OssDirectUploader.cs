@@ -8,14 +8,6 @@ using DraviNia.Models;
 
 namespace DraviNia.Services;
 
-internal interface IOssUploadApi
-{
-    Task<OssUploadGrant> BeginAsync(string requestId, string filename, long size, string type, CancellationToken token);
-    Task<OssUploadGrant> RefreshAsync(string taskId, CancellationToken token);
-    Task<string> CompleteAsync(string taskId, CancellationToken token);
-    Task AbortAsync(string taskId, string uploadId, CancellationToken token);
-}
-
 internal sealed class OssDirectUploader
 {
     private readonly IOssUploadApi _api;
