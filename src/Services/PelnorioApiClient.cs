@@ -12,7 +12,7 @@ namespace DraviNia.Services;
 /// envelope {code, message, data}; a failure throws InvalidOperationException carrying the
 /// server's message, which callers show as it is.
 /// </summary>
-public sealed class PelnorioApiClient
+public sealed partial class PelnorioApiClient
 {
     private static readonly JsonSerializerOptions JsonOptions = new(JsonSerializerDefaults.Web);
     private readonly HttpClient _http;
@@ -82,7 +82,7 @@ public sealed class PelnorioApiClient
     public Task UpdatePrivacySettingsAsync(bool allowPhoneSearch, bool allowIdSearch, CancellationToken token) =>
         SendAsync<JsonElement>(HttpMethod.Put, "users/me/privacy", new { allowPhoneSearch, allowIdSearch }, token);
 
-    // ---------------- 群 / 通话 / 文件 ----------------
+    // ---------------- 群 / 通话 ----------------
 
     public async Task<List<GroupMemberItem>> GetGroupMembersAsync(long groupId, CancellationToken token) =>
         await SendAsync<List<GroupMemberItem>>(HttpMethod.Get, $"groups/{groupId}/members", null, token).ConfigureAwait(false)
@@ -90,18 +90,6 @@ public sealed class PelnorioApiClient
 
     public Task<RtcTokenResult?> GetRtcTokenAsync(string channelId, long uid, long peerUid, CancellationToken token) =>
         SendAsync<RtcTokenResult>(HttpMethod.Post, "rtc/token", new { channelId, uid, peerUid }, token);
-
-    /// <summary>Uploads straight to object storage with a grant from the server; returns the file URL.</summary>
-    public async Task<string?> UploadDirectAsync(string filePath, string type, CancellationToken token) =>
-        await new OssDirectUploader(new OssUploadApi(_http, Token ?? "")).UploadAsync(filePath, type, null, token).ConfigureAwait(false);
-
-    /// <summary>The backup file is uploaded like any other file, then registered as the latest backup.</summary>
-    public async Task<BackupResult?> UploadBackupAsync(string filePath, CancellationToken token)
-    {
-        var url = await UploadDirectAsync(filePath, "backup", token).ConfigureAwait(false);
-        return await SendAsync<BackupResult>(HttpMethod.Post, "backups",
-            new { url, fileName = Path.GetFileName(filePath), size = new FileInfo(filePath).Length }, token).ConfigureAwait(false);
-    }
 
     private async Task<T?> SendAsync<T>(HttpMethod method, string path, object? body, CancellationToken token)
     {

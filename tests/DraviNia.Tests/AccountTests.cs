@@ -12,7 +12,7 @@ public sealed class AccountTests(ChatServerFixture server)
     private static readonly CancellationToken None = CancellationToken.None;
 
     [Fact]
-    public async Task Discovery_selects_the_cached_server_and_rewrites_the_cache()
+    public async Task DiscoverySelectsTheCachedServerAndRewritesTheCache()
     {
         var endpoints = new ClientEndpointService(server.EndpointCachePath);
         await endpoints.EnsureInitializedAsync();
@@ -22,7 +22,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Register_through_view_model_signs_in_as_the_new_user()
+    public async Task RegisterThroughViewModelSignsInAsTheNewUser()
     {
         var session = await server.RegisterAsync("alice", ChatServerFixture.NewPhone());
 
@@ -32,7 +32,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Register_reports_the_first_failing_rule()
+    public async Task RegisterReportsTheFirstFailingRule()
     {
         using var vm = new RegisterViewModel(server.NewApi());
         await vm.RegisterCommand.ExecuteAsync(null);
@@ -58,7 +58,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Password_login_accepts_username_or_phone_and_refuses_a_wrong_password()
+    public async Task PasswordLoginAcceptsUsernameOrPhoneAndRefusesAWrongPassword()
     {
         var phone = ChatServerFixture.NewPhone();
         var registered = await server.RegisterAsync("carol", phone);
@@ -71,7 +71,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Qr_login_is_confirmed_by_the_phone()
+    public async Task QrLoginIsConfirmedByThePhone()
     {
         var phone = await server.RegisterAsync("dave", ChatServerFixture.NewPhone());
         var api = server.NewApi();
@@ -91,7 +91,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Expired_qr_reports_expired_and_refuses_further_steps()
+    public async Task ExpiredQrReportsExpiredAndRefusesFurtherSteps()
     {
         var api = server.NewApi();
         var qr = await api.CreateQrAsync(None);
@@ -106,7 +106,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Forgotten_password_is_reset_with_the_sms_code()
+    public async Task ForgottenPasswordIsResetWithTheSmsCode()
     {
         var phone = ChatServerFixture.NewPhone();
         await server.RegisterAsync("erin", phone);
@@ -123,7 +123,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Forgotten_password_reports_bad_input_and_wrong_code()
+    public async Task ForgottenPasswordReportsBadInputAndWrongCode()
     {
         using var vm = new ForgetPasswordViewModel(server.NewApi());
         await vm.SendCodeCommand.ExecuteAsync(null);
@@ -142,7 +142,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Saved_session_is_reused_until_cleared()
+    public async Task SavedSessionIsReusedUntilCleared()
     {
         var session = await server.RegisterAsync("frank", ChatServerFixture.NewPhone());
         await new TokenStore().SaveAsync(session.Token, session.User);
@@ -154,7 +154,7 @@ public sealed class AccountTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task Settings_survive_a_restart_and_fall_back_to_defaults_when_unreadable()
+    public async Task SettingsSurviveARestartAndFallBackToDefaultsWhenUnreadable()
     {
         var file = Path.Combine(server.AppData, "DraviNia", "settings.json");
         await new AppSettingsService().SaveAsync(new AppSettings());
