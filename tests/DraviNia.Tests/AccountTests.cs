@@ -51,7 +51,8 @@ public sealed class AccountTests(ChatServerFixture server)
         // A code the server never sent is refused by the server; its message is shown.
         vm.ConfirmPassword = "secret1";
         await vm.SendCodeCommand.ExecuteAsync(null);
-        vm.SmsCode = server.SmsCode("register", phone) == "000000" ? "111111" : "000000";
+        var sent = server.SmsCode("register", phone);
+        vm.SmsCode = sent == "000000" ? "111111" : "000000";
         await vm.RegisterCommand.ExecuteAsync(null);
         Assert.True(vm.HasError);
         Assert.Equal("验证码错误或已过期", vm.Status);
