@@ -51,6 +51,11 @@ namespace DraviNia.Controls
 
         private void BlackListUserRowControl_Loaded(object sender, RoutedEventArgs e)
         {
+            // A row not given an unblock command uses the command of the blacklist it sits in.
+            for (DependencyObject element = this; UnblockCommand == null && element != null; element = Microsoft.UI.Xaml.Media.VisualTreeHelper.GetParent(element))
+                if (element is BlackListDialog dialog)
+                    UnblockCommand = dialog.ViewModel.UnblockCommand;
+
             if (Friend != null)
             {
                 // Removing first keeps a single handler when Loaded follows a Friend change that

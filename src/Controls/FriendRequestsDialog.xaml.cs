@@ -6,7 +6,7 @@ using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Markup;
 using Microsoft.UI.Xaml.Navigation;
 using DraviNia.Models;
-using DraviNia.Service;
+using DraviNia.Services;
 using DraviNia.Utilities;
 using DraviNia.ViewModels;
 

@@ -14,6 +14,8 @@ public static class ChatServerHost
         app.MapConfigEndpoints();
         app.MapAuthEndpoints();
         app.MapUserEndpoints();
+        app.MapContactEndpoints();
+        app.MapGroupEndpoints();
         return app;
     }
 }

@@ -1,0 +1,122 @@
+namespace ChatServer;
+
+/// <summary>
+/// Chat server stand-in: friends, friend requests, blacklists and groups. A friendship is kept on
+/// each side (friend id to remark), so deleting a friend removes only the deleter's side; two
+/// users may chat while each still lists the other. Like the rest of ServerState, callers hold Gate.
+/// </summary>
+public sealed partial class ServerState
+{
+    /// <summary>Each user's friends: friend id to the remark the user gave ("" for none).</summary>
+    public Dictionary<long, Dictionary<long, string>> Friends { get; } = new();
+    public List<FriendRequest> FriendRequests { get; } = new();
+    /// <summary>Each user's blacklist.</summary>
+    public Dictionary<long, HashSet<long>> Blocked { get; } = new();
+    public Dictionary<long, ChatGroup> Groups { get; } = new();
+    private long _lastFriendRequestId;
+    private long _lastGroupId = 500000;
+    private long _lastSystemMessage;
+
+    public Dictionary<long, string> FriendsOf(long userId) =>
+        Friends.TryGetValue(userId, out var friends) ? friends : Friends[userId] = new();
+
+    public HashSet<long> BlockedBy(long userId) =>
+        Blocked.TryGetValue(userId, out var blocked) ? blocked : Blocked[userId] = new();
+
+    public bool IsFriend(long userId, long friendId) => FriendsOf(userId).ContainsKey(friendId);
+
+    public bool AreFriends(long a, long b) => IsFriend(a, b) && IsFriend(b, a);
+
+    /// <summary>True when blocker has put userId on its blacklist.</summary>
+    public bool IsBlocked(long blocker, long userId) => BlockedBy(blocker).Contains(userId);
+
+    /// <summary>
+    /// Why a private message from sender to receiver is refused, or null when it may be delivered:
+    /// the realtime relay asks this before storing a private MESSAGE and answers a refusal with
+    /// SEND_FAILED carrying the text.
+    /// </summary>
+    public string? PrivateMessageRefusal(long sender, long receiver) =>
+        IsBlocked(receiver, sender) ? "消息已发出，但被对方拒收了"
+        : IsBlocked(sender, receiver) ? "你已将对方加入黑名单，请先移出黑名单"
+        : !AreFriends(sender, receiver) ? "对方不是你的好友，请先发送好友申请"
+        : null;
+
+    public long NextFriendRequestId() => ++_lastFriendRequestId;
+
+    public long NextGroupId() => ++_lastGroupId;
+
+    /// <summary>Sends a realtime frame {type, data} to every device of the user.</summary>
+    public void Notify(long userId, string type, object data)
+    {
+        // Wired to the realtime socket once it is in the build (ServerState.Push).
+    }
+
+    /// <summary>Tells the realtime relay who is in the group now (the relay delivers group messages to them).</summary>
+    public void GroupMembersChanged(ChatGroup group)
+    {
+        // Wired to the realtime relay's GroupMembers once it is in the build.
+    }
+
+    /// <summary>
+    /// Posts a system message (msgType "system") into a conversation and delivers it to the given
+    /// users, the way a chat message reaches them. A private conversation is given by toUid, a group by its id.
+    /// </summary>
+    public string PostSystemMessage(long toUid, bool isGroup, long convId, string text, IEnumerable<long> receivers)
+    {
+        var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        var wire = new
+        {
+            convId, msgId = $"0{now}{++_lastSystemMessage % 1_000_000:D6}", fromUid = 0L, toUid, msgType = "system",
+            content = text, timestamp = now, isGroup, status = "received"
+        };
+        foreach (var uid in receivers) Notify(uid, "MESSAGE", wire);
+        return wire.msgId;
+    }
+
+    /// <summary>
+    /// Why a group message from sender is refused, or null when it may be delivered: the sender
+    /// must be a member and not muted.
+    /// </summary>
+    public string? GroupMessageRefusal(long groupId, long sender) =>
+        !Groups.TryGetValue(groupId, out var group) || !group.Members.TryGetValue(sender, out var member) ? "你已不在该群聊中"
+        : member.MuteUntil > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() ? "你已被禁言"
+        : null;
+
+    /// <summary>The name a user shows as: the nickname, else the username.</summary>
+    public string NameOf(long userId) =>
+        Users.TryGetValue(userId, out var user) ? (string.IsNullOrWhiteSpace(user.Nickname) ? user.Username : user.Nickname) : $"用户 {userId}";
+}
+
+public sealed class FriendRequest
+{
+    public long Id { get; init; }
+    public long FromId { get; init; }
+    public long ToId { get; init; }
+    public string Content { get; set; } = "";
+    /// <summary>0 pending, 1 accepted, 2 rejected.</summary>
+    public int Status { get; set; }
+    public DateTimeOffset CreatedAt { get; set; }
+}
+
+public sealed class ChatGroup
+{
+    public long GroupId { get; init; }
+    public string Name { get; set; } = "";
+    public string Avatar { get; set; } = "";
+    public string Notice { get; set; } = "";
+    public bool AllowQrJoin { get; set; } = true;
+    public long OwnerId { get; set; }
+    public long CreatedAt { get; init; }
+    public long UpdatedAt { get; set; }
+    /// <summary>Members by user id, in joining order.</summary>
+    public Dictionary<long, GroupMember> Members { get; } = new();
+}
+
+public sealed class GroupMember
+{
+    /// <summary>0 member, 1 admin, 2 owner.</summary>
+    public int Role { get; set; }
+    /// <summary>Unix milliseconds; 0 or past means not muted.</summary>
+    public long MuteUntil { get; set; }
+    public long JoinedAt { get; init; }
+}
