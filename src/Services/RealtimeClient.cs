@@ -134,13 +134,15 @@ public sealed class RealtimeClient
                     }
                     catch (Exception) when (!token.IsCancellationRequested)
                     {
-                        await Task.Delay(delay, token).ConfigureAwait(false);
                         delay = TimeSpan.FromTicks(Math.Min(delay.Ticks * 2, TimeSpan.FromSeconds(30).Ticks));
+                        await Task.Delay(delay, token).ConfigureAwait(false);
                         continue;
                     }
                 }
 
-                _socket = socket;
+                Interlocked.Exchange(ref _socket, socket);
+                // DisconnectAsync ran while this socket opened and could not see it: close it here.
+                if (token.IsCancellationRequested) break;
                 _lastReceived = DateTime.UtcNow;
                 ConnectionChanged?.Invoke(true);
                 using (var heartbeat = CancellationTokenSource.CreateLinkedTokenSource(token))
@@ -151,7 +153,7 @@ public sealed class RealtimeClient
                     heartbeat.Cancel();
                 }
 
-                _socket = null;
+                Interlocked.CompareExchange(ref _socket, null, socket);
                 socket.Dispose();
                 socket = null;
                 if (token.IsCancellationRequested) break;
@@ -159,9 +161,10 @@ public sealed class RealtimeClient
                 await Task.Delay(delay, token).ConfigureAwait(false);
             }
         }
-        catch (OperationCanceledException) { /* disconnected on purpose */ }
+        catch (Exception) when (token.IsCancellationRequested) { /* disconnected on purpose */ }
         finally
         {
+            if (socket is not null) Interlocked.CompareExchange(ref _socket, null, socket);
             socket?.Dispose();
         }
     }
