@@ -8,11 +8,9 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using DraviNia.Models;
-using DraviNia.Localization;
 using DraviNia.Services;
 using System.Windows.Input;
 using Windows.ApplicationModel.DataTransfer;
-using AppUserSettings = global::DraviNia.Settings.UserSettings;
 
 namespace DraviNia.Controls;
 
@@ -25,7 +23,7 @@ public sealed partial class MessageBubbleControl : UserControl
             nameof(Message),
             typeof(ChatMessage),
             typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
+            new PropertyMetadata(null, OnMessageChanged));
 
     /// <summary>
     /// The message shown by this bubble, null by default. Every "Message.*" binding path resolves
@@ -198,40 +196,113 @@ public sealed partial class MessageBubbleControl : UserControl
         set => SetValue(ToggleMessageSelectionCommandProperty, value);
     }
 
+    public static readonly DependencyProperty CopyMessageCommandProperty =
+        DependencyProperty.Register(
+            nameof(CopyMessageCommand),
+            typeof(ICommand),
+            typeof(MessageBubbleControl),
+            new PropertyMetadata(null));
+
+    public ICommand? CopyMessageCommand
+    {
+        get => (ICommand?)GetValue(CopyMessageCommandProperty);
+        set => SetValue(CopyMessageCommandProperty, value);
+    }
+
+    public static readonly DependencyProperty CopyAttachmentCommandProperty =
+        DependencyProperty.Register(
+            nameof(CopyAttachmentCommand),
+            typeof(ICommand),
+            typeof(MessageBubbleControl),
+            new PropertyMetadata(null));
+
+    public ICommand? CopyAttachmentCommand
+    {
+        get => (ICommand?)GetValue(CopyAttachmentCommandProperty);
+        set => SetValue(CopyAttachmentCommandProperty, value);
+    }
+
+    public static readonly DependencyProperty StartAudioCallCommandProperty =
+        DependencyProperty.Register(
+            nameof(StartAudioCallCommand),
+            typeof(ICommand),
+            typeof(MessageBubbleControl),
+            new PropertyMetadata(null));
+
+    public ICommand? StartAudioCallCommand
+    {
+        get => (ICommand?)GetValue(StartAudioCallCommandProperty);
+        set => SetValue(StartAudioCallCommandProperty, value);
+    }
+
+    public static readonly DependencyProperty StartVideoCallCommandProperty =
+        DependencyProperty.Register(
+            nameof(StartVideoCallCommand),
+            typeof(ICommand),
+            typeof(MessageBubbleControl),
+            new PropertyMetadata(null));
+
+    public ICommand? StartVideoCallCommand
+    {
+        get => (ICommand?)GetValue(StartVideoCallCommandProperty);
+        set => SetValue(StartVideoCallCommandProperty, value);
+    }
+
+    // MARK: - Conversation Dependency Properties
+
+    public static readonly DependencyProperty IsGroupConversationProperty =
+        DependencyProperty.Register(
+            nameof(IsGroupConversation),
+            typeof(bool),
+            typeof(MessageBubbleControl),
+            new PropertyMetadata(false, OnHostPropertyChanged));
+
+    public bool IsGroupConversation
+    {
+        get => (bool)GetValue(IsGroupConversationProperty);
+        set => SetValue(IsGroupConversationProperty, value);
+    }
+
+    public static readonly DependencyProperty IsGuestConversationProperty =
+        DependencyProperty.Register(
+            nameof(IsGuestConversation),
+            typeof(bool),
+            typeof(MessageBubbleControl),
+            new PropertyMetadata(false, OnHostPropertyChanged));
+
+    public bool IsGuestConversation
+    {
+        get => (bool)GetValue(IsGuestConversationProperty);
+        set => SetValue(IsGuestConversationProperty, value);
+    }
+
+    public static readonly DependencyProperty IsSelectionModeProperty =
+        DependencyProperty.Register(
+            nameof(IsSelectionMode),
+            typeof(bool),
+            typeof(MessageBubbleControl),
+            new PropertyMetadata(false, OnHostPropertyChanged));
+
+    public bool IsSelectionMode
+    {
+        get => (bool)GetValue(IsSelectionModeProperty);
+        set => SetValue(IsSelectionModeProperty, value);
+    }
+
+    public static readonly DependencyProperty MentionMembersProperty =
+        DependencyProperty.Register(
+            nameof(MentionMembers),
+            typeof(IReadOnlyList<GroupMemberItem>),
+            typeof(MessageBubbleControl),
+            new PropertyMetadata(null, OnMentionMembersChanged));
+
+    public IReadOnlyList<GroupMemberItem>? MentionMembers
+    {
+        get => (IReadOnlyList<GroupMemberItem>?)GetValue(MentionMembersProperty);
+        set => SetValue(MentionMembersProperty, value);
+    }
+
     // MARK: - Layout Dependency Properties
-
-    public static readonly DependencyProperty TextMaxWidthProperty =
-        DependencyProperty.Register(
-            nameof(TextMaxWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(396.0));
-
-    /// <summary>
-    /// Default 396. This one value caps the message text, the reply quote and LongTextContainer
-    /// together.
-    /// </summary>
-    public double TextMaxWidth
-    {
-        get => (double)GetValue(TextMaxWidthProperty);
-        set => SetValue(TextMaxWidthProperty, value);
-    }
-
-    public static readonly DependencyProperty MessageTextMaxLinesProperty =
-        DependencyProperty.Register(
-            nameof(MessageTextMaxLines),
-            typeof(int),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(120));
-
-    /// <summary>
-    /// Default 120 lines. It feeds the MaxLines of MessageTextBlock.
-    /// </summary>
-    public int MessageTextMaxLines
-    {
-        get => (int)GetValue(MessageTextMaxLinesProperty);
-        set => SetValue(MessageTextMaxLinesProperty, value);
-    }
 
     public static readonly DependencyProperty InlineTextVisibilityProperty =
         DependencyProperty.Register(
@@ -250,75 +321,6 @@ public sealed partial class MessageBubbleControl : UserControl
         set => SetValue(InlineTextVisibilityProperty, value);
     }
 
-    public static readonly DependencyProperty LongTextToggleVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(LongTextToggleVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility LongTextToggleVisibility
-    {
-        get => (Visibility)GetValue(LongTextToggleVisibilityProperty);
-        set => SetValue(LongTextToggleVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty BubbleRowMaxWidthProperty =
-        DependencyProperty.Register(
-            nameof(BubbleRowMaxWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(468.0));
-
-    /// <summary>
-    /// Default 468. It caps the whole row. BubbleMaxWidth, default 360, separately caps the bubble
-    /// inside it.
-    /// </summary>
-    public double BubbleRowMaxWidth
-    {
-        get => (double)GetValue(BubbleRowMaxWidthProperty);
-        set => SetValue(BubbleRowMaxWidthProperty, value);
-    }
-
-    public static readonly DependencyProperty CallBubbleWidthProperty =
-        DependencyProperty.Register(
-            nameof(CallBubbleWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(244.0));
-
-    public double CallBubbleWidth
-    {
-        get => (double)GetValue(CallBubbleWidthProperty);
-        set => SetValue(CallBubbleWidthProperty, value);
-    }
-
-    public static readonly DependencyProperty CallBubbleBackgroundProperty =
-        DependencyProperty.Register(
-            nameof(CallBubbleBackground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? CallBubbleBackground
-    {
-        get => (Brush?)GetValue(CallBubbleBackgroundProperty);
-        set => SetValue(CallBubbleBackgroundProperty, value);
-    }
-
-    public static readonly DependencyProperty BubbleOuterMarginProperty =
-        DependencyProperty.Register(
-            nameof(BubbleOuterMargin),
-            typeof(Thickness),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(new Thickness(0)));
-
-    public Thickness BubbleOuterMargin
-    {
-        get => (Thickness)GetValue(BubbleOuterMarginProperty);
-        set => SetValue(BubbleOuterMarginProperty, value);
-    }
-
     public static readonly DependencyProperty BubbleAlignmentProperty =
         DependencyProperty.Register(
             nameof(BubbleAlignment),
@@ -330,49 +332,6 @@ public sealed partial class MessageBubbleControl : UserControl
     {
         get => (HorizontalAlignment)GetValue(BubbleAlignmentProperty);
         set => SetValue(BubbleAlignmentProperty, value);
-    }
-
-    public static readonly DependencyProperty IncomingVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(IncomingVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    /// <summary>
-    /// The incoming avatar, the guest avatar and the own avatar all default to Collapsed. A fresh
-    /// bubble shows no avatar until the host sets one of them.
-    /// </summary>
-    public Visibility IncomingVisibility
-    {
-        get => (Visibility)GetValue(IncomingVisibilityProperty);
-        set => SetValue(IncomingVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty IncomingGuestAvatarVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(IncomingGuestAvatarVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility IncomingGuestAvatarVisibility
-    {
-        get => (Visibility)GetValue(IncomingGuestAvatarVisibilityProperty);
-        set => SetValue(IncomingGuestAvatarVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty MineVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(MineVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility MineVisibility
-    {
-        get => (Visibility)GetValue(MineVisibilityProperty);
-        set => SetValue(MineVisibilityProperty, value);
     }
 
     public static readonly DependencyProperty NormalMessageVisibilityProperty =
@@ -390,32 +349,6 @@ public sealed partial class MessageBubbleControl : UserControl
     {
         get => (Visibility)GetValue(NormalMessageVisibilityProperty);
         set => SetValue(NormalMessageVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty MineBurnChipVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(MineBurnChipVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility MineBurnChipVisibility
-    {
-        get => (Visibility)GetValue(MineBurnChipVisibilityProperty);
-        set => SetValue(MineBurnChipVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty IncomingBurnChipVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(IncomingBurnChipVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility IncomingBurnChipVisibility
-    {
-        get => (Visibility)GetValue(IncomingBurnChipVisibilityProperty);
-        set => SetValue(IncomingBurnChipVisibilityProperty, value);
     }
 
     public static readonly DependencyProperty SystemMessageVisibilityProperty =
@@ -444,23 +377,6 @@ public sealed partial class MessageBubbleControl : UserControl
         set => SetValue(SenderNameTextProperty, value);
     }
 
-    public static readonly DependencyProperty BubbleMaxWidthProperty =
-        DependencyProperty.Register(
-            nameof(BubbleMaxWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(360.0));
-
-    /// <summary>
-    /// Default 360. It is shared by the bubble border, the sender name and the attachment failure
-    /// notice.
-    /// </summary>
-    public double BubbleMaxWidth
-    {
-        get => (double)GetValue(BubbleMaxWidthProperty);
-        set => SetValue(BubbleMaxWidthProperty, value);
-    }
-
     public static readonly DependencyProperty SenderNameVisibilityProperty =
         DependencyProperty.Register(
             nameof(SenderNameVisibility),
@@ -472,448 +388,6 @@ public sealed partial class MessageBubbleControl : UserControl
     {
         get => (Visibility)GetValue(SenderNameVisibilityProperty);
         set => SetValue(SenderNameVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty AttachmentFailureNoticeVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(AttachmentFailureNoticeVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility AttachmentFailureNoticeVisibility
-    {
-        get => (Visibility)GetValue(AttachmentFailureNoticeVisibilityProperty);
-        set => SetValue(AttachmentFailureNoticeVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty BubblePaddingProperty =
-        DependencyProperty.Register(
-            nameof(BubblePadding),
-            typeof(Thickness),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(new Thickness(12, 8, 12, 8)));
-
-    /// <summary>
-    /// Default 12 left and right, 8 top and bottom, inside the bubble border.
-    /// </summary>
-    public Thickness BubblePadding
-    {
-        get => (Thickness)GetValue(BubblePaddingProperty);
-        set => SetValue(BubblePaddingProperty, value);
-    }
-
-    public static readonly DependencyProperty BubbleBackgroundProperty =
-        DependencyProperty.Register(
-            nameof(BubbleBackground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? BubbleBackground
-    {
-        get => (Brush?)GetValue(BubbleBackgroundProperty);
-        set => SetValue(BubbleBackgroundProperty, value);
-    }
-
-    public static readonly DependencyProperty BubbleBorderBrushProperty =
-        DependencyProperty.Register(
-            nameof(BubbleBorderBrush),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? BubbleBorderBrush
-    {
-        get => (Brush?)GetValue(BubbleBorderBrushProperty);
-        set => SetValue(BubbleBorderBrushProperty, value);
-    }
-
-    public static readonly DependencyProperty BubbleBorderThicknessProperty =
-        DependencyProperty.Register(
-            nameof(BubbleBorderThickness),
-            typeof(Thickness),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(new Thickness(1)));
-
-    public Thickness BubbleBorderThickness
-    {
-        get => (Thickness)GetValue(BubbleBorderThicknessProperty);
-        set => SetValue(BubbleBorderThicknessProperty, value);
-    }
-
-    public static readonly DependencyProperty BubbleCornerRadiusProperty =
-        DependencyProperty.Register(
-            nameof(BubbleCornerRadius),
-            typeof(CornerRadius),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(new CornerRadius(18)));
-
-    /// <summary>
-    /// Default radius 18 on all four corners.
-    /// </summary>
-    public CornerRadius BubbleCornerRadius
-    {
-        get => (CornerRadius)GetValue(BubbleCornerRadiusProperty);
-        set => SetValue(BubbleCornerRadiusProperty, value);
-    }
-
-    public static readonly DependencyProperty ImagePreviewWidthProperty =
-        DependencyProperty.Register(
-            nameof(ImagePreviewWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(258.0));
-
-    /// <summary>
-    /// Default 258, the same as the MediaMaxWidth default. ImagePreviewHeight and VideoHeight both
-    /// default to 180.
-    /// </summary>
-    public double ImagePreviewWidth
-    {
-        get => (double)GetValue(ImagePreviewWidthProperty);
-        set => SetValue(ImagePreviewWidthProperty, value);
-    }
-
-    public static readonly DependencyProperty ImagePreviewHeightProperty =
-        DependencyProperty.Register(
-            nameof(ImagePreviewHeight),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(180.0));
-
-    public double ImagePreviewHeight
-    {
-        get => (double)GetValue(ImagePreviewHeightProperty);
-        set => SetValue(ImagePreviewHeightProperty, value);
-    }
-
-    public static readonly DependencyProperty MediaMaxWidthProperty =
-        DependencyProperty.Register(
-            nameof(MediaMaxWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(258.0));
-
-    public double MediaMaxWidth
-    {
-        get => (double)GetValue(MediaMaxWidthProperty);
-        set => SetValue(MediaMaxWidthProperty, value);
-    }
-
-    public static readonly DependencyProperty VideoHeightProperty =
-        DependencyProperty.Register(
-            nameof(VideoHeight),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(180.0));
-
-    public double VideoHeight
-    {
-        get => (double)GetValue(VideoHeightProperty);
-        set => SetValue(VideoHeightProperty, value);
-    }
-
-    public static readonly DependencyProperty VoiceBubbleWidthProperty =
-        DependencyProperty.Register(
-            nameof(VoiceBubbleWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(220.0));
-
-    /// <summary>
-    /// Voice and file bubbles both default to 220 wide. The call bubble defaults to 244.
-    /// </summary>
-    public double VoiceBubbleWidth
-    {
-        get => (double)GetValue(VoiceBubbleWidthProperty);
-        set => SetValue(VoiceBubbleWidthProperty, value);
-    }
-
-    public static readonly DependencyProperty VoiceBubbleBackgroundProperty =
-        DependencyProperty.Register(
-            nameof(VoiceBubbleBackground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? VoiceBubbleBackground
-    {
-        get => (Brush?)GetValue(VoiceBubbleBackgroundProperty);
-        set => SetValue(VoiceBubbleBackgroundProperty, value);
-    }
-
-    public static readonly DependencyProperty FileBubbleWidthProperty =
-        DependencyProperty.Register(
-            nameof(FileBubbleWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(220.0));
-
-    public double FileBubbleWidth
-    {
-        get => (double)GetValue(FileBubbleWidthProperty);
-        set => SetValue(FileBubbleWidthProperty, value);
-    }
-
-    public static readonly DependencyProperty FileCardBackgroundProperty =
-        DependencyProperty.Register(
-            nameof(FileCardBackground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? FileCardBackground
-    {
-        get => (Brush?)GetValue(FileCardBackgroundProperty);
-        set => SetValue(FileCardBackgroundProperty, value);
-    }
-
-    public static readonly DependencyProperty FileIconBackgroundProperty =
-        DependencyProperty.Register(
-            nameof(FileIconBackground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? FileIconBackground
-    {
-        get => (Brush?)GetValue(FileIconBackgroundProperty);
-        set => SetValue(FileIconBackgroundProperty, value);
-    }
-
-    public static readonly DependencyProperty FileActionForegroundProperty =
-        DependencyProperty.Register(
-            nameof(FileActionForeground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? FileActionForeground
-    {
-        get => (Brush?)GetValue(FileActionForegroundProperty);
-        set => SetValue(FileActionForegroundProperty, value);
-    }
-
-    public static readonly DependencyProperty AttachmentActionToolTipProperty =
-        DependencyProperty.Register(
-            nameof(AttachmentActionToolTip),
-            typeof(string),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(string.Empty));
-
-    public string AttachmentActionToolTip
-    {
-        get => (string)GetValue(AttachmentActionToolTipProperty);
-        set => SetValue(AttachmentActionToolTipProperty, value);
-    }
-
-    public static readonly DependencyProperty InlineMetaVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(InlineMetaVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility InlineMetaVisibility
-    {
-        get => (Visibility)GetValue(InlineMetaVisibilityProperty);
-        set => SetValue(InlineMetaVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty MineStatusVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(MineStatusVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility MineStatusVisibility
-    {
-        get => (Visibility)GetValue(MineStatusVisibilityProperty);
-        set => SetValue(MineStatusVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty AttachmentActionGlyphProperty =
-        DependencyProperty.Register(
-            nameof(AttachmentActionGlyph),
-            typeof(string),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(string.Empty));
-
-    public string AttachmentActionGlyph
-    {
-        get => (string)GetValue(AttachmentActionGlyphProperty);
-        set => SetValue(AttachmentActionGlyphProperty, value);
-    }
-
-    public static readonly DependencyProperty AttachmentProgressValueProperty =
-        DependencyProperty.Register(
-            nameof(AttachmentProgressValue),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(0.0));
-
-    public double AttachmentProgressValue
-    {
-        get => (double)GetValue(AttachmentProgressValueProperty);
-        set => SetValue(AttachmentProgressValueProperty, value);
-    }
-
-    public static readonly DependencyProperty AttachmentProgressVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(AttachmentProgressVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility AttachmentProgressVisibility
-    {
-        get => (Visibility)GetValue(AttachmentProgressVisibilityProperty);
-        set => SetValue(AttachmentProgressVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty FileDetailForegroundProperty =
-        DependencyProperty.Register(
-            nameof(FileDetailForeground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? FileDetailForeground
-    {
-        get => (Brush?)GetValue(FileDetailForegroundProperty);
-        set => SetValue(FileDetailForegroundProperty, value);
-    }
-
-    public static readonly DependencyProperty FileDetailTextProperty =
-        DependencyProperty.Register(
-            nameof(FileDetailText),
-            typeof(string),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(string.Empty));
-
-    public string FileDetailText
-    {
-        get => (string)GetValue(FileDetailTextProperty);
-        set => SetValue(FileDetailTextProperty, value);
-    }
-
-    public static readonly DependencyProperty VoiceActionToolTipProperty =
-        DependencyProperty.Register(
-            nameof(VoiceActionToolTip),
-            typeof(string),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(string.Empty));
-
-    public string VoiceActionToolTip
-    {
-        get => (string)GetValue(VoiceActionToolTipProperty);
-        set => SetValue(VoiceActionToolTipProperty, value);
-    }
-
-    public static readonly DependencyProperty VoiceActionGlyphProperty =
-        DependencyProperty.Register(
-            nameof(VoiceActionGlyph),
-            typeof(string),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(string.Empty));
-
-    public string VoiceActionGlyph
-    {
-        get => (string)GetValue(VoiceActionGlyphProperty);
-        set => SetValue(VoiceActionGlyphProperty, value);
-    }
-
-    public static readonly DependencyProperty AttachmentActionForegroundProperty =
-        DependencyProperty.Register(
-            nameof(AttachmentActionForeground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? AttachmentActionForeground
-    {
-        get => (Brush?)GetValue(AttachmentActionForegroundProperty);
-        set => SetValue(AttachmentActionForegroundProperty, value);
-    }
-
-    public static readonly DependencyProperty VoiceWaveVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(VoiceWaveVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility VoiceWaveVisibility
-    {
-        get => (Visibility)GetValue(VoiceWaveVisibilityProperty);
-        set => SetValue(VoiceWaveVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty VoiceStateVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(VoiceStateVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility VoiceStateVisibility
-    {
-        get => (Visibility)GetValue(VoiceStateVisibilityProperty);
-        set => SetValue(VoiceStateVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty AttachmentStateForegroundProperty =
-        DependencyProperty.Register(
-            nameof(AttachmentStateForeground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? AttachmentStateForeground
-    {
-        get => (Brush?)GetValue(AttachmentStateForegroundProperty);
-        set => SetValue(AttachmentStateForegroundProperty, value);
-    }
-
-    public static readonly DependencyProperty VoiceStateTextProperty =
-        DependencyProperty.Register(
-            nameof(VoiceStateText),
-            typeof(string),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(string.Empty));
-
-    public string VoiceStateText
-    {
-        get => (string)GetValue(VoiceStateTextProperty);
-        set => SetValue(VoiceStateTextProperty, value);
-    }
-
-    public static readonly DependencyProperty ImagePreviewToolTipProperty =
-        DependencyProperty.Register(
-            nameof(ImagePreviewToolTip),
-            typeof(string),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(string.Empty));
-
-    public string ImagePreviewToolTip
-    {
-        get => (string)GetValue(ImagePreviewToolTipProperty);
-        set => SetValue(ImagePreviewToolTipProperty, value);
-    }
-
-    public static readonly DependencyProperty ImageUploadFailureVisibilityProperty =
-        DependencyProperty.Register(
-            nameof(ImageUploadFailureVisibility),
-            typeof(Visibility),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(Visibility.Collapsed));
-
-    public Visibility ImageUploadFailureVisibility
-    {
-        get => (Visibility)GetValue(ImageUploadFailureVisibilityProperty);
-        set => SetValue(ImageUploadFailureVisibilityProperty, value);
     }
 
     public static readonly DependencyProperty CallBubbleActionTipProperty =
@@ -940,58 +414,6 @@ public sealed partial class MessageBubbleControl : UserControl
     {
         get => (Visibility)GetValue(CallBubbleVisibilityProperty);
         set => SetValue(CallBubbleVisibilityProperty, value);
-    }
-
-    public static readonly DependencyProperty LongTextToggleTextProperty =
-        DependencyProperty.Register(
-            nameof(LongTextToggleText),
-            typeof(string),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(string.Empty));
-
-    public string LongTextToggleText
-    {
-        get => (string)GetValue(LongTextToggleTextProperty);
-        set => SetValue(LongTextToggleTextProperty, value);
-    }
-
-    public static readonly DependencyProperty ReplyQuoteBackgroundProperty =
-        DependencyProperty.Register(
-            nameof(ReplyQuoteBackground),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? ReplyQuoteBackground
-    {
-        get => (Brush?)GetValue(ReplyQuoteBackgroundProperty);
-        set => SetValue(ReplyQuoteBackgroundProperty, value);
-    }
-
-    public static readonly DependencyProperty ReplyQuoteAccentBrushProperty =
-        DependencyProperty.Register(
-            nameof(ReplyQuoteAccentBrush),
-            typeof(Brush),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(null));
-
-    public Brush? ReplyQuoteAccentBrush
-    {
-        get => (Brush?)GetValue(ReplyQuoteAccentBrushProperty);
-        set => SetValue(ReplyQuoteAccentBrushProperty, value);
-    }
-
-    public static readonly DependencyProperty ReplyMaxWidthProperty =
-        DependencyProperty.Register(
-            nameof(ReplyMaxWidth),
-            typeof(double),
-            typeof(MessageBubbleControl),
-            new PropertyMetadata(300.0));
-
-    public double ReplyMaxWidth
-    {
-        get => (double)GetValue(ReplyMaxWidthProperty);
-        set => SetValue(ReplyMaxWidthProperty, value);
     }
 
     // MARK: - Bindings
@@ -1055,8 +477,8 @@ public sealed partial class MessageBubbleControl : UserControl
 
         // The failure notice shares BubbleMaxWidth with the bubble border, so the notice lines up
         // with the bubble edge.
-        BindToControl(AttachmentFailureNotice, FrameworkElement.MaxWidthProperty, nameof(BubbleMaxWidth));
-        BindToControl(AttachmentFailureNotice, UIElement.VisibilityProperty, nameof(AttachmentFailureNoticeVisibility));
+        BindToControl(UploadFailureNotice, FrameworkElement.MaxWidthProperty, nameof(BubbleMaxWidth));
+        BindToControl(UploadFailureNotice, UIElement.VisibilityProperty, nameof(AttachmentFailureNoticeVisibility));
         // The text and its tooltip use the same path, so the tooltip repeats the full notice.
         BindToControl(AttachmentFailureText, TextBlock.TextProperty, "Message.UploadFailureText");
         BindToControl(AttachmentFailureText, ToolTipService.ToolTipProperty, "Message.UploadFailureText");
@@ -1068,12 +490,12 @@ public sealed partial class MessageBubbleControl : UserControl
         // MaxWidth covers the border and the padding as well as the content. With the defaults,
         // 360 wide, a 1 px border and 12 px side padding, the content gets at most 360 - 2*1 -
         // 2*12 = 334.
-        BindToControl(BubbleBorder, FrameworkElement.MaxWidthProperty, nameof(BubbleMaxWidth));
-        BindToControl(BubbleBorder, Border.PaddingProperty, nameof(BubblePadding));
-        BindToControl(BubbleBorder, Border.BackgroundProperty, nameof(BubbleBackground));
-        BindToControl(BubbleBorder, Border.BorderBrushProperty, nameof(BubbleBorderBrush));
-        BindToControl(BubbleBorder, Border.BorderThicknessProperty, nameof(BubbleBorderThickness));
-        BindToControl(BubbleBorder, Border.CornerRadiusProperty, nameof(BubbleCornerRadius));
+        BindToControl(Bubble, FrameworkElement.MaxWidthProperty, nameof(BubbleMaxWidth));
+        BindToControl(Bubble, Border.PaddingProperty, nameof(BubblePadding));
+        BindToControl(Bubble, Border.BackgroundProperty, nameof(BubbleBackground));
+        BindToControl(Bubble, Border.BorderBrushProperty, nameof(BubbleBorderBrush));
+        BindToControl(Bubble, Border.BorderThicknessProperty, nameof(BubbleBorderThickness));
+        BindToControl(Bubble, Border.CornerRadiusProperty, nameof(BubbleCornerRadius));
 
         // Reply and Delete get no visibility binding in this method, so nothing here hides them.
         // Every other menu item below follows a Message.Can* flag.
@@ -1118,11 +540,11 @@ public sealed partial class MessageBubbleControl : UserControl
         BindToControl(ReplyQuote, AutomationProperties.NameProperty, "Message.ReplyPreview");
         BindToControl(ReplyQuote, UIElement.VisibilityProperty, "Message.HasReply", boolToVisibility);
 
-        BindToControl(MessageTextBlock, FrameworkElement.MaxWidthProperty, nameof(TextMaxWidth));
+        BindToControl(MessageText, FrameworkElement.MaxWidthProperty, nameof(TextMaxWidth));
         // MaxLines comes from the host, with a default of 120. InlineTextVisibility decides
         // whether this block shows at all.
-        BindToControl(MessageTextBlock, TextBlock.MaxLinesProperty, nameof(MessageTextMaxLines));
-        BindToControl(MessageTextBlock, UIElement.VisibilityProperty, nameof(InlineTextVisibility));
+        BindToControl(MessageText, TextBlock.MaxLinesProperty, nameof(MessageTextMaxLines));
+        BindToControl(MessageText, UIElement.VisibilityProperty, nameof(InlineTextVisibility));
 
         BindToControl(LongTextContainer, FrameworkElement.MaxWidthProperty, nameof(TextMaxWidth));
 

@@ -8,7 +8,6 @@ using Microsoft.UI.Xaml.Data;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.Storage.Streams;
-using DraviNia.Dialogs;
 using DraviNia.Models;
 using DraviNia.Services;
 

@@ -9,6 +9,7 @@ using DraviNia.Models;
 using DraviNia.Services;
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Documents;
 using Microsoft.UI.Xaml.Input;
 using Windows.Foundation;
 
@@ -41,6 +42,13 @@ namespace DraviNia.Controls
         private Uri? _voiceSourceUri;
         private Uri? _voiceLoadedUri;
 
+        public static readonly DependencyProperty BubblePaletteIdProperty =
+            DependencyProperty.Register(
+                nameof(BubblePaletteId),
+                typeof(string),
+                typeof(MessageBubbleControl),
+                new PropertyMetadata(null, OnHostPropertyChanged));
+
         public string? BubblePaletteId
         {
             get { return (string?)GetValue(BubblePaletteIdProperty); }
@@ -55,7 +63,7 @@ namespace DraviNia.Controls
             Bubble.Background = BubbleBackground;
             VoicePreviewFrame.Background = VoiceBubbleBackground;
             CallPreviewFrame.Background = CallBubbleBackground;
-            ReplyQuoteSurface.Background = ReplyQuoteBackground;
+            ReplyQuote.Background = ReplyQuoteBackground;
             ReplyQuoteAccent.Background = ReplyQuoteAccentBrush;
             ReplySenderText.Foreground = ReplyQuoteAccentBrush;
             AttachmentCard.Background = FileCardBackground;
@@ -288,6 +296,7 @@ namespace DraviNia.Controls
                     {
                         ApplyHighlight(Message);
                         ApplySelectionChrome();
+                        ApplyMessageState();
                         // The media preview is rebuilt only when the payload or attachment URL
                         // changes, not on every status or progress update.
                         if (e.PropertyName is nameof(ChatMessage.PayloadJson)
@@ -490,6 +499,360 @@ namespace DraviNia.Controls
             // Appends the tail after the last match; this is empty when the last match ended the
             // text.
             AddPlainRun(text[linkScanIndex..]);
+        }
+
+        private enum AttachmentAction
+        {
+            Ignore,
+            Retry,
+            Open
+        }
+
+        private enum ImageTapAction
+        {
+            Ignore,
+            Retry,
+            Preview
+        }
+
+        private sealed record MentionMatch(int Index, int Length, MessageMention Mention, string Text);
+
+        /// <summary>
+        /// A link ends at whitespace or at full-width punctuation, so Chinese text right after it is
+        /// not taken into the address.
+        /// </summary>
+        private static readonly Regex LinkRegex = new(
+            @"(?:https?://|www\.)[^\s<>""，。！？；：、（）《》【】「」]+",
+            RegexOptions.IgnoreCase | RegexOptions.CultureInvariant);
+
+        /// <summary>
+        /// Runs of five or more digits (account numbers, phone numbers, codes) that are not part of a
+        /// longer number.
+        /// </summary>
+        private static readonly Regex CopyableNumberRegex = new(@"(?<!\d)\d{5,}(?!\d)", RegexOptions.CultureInvariant);
+
+        /// <summary>
+        /// Raised when the user taps an image, video or sticker; the host shows the preview.
+        /// </summary>
+        public event EventHandler<ChatMessage>? MediaPreviewRequested;
+
+        /// <summary>
+        /// Raised when the bubble may have changed height, so the host can keep its scroll position.
+        /// </summary>
+        public event EventHandler<ChatMessage>? MediaLayoutChanged;
+
+        public bool IsSystemMessage => Message?.IsSystemNotice == true;
+
+        public GridLength SelectionColumnWidth => new(IsSelectionMode ? 40 : 0);
+
+        private static void OnMessageChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
+        {
+            var control = (MessageBubbleControl)dependencyObject;
+            if (args.OldValue is ChatMessage oldMessage)
+                oldMessage.PropertyChanged -= control.Message_PropertyChanged;
+            if (args.NewValue is ChatMessage newMessage)
+                newMessage.PropertyChanged += control.Message_PropertyChanged;
+            // A recycled bubble starts folded, with no pending press, download state or playing
+            // voice from the message it showed before.
+            control._isTextExpanded = false;
+            control._attachmentPressedMessage = null;
+            control._isAttachmentDownloading = false;
+            control._attachmentDownloadProgress = 0;
+            control.StopVoicePlayback();
+            control.ApplyMessageState();
+            if (control.Message is { } message)
+            {
+                control.ApplyHighlight(message);
+                control.SetMediaPreview(message);
+            }
+            control.ApplySelectionChrome();
+            control.UpdateMessageTextInlines();
+            control.Bindings.Update();
+        }
+
+        private static void OnHostPropertyChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs args)
+        {
+            var control = (MessageBubbleControl)dependencyObject;
+            control.ApplyMessageState();
+            control.ApplySelectionChrome();
+            control.Bindings.Update();
+        }
+
+        /// <summary>
+        /// Sets the state properties that follow from the message and the conversation flags. A
+        /// system notice (including a recall notice) replaces the normal row; call records show as a
+        /// call card instead of text.
+        /// </summary>
+        private void ApplyMessageState()
+        {
+            var message = Message;
+            var isSystem = IsSystemMessage;
+            SystemMessageVisibility = isSystem ? Visibility.Visible : Visibility.Collapsed;
+            NormalMessageVisibility = isSystem ? Visibility.Collapsed : Visibility.Visible;
+            BubbleAlignment = message?.IsMine == true ? HorizontalAlignment.Right : HorizontalAlignment.Left;
+            SenderNameText = message?.SenderLabel ?? "";
+            SenderNameVisibility = IsGroupConversation && message?.IsMine == false && !isSystem
+                ? Visibility.Visible
+                : Visibility.Collapsed;
+            InlineTextVisibility = message is { HasInlineText: true, IsCallMessage: false } && !isSystem
+                ? Visibility.Visible
+                : Visibility.Collapsed;
+            CallBubbleVisibility = message?.IsCallMessage == true && !isSystem ? Visibility.Visible : Visibility.Collapsed;
+            CallBubbleActionTip = message?.CallTitle == "视频通话" ? "点击发起视频通话" : "点击发起语音通话";
+        }
+
+        /// <summary>
+        /// The check box shows only in selection mode and never for notices that cannot be
+        /// selected; it mirrors the message's own selection flag.
+        /// </summary>
+        private void ApplySelectionChrome()
+        {
+            SelectionToggleButton.IsChecked = Message?.IsSelected == true;
+            SelectionToggleButton.Visibility = IsSelectionMode && Message?.CanSelect == true
+                ? Visibility.Visible
+                : Visibility.Collapsed;
+        }
+
+        private bool TryToggleSelectionInSelectionMode()
+        {
+            if (!IsSelectionMode) return false;
+            if (ToggleMessageSelectionCommand?.CanExecute(Message) == true)
+                ToggleMessageSelectionCommand.Execute(Message);
+            return true;
+        }
+
+        private void NotifyMediaLayoutChanged(ChatMessage message)
+        {
+            MediaLayoutChanged?.Invoke(this, message);
+        }
+
+        private void Root_SizeChanged(object sender, SizeChangedEventArgs e)
+        {
+            // The widths are worked out from ActualWidth, so they are refreshed when the row width
+            // changes; height changes alone do not affect them.
+            if (Math.Abs(e.NewSize.Width - e.PreviousSize.Width) >= 0.5)
+                Bindings.Update();
+        }
+
+        /// <summary>
+        /// Previews load from the downloaded copy when there is one, else from the URL. A voice
+        /// message keeps only the source to play.
+        /// </summary>
+        private void SetMediaPreview(ChatMessage message)
+        {
+            ImagePreview.Source = message.IsImage ? CreateBitmap(message.LocalAttachmentPath ?? message.AttachmentUrl) : null;
+            StickerImage.Source = message.IsSticker ? CreateBitmap(message.StickerCoverUrl) : null;
+            _voiceSourceUri = message.IsVoice ? CreateMediaUri(message.LocalAttachmentPath ?? message.AttachmentUrl) : null;
+        }
+
+        private static Uri? CreateMediaUri(string? value)
+        {
+            return Uri.TryCreate(value?.Trim(), UriKind.Absolute, out var uri) ? uri : null;
+        }
+
+        private static BitmapImage? CreateBitmap(string? value)
+        {
+            return CreateMediaUri(value) is { } uri ? new BitmapImage(uri) : null;
+        }
+
+        /// <summary>
+        /// The third value previews: anything not uploading or retryable opens the large view.
+        /// </summary>
+        private static ImageTapAction GetImageTapAction(ChatMessage? message)
+        {
+            if (message is null || message.IsUploadingAttachment ||
+                (message.IsMine && message.Status == "sending"))
+                return ImageTapAction.Ignore;
+            return message.CanRetry ? ImageTapAction.Retry : ImageTapAction.Preview;
+        }
+
+        private void MediaPreview_Tapped(object sender, TappedRoutedEventArgs e)
+        {
+            e.Handled = true;
+            if (TryToggleSelectionInSelectionMode() || Message is not { } message) return;
+            // Only an image carries the upload state here; a video or sticker always previews.
+            switch (message.IsImage ? GetImageTapAction(message) : ImageTapAction.Preview)
+            {
+                case ImageTapAction.Retry when RetryCommand?.CanExecute(message) == true:
+                    RetryCommand.Execute(message);
+                    break;
+                case ImageTapAction.Preview:
+                    MediaPreviewRequested?.Invoke(this, message);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// The release side of the file and voice cards: retry goes through
+        /// HandleAttachmentSendAction, and an open action opens the file or plays the voice.
+        /// </summary>
+        private void AttachmentCard_Tapped(object sender, TappedRoutedEventArgs e)
+        {
+            var message = Message;
+            var open = !IsSelectionMode && GetAttachmentAction(message) == AttachmentAction.Open;
+            e.Handled = HandleAttachmentSendAction();
+            if (!open || message is null) return;
+            if (message.IsVoice)
+                ToggleVoicePlayback();
+            else
+                OpenAttachment(message);
+        }
+
+        /// <summary>
+        /// The view model reports the download progress of this message, which the file card shows
+        /// until the file is ready.
+        /// </summary>
+        private void OpenAttachment(ChatMessage message)
+        {
+            var request = new AttachmentOpenRequest(message, new Progress<double>(value =>
+            {
+                if (!ReferenceEquals(Message, message)) return;
+                AttachmentDownloadProgress = value;
+                IsAttachmentDownloading = value < 1;
+            }));
+            if (OpenAttachmentCommand?.CanExecute(request) == true)
+                OpenAttachmentCommand.Execute(request);
+        }
+
+        private void ToggleVoicePlayback()
+        {
+            if (_voiceSourceUri is null) return;
+            if (_voicePlayer is null)
+            {
+                _voicePlayer = new Windows.Media.Playback.MediaPlayer();
+                _voicePlayer.MediaEnded += (_, _) => DispatcherQueue.TryEnqueue(() => SetVoicePlaying(false));
+                _voicePlayer.MediaFailed += (_, _) => DispatcherQueue.TryEnqueue(() => SetVoicePlaying(false));
+            }
+            if (_isVoicePlaying)
+            {
+                _voicePlayer.Pause();
+                SetVoicePlaying(false);
+                return;
+            }
+            // The source is replaced only for another message, so pause and play resume in place.
+            if (_voiceLoadedUri != _voiceSourceUri)
+            {
+                _voicePlayer.Source = Windows.Media.Core.MediaSource.CreateFromUri(_voiceSourceUri);
+                _voiceLoadedUri = _voiceSourceUri;
+            }
+            _voicePlayer.Play();
+            SetVoicePlaying(true);
+        }
+
+        private void SetVoicePlaying(bool playing)
+        {
+            _isVoicePlaying = playing;
+            Bindings.Update();
+        }
+
+        private void StopVoicePlayback()
+        {
+            if (!_isVoicePlaying) return;
+            _voicePlayer?.Pause();
+            _isVoicePlaying = false;
+        }
+
+        private void CallBubble_Tapped(object sender, TappedRoutedEventArgs e)
+        {
+            if (TryToggleSelectionInSelectionMode() || Message is not { } message) return;
+            // A call record calls the peer back with the same media.
+            var command = message.CallTitle == "视频通话" ? StartVideoCallCommand : StartAudioCallCommand;
+            if (command?.CanExecute(message) == true)
+                command.Execute(message);
+        }
+
+        /// <summary>
+        /// Finds "@name" for the message's own mentions and, in a group, for its members. At one
+        /// position the longest name wins, and matches inside an earlier one are dropped.
+        /// </summary>
+        private List<MentionMatch> BuildMentionMatches(string text)
+        {
+            var candidates = (Message?.Mentions ?? []).Concat(
+                (MentionMembers ?? []).Select(member => new MessageMention(member.UserId, member.DisplayName)));
+            var found = new List<MentionMatch>();
+            foreach (var mention in candidates)
+            {
+                if (string.IsNullOrWhiteSpace(mention.DisplayName)) continue;
+                var token = "@" + mention.DisplayName;
+                for (var index = text.IndexOf(token, StringComparison.Ordinal);
+                     index >= 0;
+                     index = text.IndexOf(token, index + token.Length, StringComparison.Ordinal))
+                {
+                    found.Add(new MentionMatch(index, token.Length, mention, token));
+                }
+            }
+            var matches = new List<MentionMatch>();
+            var end = 0;
+            foreach (var match in found.OrderBy(item => item.Index).ThenByDescending(item => item.Length))
+            {
+                if (match.Index < end) continue;
+                matches.Add(match);
+                end = match.Index + match.Length;
+            }
+            return matches;
+        }
+
+        private static Match FindCopyableNumberMatch(string text, int startIndex)
+        {
+            return CopyableNumberRegex.Match(text, startIndex);
+        }
+
+        /// <summary>
+        /// Closing punctuation at the end of a link belongs to the sentence: "https://a.cn/x)." gives
+        /// "https://a.cn/x" and ")." as the trailing text.
+        /// </summary>
+        private static string TrimTrailingPunctuation(string value, out string trailing)
+        {
+            var end = value.Length;
+            while (end > 0 && ".,;:!?'\")]}>".Contains(value[end - 1]))
+                end--;
+            trailing = value[end..];
+            return value[..end];
+        }
+
+        private void AddPlainRun(string text)
+        {
+            if (text.Length == 0) return;
+            MessageText.Inlines.Add(new Run { Text = text });
+        }
+
+        private void AddLinkRun(string target)
+        {
+            // A bare "www." address opens over https.
+            var address = target.StartsWith("www.", StringComparison.OrdinalIgnoreCase) ? "https://" + target : target;
+            if (!Uri.TryCreate(address, UriKind.Absolute, out var uri))
+            {
+                AddPlainRun(target);
+                return;
+            }
+            var link = new Hyperlink { NavigateUri = uri };
+            link.Inlines.Add(new Run { Text = target });
+            MessageText.Inlines.Add(link);
+        }
+
+        private void AddMentionRun(MessageMention mention, string text)
+        {
+            // A mention reads in the accent colour; a mention of everyone is bold as well.
+            MessageText.Inlines.Add(new Run
+            {
+                Text = text,
+                FontWeight = mention.IsAll ? Microsoft.UI.Text.FontWeights.Bold : Microsoft.UI.Text.FontWeights.SemiBold,
+                Foreground = ResourceBrush("AccentTextFillColorPrimaryBrush", Microsoft.UI.ColorHelper.FromArgb(255, 37, 99, 235))
+            });
+        }
+
+        private void AddCopyableNumberRun(string value)
+        {
+            // Clicking the number copies it, so it can be pasted without selecting it by hand.
+            var link = new Hyperlink { UnderlineStyle = UnderlineStyle.None };
+            link.Inlines.Add(new Run { Text = value });
+            link.Click += (_, _) =>
+            {
+                var package = new Windows.ApplicationModel.DataTransfer.DataPackage();
+                package.SetText(value);
+                Windows.ApplicationModel.DataTransfer.Clipboard.SetContent(package);
+            };
+            MessageText.Inlines.Add(link);
         }
     }
 }
