@@ -14,6 +14,7 @@ public static class ContactEndpoints
     public static void MapContactEndpoints(this WebApplication app)
     {
         var state = app.Services.GetRequiredService<ServerState>();
+        state.RefusePrivateMessage = state.PrivateMessageRefusal;
 
         // A phone number finds a user who allows phone search; the id or username one who allows id search.
         app.MapGet("/api/users/search", (string? keyword, HttpContext c) => state.Authorized(c, me =>
@@ -51,7 +52,7 @@ public static class ContactEndpoints
             }
             request.Content = (r.Content ?? "").Trim();
             request.CreatedAt = DateTimeOffset.UtcNow;
-            state.Notify(r.ToId, "FRIEND_REQUEST", Notice(request, me, "request"));
+            state.Push(r.ToId, "FRIEND_REQUEST", Notice(request, me, "request"));
             return Api.Ok(RequestJson(state, request));
         }));
 
@@ -65,8 +66,7 @@ public static class ContactEndpoints
             {
                 state.FriendsOf(me.UserId).TryAdd(request.FromId, "");
                 state.FriendsOf(request.FromId).TryAdd(me.UserId, "");
-                state.PostSystemMessage(request.FromId, false, Math.Min(me.UserId, request.FromId) * 100_000_000L + Math.Max(me.UserId, request.FromId),
-                    "你们已经是好友了，现在可以开始聊天了", [me.UserId, request.FromId]);
+                state.PostSystemMessage(me.UserId, request.FromId, false, "你们已经是好友了，现在可以开始聊天了", [me.UserId, request.FromId]);
             })));
 
         app.MapPost("/api/friend-requests/{id:long}/reject", (long id, HttpContext c) => state.Authorized(c, me =>
@@ -114,7 +114,7 @@ public static class ContactEndpoints
         if (request.Status != 0) return Api.Fail(409, "该好友申请已处理");
         request.Status = status;
         apply(request);
-        state.Notify(request.FromId, "FRIEND_REQUEST", Notice(request, me, status == 1 ? "accepted" : "rejected"));
+        state.Push(request.FromId, "FRIEND_REQUEST", Notice(request, me, status == 1 ? "accepted" : "rejected"));
         return Api.Ok();
     }
 

@@ -47,7 +47,7 @@ public static class GroupEndpoints
             foreach (var id in ids) group.Members[id] = new GroupMember { JoinedAt = now };
             state.Groups[group.GroupId] = group;
             state.GroupMembersChanged(group);
-            Tell(state, group, "created", $"{me.Nickname}创建了群聊", new { actorUid = me.UserId, memberIds = ids });
+            Tell(state, me, group, "created", $"{me.Nickname}创建了群聊", new { actorUid = me.UserId, memberIds = ids });
             return Api.Ok(Detail(group));
         }));
 
@@ -76,7 +76,7 @@ public static class GroupEndpoints
             }
             if (r.AllowQrJoin is { } allowQrJoin) group.AllowQrJoin = allowQrJoin;
             group.UpdatedAt = Now();
-            Tell(state, group, "updated", string.Join("；", texts), new
+            Tell(state, me, group, "updated", string.Join("；", texts), new
             {
                 actorUid = me.UserId, name = group.Name, notice = group.Notice, avatar = group.Avatar, allowQrJoin = group.AllowQrJoin
             });
@@ -104,7 +104,7 @@ public static class GroupEndpoints
             if (ids.Any(id => !state.Users.ContainsKey(id) || !state.IsFriend(me.UserId, id))) return Api.Fail(400, "只能邀请好友加入群聊");
             foreach (var id in ids) group.Members[id] = new GroupMember { JoinedAt = Now() };
             state.GroupMembersChanged(group);
-            Tell(state, group, "member_joined", $"{me.Nickname}邀请{Names(state, ids)}加入了群聊", new { actorUid = me.UserId, userIds = ids });
+            Tell(state, me, group, "member_joined", $"{me.Nickname}邀请{Names(state, ids)}加入了群聊", new { actorUid = me.UserId, userIds = ids });
             return Api.Ok();
         }));
 
@@ -120,7 +120,7 @@ public static class GroupEndpoints
             var text = $"{me.Nickname}将{Names(state, ids)}移出了群聊";
             foreach (var id in ids) group.Members.Remove(id);
             state.GroupMembersChanged(group);
-            Tell(state, group, "member_removed", text, new { actorUid = me.UserId, userIds = ids }, ids);
+            Tell(state, me, group, "member_removed", text, new { actorUid = me.UserId, userIds = ids }, ids);
             return Api.Ok();
         }));
 
@@ -130,7 +130,7 @@ public static class GroupEndpoints
             if (group.Members[me.UserId].Role != 2) return Api.Fail(403, "只有群主可以设置管理员");
             if (r.Role is not (0 or 1) || userId == me.UserId) return Api.Fail(400, "无法设置该成员的身份");
             group.Members[userId].Role = r.Role;
-            Tell(state, group, "role_changed", r.Role == 1 ? $"{me.Nickname}将{state.NameOf(userId)}设为管理员" : $"{me.Nickname}取消了{state.NameOf(userId)}的管理员身份",
+            Tell(state, me, group, "role_changed", r.Role == 1 ? $"{me.Nickname}将{state.NameOf(userId)}设为管理员" : $"{me.Nickname}取消了{state.NameOf(userId)}的管理员身份",
                 new { actorUid = me.UserId, userId, role = r.Role });
             return Api.Ok();
         }));
@@ -142,7 +142,7 @@ public static class GroupEndpoints
             if (userId == me.UserId || !CanModerate(group.Members[me.UserId].Role, group.Members[userId].Role)) return Api.Fail(403, "你没有权限禁言该成员");
             var muted = r.MuteUntil > Now();
             group.Members[userId].MuteUntil = muted ? r.MuteUntil : 0;
-            Tell(state, group, muted ? "member_muted" : "member_unmuted",
+            Tell(state, me, group, muted ? "member_muted" : "member_unmuted",
                 muted ? $"{me.Nickname}将{state.NameOf(userId)}禁言" : $"{me.Nickname}解除了{state.NameOf(userId)}的禁言",
                 new { actorUid = me.UserId, userId, muteUntil = group.Members[userId].MuteUntil });
             return Api.Ok();
@@ -156,7 +156,7 @@ public static class GroupEndpoints
             group.Members[r.UserId].Role = 2;
             group.Members[r.UserId].MuteUntil = 0;
             group.OwnerId = r.UserId;
-            Tell(state, group, "owner_transferred", $"{me.Nickname}将群主转让给了{state.NameOf(r.UserId)}", new { actorUid = me.UserId, userId = r.UserId });
+            Tell(state, me, group, "owner_transferred", $"{me.Nickname}将群主转让给了{state.NameOf(r.UserId)}", new { actorUid = me.UserId, userId = r.UserId });
             return Api.Ok();
         }));
 
@@ -166,7 +166,7 @@ public static class GroupEndpoints
             if (group.Members[me.UserId].Role == 2) return Api.Fail(400, "群主请先转让群主或解散群聊");
             group.Members.Remove(me.UserId);
             state.GroupMembersChanged(group);
-            Tell(state, group, "member_left", $"{me.Nickname}退出了群聊", new { actorUid = me.UserId, userId = me.UserId }, [me.UserId]);
+            Tell(state, me, group, "member_left", $"{me.Nickname}退出了群聊", new { actorUid = me.UserId, userId = me.UserId }, [me.UserId]);
             return Api.Ok();
         }));
 
@@ -174,7 +174,7 @@ public static class GroupEndpoints
         {
             if (Member(state, groupId, me, out var group) is { } refusal) return refusal;
             if (group.Members[me.UserId].Role != 2) return Api.Fail(403, "只有群主可以解散群聊");
-            Tell(state, group, "dissolved", $"{me.Nickname}解散了群聊", new { actorUid = me.UserId });
+            Tell(state, me, group, "dissolved", $"{me.Nickname}解散了群聊", new { actorUid = me.UserId });
             state.Groups.Remove(groupId);
             group.Members.Clear();
             state.GroupMembersChanged(group);
@@ -202,12 +202,12 @@ public static class GroupEndpoints
     /// Posts the system message (when there is text) and sends GROUP_EVENT to the members, plus
     /// those who just left the group.
     /// </summary>
-    private static void Tell(ServerState state, ChatGroup group, string eventName, string text, object extra, IEnumerable<long>? leavers = null)
+    private static void Tell(ServerState state, User me, ChatGroup group, string eventName, string text, object extra, IEnumerable<long>? leavers = null)
     {
         var receivers = group.Members.Keys.Concat(leavers ?? []).ToList();
-        var messageId = text.Length == 0 ? "" : state.PostSystemMessage(group.GroupId, true, group.GroupId, text, receivers);
+        var messageId = text.Length == 0 ? "" : state.PostSystemMessage(me.UserId, group.GroupId, true, text, receivers);
         foreach (var uid in receivers)
-            state.Notify(uid, "GROUP_EVENT", new { groupId = group.GroupId, eventName, extra, messageId, timestamp = Now() });
+            state.Push(uid, "GROUP_EVENT", new { groupId = group.GroupId, eventName, extra, messageId, timestamp = Now() });
     }
 
     /// <summary>The group as the client's GroupDetailItem reads it.</summary>

@@ -1,3 +1,5 @@
+using System.Text.Json.Nodes;
+
 namespace ChatServer;
 
 /// <summary>
@@ -31,46 +33,53 @@ public sealed partial class ServerState
     public bool IsBlocked(long blocker, long userId) => BlockedBy(blocker).Contains(userId);
 
     /// <summary>
-    /// Why a private message from sender to receiver is refused, or null when it may be delivered:
-    /// the realtime relay asks this before storing a private MESSAGE and answers a refusal with
-    /// SEND_FAILED carrying the text.
+    /// Why a private message from sender to receiver is refused, or null when it may be delivered
+    /// (the realtime relay asks it through RefusePrivateMessage and answers with SEND_FAILED): a
+    /// blacklist on either side, or a friendship one side has deleted. Users with no friendship at
+    /// all, such as a guest and the owner, may chat.
     /// </summary>
     public string? PrivateMessageRefusal(long sender, long receiver) =>
         IsBlocked(receiver, sender) ? "消息已发出，但被对方拒收了"
         : IsBlocked(sender, receiver) ? "你已将对方加入黑名单，请先移出黑名单"
-        : !AreFriends(sender, receiver) ? "对方不是你的好友，请先发送好友申请"
+        : IsFriend(sender, receiver) != IsFriend(receiver, sender) ? "你们还不是好友，请先发送好友申请"
         : null;
 
     public long NextFriendRequestId() => ++_lastFriendRequestId;
 
     public long NextGroupId() => ++_lastGroupId;
 
-    /// <summary>Sends a realtime frame {type, data} to every device of the user.</summary>
-    public void Notify(long userId, string type, object data)
-    {
-        // Wired to the realtime socket once it is in the build (ServerState.Push).
-    }
-
-    /// <summary>Tells the realtime relay who is in the group now (the relay delivers group messages to them).</summary>
+    /// <summary>Hands the group's members to the realtime relay, which delivers group messages to them.</summary>
     public void GroupMembersChanged(ChatGroup group)
     {
-        // Wired to the realtime relay's GroupMembers once it is in the build.
+        if (group.Members.Count == 0) GroupMembers.Remove(group.GroupId);
+        else GroupMembers[group.GroupId] = group.Members.Keys.ToHashSet();
     }
 
     /// <summary>
-    /// Posts a system message (msgType "system") into a conversation and delivers it to the given
-    /// users, the way a chat message reaches them. A private conversation is given by toUid, a group by its id.
+    /// Stores a system message (msgType "system") about something actor did, so it is in the
+    /// history and unread counts, and delivers it to the given users like any message: in a group
+    /// (toUid is its id) or in the private chat of actor and toUid. Returns the message id.
     /// </summary>
-    public string PostSystemMessage(long toUid, bool isGroup, long convId, string text, IEnumerable<long> receivers)
+    public string PostSystemMessage(long actor, long toUid, bool isGroup, string text, IEnumerable<long> receivers)
     {
         var now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        var wire = new
+        var convId = isGroup ? toUid : PrivateConvId(actor, toUid);
+        var msgId = $"{actor}{now}{++_lastSystemMessage % 1_000_000:D6}";
+        var message = new StoredMessage
         {
-            convId, msgId = $"0{now}{++_lastSystemMessage % 1_000_000:D6}", fromUid = 0L, toUid, msgType = "system",
-            content = text, timestamp = now, isGroup, status = "received"
+            ConvId = convId, MsgId = msgId, FromUid = actor, ToUid = toUid, IsGroup = isGroup, Timestamp = now,
+            Wire = new JsonObject
+            {
+                ["convId"] = convId, ["msgId"] = msgId, ["fromUid"] = actor, ["toUid"] = toUid, ["msgType"] = "system",
+                ["content"] = text, ["timestamp"] = now, ["isGroup"] = isGroup
+            }
         };
-        foreach (var uid in receivers) Notify(uid, "MESSAGE", wire);
-        return wire.msgId;
+        if (!Messages.TryGetValue(convId, out var list)) Messages[convId] = list = new();
+        list.Add(message);
+        var frame = (JsonObject)message.Wire.DeepClone();
+        frame["status"] = "received";
+        foreach (var uid in receivers) Push(uid, "MESSAGE", frame);
+        return msgId;
     }
 
     /// <summary>

@@ -1,93 +1,109 @@
 using DraviNia.Models;
-using DraviNia.Services;
+using DraviNia.Utilities;
 using Xunit;
+using Peer = DraviNia.Tests.RealtimeTests.Peer;
 
 namespace DraviNia.Tests;
 
-/// <summary>Friends between two clients: search, requests, remark, delete, blacklist.</summary>
+/// <summary>Friends between two connected clients: search, requests, remark, delete, blacklist.</summary>
 [Collection("server")]
 public sealed class ContactTests(ChatServerFixture server)
 {
     private static readonly CancellationToken None = CancellationToken.None;
 
-    /// <summary>A newly registered user and an API client signed in as them.</summary>
-    internal static async Task<(UserInfo User, PelnorioApiClient Api, string Phone)> SignUpAsync(ChatServerFixture server, string name)
+    internal static async Task MakeFriendsAsync(ChatServerFixture server, Peer from, Peer to)
     {
-        var phone = ChatServerFixture.NewPhone();
-        var session = await server.RegisterAsync(name + phone[^6..], phone);
-        return (session.User, server.NewApi(session.Token), phone);
-    }
-
-    internal static async Task MakeFriendsAsync(PelnorioApiClient from, PelnorioApiClient to, long toId)
-    {
-        var sent = await from.SendFriendRequestAsync(toId, "你好", None);
-        await to.AcceptFriendRequestAsync(sent!.Id, None);
+        var sent = await server.NewApi(from.Session.Token).SendFriendRequestAsync(to.Uid, "你好", None);
+        await server.NewApi(to.Session.Token).AcceptFriendRequestAsync(sent!.Id, None);
     }
 
     [Fact]
-    public async Task SearchRequestAndAcceptMakesBothFriends()
+    public async Task SearchRequestAndAcceptMakesBothFriendsAndOpensTheirChat()
     {
-        var (ann, annApi, _) = await SignUpAsync(server, "ann");
-        var (ben, benApi, benPhone) = await SignUpAsync(server, "ben");
+        await using var ann = await Peer.ConnectAsync(server);
+        await using var ben = await Peer.ConnectAsync(server);
+        var (annApi, benApi) = (server.NewApi(ann.Session.Token), server.NewApi(ben.Session.Token));
+        string benPhone;
+        lock (server.State.Gate) benPhone = server.State.Users[ben.Uid].Phone;
 
-        var found = Assert.Single(await annApi.SearchUsersAsync(benPhone, None));
-        Assert.Equal(ben.UserId, found.UserId);
+        Assert.Equal(ben.Uid, Assert.Single(await annApi.SearchUsersAsync(benPhone, None)).UserId);
         // With phone search off, the phone finds nobody but the account name still does.
         await benApi.UpdatePrivacySettingsAsync(false, true, None);
         Assert.Empty(await annApi.SearchUsersAsync(benPhone, None));
-        Assert.Single(await annApi.SearchUsersAsync(ben.Username!, None));
+        Assert.Single(await annApi.SearchUsersAsync(ben.Session.User.Username!, None));
 
-        await annApi.SendFriendRequestAsync(ben.UserId, "我是安", None);
+        await annApi.SendFriendRequestAsync(ben.Uid, "我是安", None);
+        var notice = await ben.NextAsync<FriendRequestNotification>();
+        Assert.Equal((ann.Uid, "request", "我是安"), (notice.FromId, notice.EventType, notice.Body));
         var request = Assert.Single(await benApi.GetFriendRequestsAsync(None));
-        Assert.Equal((ann.UserId, "我是安", true), (request.FromId, request.Content, request.IsPending));
-        Assert.Equal(ann.Nickname, request.DisplayName);
+        Assert.Equal((ann.Uid, "我是安", true, ann.Nickname), (request.FromId, request.Content, request.IsPending, request.DisplayName));
 
         await benApi.AcceptFriendRequestAsync(request.Id, None);
-        Assert.Equal(ben.UserId, Assert.Single(await annApi.GetFriendsAsync(None)).FriendId);
-        Assert.Equal(ann.UserId, Assert.Single(await benApi.GetFriendsAsync(None)).FriendId);
-        Assert.Equal(1, Assert.Single(await benApi.GetFriendRequestsAsync(None)).Status);
+        var opened = await ann.NextAsync<ChatMessage>();
+        Assert.Equal((ConvIdUtil.BuildPrivate(ann.Uid, ben.Uid), "system"), (opened.ConvId, opened.MessageType));
+        Assert.Equal("accepted", (await ann.NextAsync<FriendRequestNotification>()).EventType);
+        Assert.Equal(ben.Uid, Assert.Single(await annApi.GetFriendsAsync(None)).FriendId);
+        Assert.Equal(ann.Uid, Assert.Single(await benApi.GetFriendsAsync(None)).FriendId);
         var again = await Assert.ThrowsAsync<InvalidOperationException>(() => benApi.AcceptFriendRequestAsync(request.Id, None));
         Assert.Equal("该好友申请已处理", again.Message);
-        var twice = await Assert.ThrowsAsync<InvalidOperationException>(() => annApi.SendFriendRequestAsync(ben.UserId, "", None));
-        Assert.Equal("对方已经是你的好友", twice.Message);
     }
 
     [Fact]
     public async Task RejectedRequestLeavesBothStrangers()
     {
-        var (_, annApi, _) = await SignUpAsync(server, "ann");
-        var (ben, benApi, _) = await SignUpAsync(server, "ben");
+        await using var ann = await Peer.ConnectAsync(server);
+        await using var ben = await Peer.ConnectAsync(server);
+        var (annApi, benApi) = (server.NewApi(ann.Session.Token), server.NewApi(ben.Session.Token));
 
-        await annApi.SendFriendRequestAsync(ben.UserId, "", None);
-        var request = Assert.Single(await benApi.GetFriendRequestsAsync(None));
-        await benApi.RejectFriendRequestAsync(request.Id, None);
+        var sent = await annApi.SendFriendRequestAsync(ben.Uid, "", None);
+        await benApi.RejectFriendRequestAsync(sent!.Id, None);
 
+        Assert.Equal("rejected", (await ann.NextAsync<FriendRequestNotification>()).EventType);
         Assert.Equal(2, Assert.Single(await benApi.GetFriendRequestsAsync(None)).Status);
         Assert.Empty(await annApi.GetFriendsAsync(None));
-        Assert.False((await annApi.GetUserDetailAsync(ben.UserId, None))!.IsFriend);
+        Assert.False((await annApi.GetUserDetailAsync(ben.Uid, None))!.IsFriend);
     }
 
     [Fact]
-    public async Task FriendCardShowsRemarkBlacklistAndDeletion()
+    public async Task BlockStopsMessagesAndUnblockRestoresThem()
     {
-        var (ann, annApi, _) = await SignUpAsync(server, "ann");
-        var (ben, benApi, _) = await SignUpAsync(server, "ben");
-        await MakeFriendsAsync(annApi, benApi, ben.UserId);
+        await using var ann = await Peer.ConnectAsync(server);
+        await using var ben = await Peer.ConnectAsync(server);
+        await MakeFriendsAsync(server, ann, ben);
+        var annApi = server.NewApi(ann.Session.Token);
 
-        await annApi.UpdateFriendRemarkAsync(ben.UserId, " 老本 ", None);
-        var card = await annApi.GetUserDetailAsync(ben.UserId, None);
-        Assert.Equal((ben.Username, true, "老本"), (card!.Username, card.IsFriend, card.Remark));
+        await annApi.BlockUserAsync(ben.Uid, None);
+        Assert.True((await annApi.GetUserDetailAsync(ben.Uid, None))!.IsBlocked);
+        Assert.Equal(ben.Uid, Assert.Single(await annApi.GetBlacklistAsync(None)).UserId);
+        var refused = ben.Text(ann.Uid, "在吗");
+        await ben.Client.SendMessageAsync(refused);
+        var failure = await ben.NextAsync<RealtimeSendFailureEvent>();
+        Assert.Equal((refused.MessageId, "消息已发出，但被对方拒收了"), (failure.MessageId, failure.SystemText));
+
+        await annApi.UnblockUserAsync(ben.Uid, None);
+        Assert.Empty(await annApi.GetBlacklistAsync(None));
+        await ben.Client.SendMessageAsync(ben.Text(ann.Uid, "在吗"));
+        Assert.Equal("在吗", (await ann.NextAsync<ChatMessage>(m => m.MessageType == "text")).TextContent);
+    }
+
+    [Fact]
+    public async Task FriendCardShowsTheRemarkAndDeletingEndsTheChat()
+    {
+        await using var ann = await Peer.ConnectAsync(server);
+        await using var ben = await Peer.ConnectAsync(server);
+        await MakeFriendsAsync(server, ann, ben);
+        var annApi = server.NewApi(ann.Session.Token);
+
+        await annApi.UpdateFriendRemarkAsync(ben.Uid, " 老本 ", None);
+        var card = await annApi.GetUserDetailAsync(ben.Uid, None);
+        Assert.Equal((ben.Session.User.Username, true, "老本"), (card!.Username, card.IsFriend, card.Remark));
         Assert.Equal("老本", Assert.Single(await annApi.GetFriendsAsync(None)).DisplayName);
 
-        await annApi.BlockUserAsync(ben.UserId, None);
-        Assert.True((await annApi.GetUserDetailAsync(ben.UserId, None))!.IsBlocked);
-        Assert.Equal(ben.UserId, Assert.Single(await annApi.GetBlacklistAsync(None)).UserId);
-        await annApi.UnblockUserAsync(ben.UserId, None);
-        Assert.Empty(await annApi.GetBlacklistAsync(None));
-
-        // Deleting removes only the deleter's side.
-        await annApi.DeleteFriendAsync(ben.UserId, None);
+        // Deleting removes only the deleter's side; the other then learns it from a refused message.
+        await annApi.DeleteFriendAsync(ben.Uid, None);
         Assert.Empty(await annApi.GetFriendsAsync(None));
-        Assert.Equal(ann.UserId, Assert.Single(await benApi.GetFriendsAsync(None)).FriendId);
+        await ben.Client.SendMessageAsync(ben.Text(ann.Uid, "还在吗"));
+        var failure = await ben.NextAsync<RealtimeSendFailureEvent>();
+        Assert.Equal(("你们还不是好友，请先发送好友申请", true), (failure.SystemText, failure.ShouldSyncContacts));
     }
 }

@@ -1,9 +1,10 @@
+using DraviNia.Models;
 using Xunit;
-using static DraviNia.Tests.ContactTests;
+using Peer = DraviNia.Tests.RealtimeTests.Peer;
 
 namespace DraviNia.Tests;
 
-/// <summary>A group of an owner and three friends: create, invite, remove, roles, notice.</summary>
+/// <summary>A group of an owner and three friends, each connected: create, invite, remove, roles, notice.</summary>
 [Collection("server")]
 public sealed class GroupTests(ChatServerFixture server)
 {
@@ -12,32 +13,39 @@ public sealed class GroupTests(ChatServerFixture server)
     [Fact]
     public async Task OwnerCreatesInvitesAndManagesTheGroup()
     {
-        var (owner, ownerApi, _) = await SignUpAsync(server, "own");
-        var (amy, amyApi, _) = await SignUpAsync(server, "amy");
-        var (bob, bobApi, _) = await SignUpAsync(server, "bob");
-        var (cat, catApi, _) = await SignUpAsync(server, "cat");
-        foreach (var (api, id) in new[] { (amyApi, amy.UserId), (bobApi, bob.UserId), (catApi, cat.UserId) })
-            await MakeFriendsAsync(ownerApi, api, id);
+        await using var owner = await Peer.ConnectAsync(server);
+        await using var amy = await Peer.ConnectAsync(server);
+        await using var bob = await Peer.ConnectAsync(server);
+        await using var cat = await Peer.ConnectAsync(server);
+        foreach (var friend in new[] { amy, bob, cat }) await ContactTests.MakeFriendsAsync(server, owner, friend);
+        var (ownerApi, amyApi, bobApi, catApi) = (server.NewApi(owner.Session.Token), server.NewApi(amy.Session.Token),
+            server.NewApi(bob.Session.Token), server.NewApi(cat.Session.Token));
 
-        var group = await ownerApi.CreateGroupAsync("", [amy.UserId, bob.UserId], None);
+        var group = await ownerApi.CreateGroupAsync("", [amy.Uid, bob.Uid], None);
         var groupId = group!.EffectiveGroupId;
-        Assert.Equal((owner.UserId, 3), (group.OwnerId, group.MemberCount));
+        Assert.Equal((owner.Uid, 3), (group.OwnerId, group.MemberCount));
+        Assert.Equal("created", (await amy.NextAsync<GroupSystemEvent>()).EventName);
         Assert.Equal(groupId, Assert.Single(await amyApi.GetGroupsAsync(None)).EffectiveGroupId);
 
-        await ownerApi.InviteGroupMembersAsync(groupId, [cat.UserId], None);
+        await ownerApi.InviteGroupMembersAsync(groupId, [cat.Uid], None);
+        Assert.Equal("member_joined", (await cat.NextAsync<GroupSystemEvent>()).EventName);
         Assert.Equal(4, (await catApi.GetGroupMembersAsync(groupId, None)).Count);
 
         // A plain member may not remove anyone; an admin removes plain members but not the owner.
-        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => amyApi.RemoveGroupMembersAsync(groupId, [bob.UserId], None));
+        var refused = await Assert.ThrowsAsync<InvalidOperationException>(() => amyApi.RemoveGroupMembersAsync(groupId, [bob.Uid], None));
         Assert.Equal("只有群主或管理员可以移除成员", refused.Message);
-        await ownerApi.SetGroupMemberRoleAsync(groupId, amy.UserId, 1, None);
-        refused = await Assert.ThrowsAsync<InvalidOperationException>(() => amyApi.RemoveGroupMembersAsync(groupId, [owner.UserId], None));
+        await ownerApi.SetGroupMemberRoleAsync(groupId, amy.Uid, 1, None);
+        refused = await Assert.ThrowsAsync<InvalidOperationException>(() => amyApi.RemoveGroupMembersAsync(groupId, [owner.Uid], None));
         Assert.Equal("你没有权限移除该成员", refused.Message);
-        await amyApi.RemoveGroupMembersAsync(groupId, [bob.UserId], None);
-        refused = await Assert.ThrowsAsync<InvalidOperationException>(() => bobApi.GetGroupDetailAsync(groupId, None));
-        Assert.Equal("你不在该群聊中", refused.Message);
+        await amyApi.RemoveGroupMembersAsync(groupId, [bob.Uid], None);
+        Assert.Equal(amy.Uid, (long)(await bob.NextAsync<GroupSystemEvent>(e => e.EventName == "member_removed")).Extra["actorUid"]!);
+        var denied = bob.Text(groupId, "我还在吗", groupId);
+        await bob.Client.SendMessageAsync(denied);
+        Assert.Equal("你已不在该群聊中", (await bob.NextAsync<RealtimeSendFailureEvent>()).SystemText);
 
         await amyApi.UpdateGroupAsync(groupId, null, "周五聚餐", null, null, None);
+        var updated = await cat.NextAsync<GroupSystemEvent>(e => e.EventName == "updated");
+        Assert.Equal("周五聚餐", (string?)updated.Extra["notice"]);
         Assert.Equal("周五聚餐", (await catApi.GetGroupDetailAsync(groupId, None))!.Notice);
         refused = await Assert.ThrowsAsync<InvalidOperationException>(() => catApi.UpdateGroupAsync(groupId, "改名", null, null, null, None));
         Assert.Equal("只有群主或管理员可以修改群资料", refused.Message);

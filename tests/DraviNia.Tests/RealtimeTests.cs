@@ -12,7 +12,7 @@ namespace DraviNia.Tests;
 public sealed class RealtimeTests(ChatServerFixture server)
 {
     /// <summary>A registered user with a connected RealtimeClient; every event it raises lands in one queue.</summary>
-    private sealed class Peer : IAsyncDisposable
+    internal sealed class Peer : IAsyncDisposable
     {
         private readonly Channel<object> _events = Channel.CreateUnbounded<object>();
         public required AuthenticatedSession Session { get; init; }
