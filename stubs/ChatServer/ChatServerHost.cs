@@ -14,6 +14,7 @@ public static class ChatServerHost
         app.MapConfigEndpoints();
         app.MapAuthEndpoints();
         app.MapUserEndpoints();
+        app.MapUploadEndpoints();
         return app;
     }
 }

@@ -30,6 +30,9 @@ public sealed class ChatServerFixture : IAsyncLifetime
         _app = ChatServerHost.Create(["--urls", "http://127.0.0.1:0", "--Logging:LogLevel:Default=Warning", "--InviteCode", InviteCode]);
         await _app.StartAsync();
         BaseUrl = _app.Urls.Single();
+        // The OSS SDK stand-in sends uploads to the server's object store; %LocalAppData% (media caches) goes to AppData.
+        Environment.SetEnvironmentVariable("OSS_ENDPOINT", BaseUrl + "/oss");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", AppData);
         Directory.CreateDirectory(Path.GetDirectoryName(EndpointCachePath)!);
         File.WriteAllText(EndpointCachePath, $$$"""{"code":200,"message":"ok","data":{"baseUrl":"{{{BaseUrl}}}"}}""");
     }
