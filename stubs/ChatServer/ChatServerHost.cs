@@ -15,6 +15,7 @@ public static class ChatServerHost
         app.MapAuthEndpoints();
         app.MapUserEndpoints();
         app.MapUploadEndpoints();
+        app.MapStickerEndpoints();
         return app;
     }
 }

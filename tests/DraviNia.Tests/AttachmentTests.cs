@@ -92,6 +92,19 @@ public sealed class AttachmentTests(ChatServerFixture server)
         Assert.Null(await MediaImageCacheService.GetCachedImageUriAsync(server.BaseUrl + "/oss/dravinia/missing.png"));
     }
 
+    [Fact]
+    public async Task StickerCatalogComesInPacksWithCachedImages()
+    {
+        var session = await server.RegisterAsync("upsticker", ChatServerFixture.NewPhone());
+
+        var stickers = await new StickerCatalogService(server.NewApi(session.Token)).GetStickersAsync(None);
+
+        Assert.NotEmpty(stickers);
+        Assert.All(stickers, sticker => Assert.Equal(("default", "默认"), (sticker.PackId, sticker.PackName)));
+        var uri = await StickerImageCacheService.GetCachedImageUriAsync(stickers[0].PreviewUrl);
+        Assert.True(uri!.IsFile && File.Exists(uri.LocalPath));
+    }
+
     /// <summary>Reports on the calling thread, so the list is complete when the download returns.</summary>
     private sealed class SyncProgress(Action<double> report) : IProgress<double>
     {
