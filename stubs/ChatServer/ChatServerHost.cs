@@ -16,6 +16,7 @@ public static class ChatServerHost
         app.MapUserEndpoints();
         app.MapUploadEndpoints();
         app.MapStickerEndpoints();
+        app.MapRealtimeEndpoints();
         return app;
     }
 }
