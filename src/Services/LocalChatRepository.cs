@@ -195,19 +195,22 @@ VALUES($uid, $id, $conv, $from, $to, $type, $content, $payload, $reply, $sender,
     }
 
     /// <summary>
-    /// The newest limit messages older than beforeTimestamp (0 = no cursor), oldest first, the
-    /// order the chat shows them in.
+    /// The newest limit messages before the cursor message (beforeTimestamp 0 = no cursor),
+    /// oldest first, the order the chat shows them in. Messages of the same millisecond are told
+    /// apart by id, so a page boundary between them loses none.
     /// </summary>
-    public async Task<List<ChatMessage>> LoadMessagesAsync(long convId, long beforeTimestamp, int limit)
+    public async Task<List<ChatMessage>> LoadMessagesAsync(long convId, long beforeTimestamp, int limit, string beforeId = "")
     {
         await using var connection = await OpenAsync();
         await using var command = Command(connection, null, $"""
 SELECT {MessageColumns} FROM chat_messages
-WHERE owner_uid = $uid AND conv_id = $conv AND ($before <= 0 OR timestamp < $before)
+WHERE owner_uid = $uid AND conv_id = $conv
+  AND ($before <= 0 OR timestamp < $before OR (timestamp = $before AND msg_id < $beforeId))
 ORDER BY timestamp DESC, msg_id DESC LIMIT $limit;
 """);
         command.Parameters.AddWithValue("$conv", convId);
         command.Parameters.AddWithValue("$before", beforeTimestamp);
+        command.Parameters.AddWithValue("$beforeId", beforeId);
         command.Parameters.AddWithValue("$limit", limit);
         var messages = await ReadMessagesAsync(command);
         messages.Reverse();

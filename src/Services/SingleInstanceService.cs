@@ -62,7 +62,7 @@ public sealed class SingleInstanceService : IDisposable
                 await server.WaitForConnectionAsync(cancellationToken);
                 var buffer = new byte[1];
                 // Any knock counts, even one cut short, since the other launch exits right away.
-                await server.ReadAsync(buffer, cancellationToken);
+                await server.ReadAtLeastAsync(buffer, 1, throwOnEndOfStream: false, cancellationToken);
                 ActivationRequested?.Invoke(this, EventArgs.Empty);
             }
             catch (OperationCanceledException)

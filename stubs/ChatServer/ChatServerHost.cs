@@ -17,6 +17,7 @@ public static class ChatServerHost
         app.MapUploadEndpoints();
         app.MapStickerEndpoints();
         app.MapRealtimeEndpoints();
+        app.MapChatEndpoints();
         return app;
     }
 }
