@@ -5,7 +5,7 @@ using DraviNia.ViewModels;
 
 namespace DraviNia.Controls;
 
-/// <summary>The shell's friend list (filtered by the header's contact search); clicking a friend opens the chat.</summary>
+/// <summary>The shell's friend list; clicking a friend opens the chat.</summary>
 public sealed partial class ContactListPanelControl : UserControl
 {
     public static readonly DependencyProperty ViewModelProperty = DependencyProperty.Register(

@@ -29,10 +29,6 @@ public sealed partial class PelnorioApiClient
     public Task RejectFriendRequestAsync(long requestId, CancellationToken token) =>
         SendAsync<JsonElement>(HttpMethod.Post, $"friend-requests/{requestId}/reject", null, token);
 
-    public async Task<List<FriendItem>> GetFriendsAsync(CancellationToken token) =>
-        await SendAsync<List<FriendItem>>(HttpMethod.Get, "friends", null, token).ConfigureAwait(false)
-        ?? new List<FriendItem>();
-
     public Task UpdateFriendRemarkAsync(long friendId, string remark, CancellationToken token) =>
         SendAsync<JsonElement>(HttpMethod.Put, $"friends/{friendId}/remark", new { remark }, token);
 
@@ -58,15 +54,9 @@ public sealed partial class PelnorioApiClient
     public Task<GroupDetailItem?> CreateGroupAsync(string name, IReadOnlyList<long> memberIds, CancellationToken token) =>
         SendAsync<GroupDetailItem>(HttpMethod.Post, "groups", new { name, memberIds }, token);
 
-    public Task<GroupDetailItem?> GetGroupDetailAsync(long groupId, CancellationToken token) =>
-        SendAsync<GroupDetailItem>(HttpMethod.Get, $"groups/{groupId}", null, token);
-
     /// <summary>A null value leaves that setting as it is.</summary>
     public Task<GroupDetailItem?> UpdateGroupAsync(long groupId, string? name, string? notice, string? avatar, bool? allowQrJoin, CancellationToken token) =>
         SendAsync<GroupDetailItem>(HttpMethod.Put, $"groups/{groupId}", new { name, notice, avatar, allowQrJoin }, token);
-
-    public Task InviteGroupMembersAsync(long groupId, IReadOnlyList<long> userIds, CancellationToken token) =>
-        SendAsync<JsonElement>(HttpMethod.Post, $"groups/{groupId}/members", new { userIds }, token);
 
     public Task RemoveGroupMembersAsync(long groupId, IReadOnlyList<long> userIds, CancellationToken token) =>
         SendAsync<JsonElement>(HttpMethod.Delete, $"groups/{groupId}/members", new { userIds }, token);

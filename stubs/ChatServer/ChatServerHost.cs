@@ -14,7 +14,10 @@ public static class ChatServerHost
         app.MapConfigEndpoints();
         app.MapAuthEndpoints();
         app.MapUserEndpoints();
+        app.MapUploadEndpoints();
+        app.MapStickerEndpoints();
         app.MapRealtimeEndpoints();
+        app.MapChatEndpoints();
         app.MapContactEndpoints();
         app.MapGroupEndpoints();
         return app;

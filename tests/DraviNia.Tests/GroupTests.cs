@@ -1,4 +1,6 @@
 using DraviNia.Models;
+using DraviNia.Services;
+using DraviNia.ViewModels;
 using Xunit;
 using Peer = DraviNia.Tests.RealtimeTests.Peer;
 
@@ -27,7 +29,13 @@ public sealed class GroupTests(ChatServerFixture server)
         Assert.Equal("created", (await amy.NextAsync<GroupSystemEvent>()).EventName);
         Assert.Equal(groupId, Assert.Single(await amyApi.GetGroupsAsync(None)).EffectiveGroupId);
 
-        await ownerApi.InviteGroupMembersAsync(groupId, [cat.Uid], None);
+        // The invite dialog offers only friends not yet in the group.
+        using var ownerShell = new ShellViewModel(owner.Session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
+        var invite = new InviteGroupMembersViewModel(ownerShell, groupId, await ownerApi.GetGroupMembersAsync(groupId, None));
+        await invite.LoadFriendsAsync();
+        invite.ToggleFriend(Assert.Single(invite.Friends));
+        Assert.Equal(cat.Uid, invite.Friends[0].FriendId);
+        Assert.True(await invite.SubmitAsync());
         Assert.Equal("member_joined", (await cat.NextAsync<GroupSystemEvent>()).EventName);
         Assert.Equal(4, (await catApi.GetGroupMembersAsync(groupId, None)).Count);
 
