@@ -56,7 +56,7 @@ public sealed class CreateGroupViewModel : ObservableObject
             foreach (var friend in (await _shell.LoadFriendsAsync()).Where(friend => friend.FriendId > 0))
             {
                 _allFriends.Add(new SelectableFriendItem(friend));
-                _shell.LoadFriendAvatarAsync(friend);
+                _ = _shell.LoadFriendAvatarAsync(friend);
             }
         }
         catch (Exception exception) when (exception is not OperationCanceledException)
