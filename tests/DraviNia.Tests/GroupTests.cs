@@ -28,6 +28,9 @@ public sealed class GroupTests(ChatServerFixture server)
         Assert.Equal((owner.Uid, 3), (group.OwnerId, group.MemberCount));
         Assert.Equal("created", (await amy.NextAsync<GroupSystemEvent>()).EventName);
         Assert.Equal(groupId, Assert.Single(await amyApi.GetGroupsAsync(None)).EffectiveGroupId);
+        // Unnamed, the group is named after its first members; its chat opens with the creation notice.
+        Assert.Equal($"{owner.Nickname}、{amy.Nickname}、{bob.Nickname}", group.Name);
+        Assert.Equal(group.Name, Assert.Single(await amyApi.GetConversationsAsync(None), item => item.IsGroup).Name);
 
         // The invite dialog offers only friends not yet in the group.
         using var ownerShell = new ShellViewModel(owner.Session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
