@@ -105,7 +105,7 @@ public static class RealtimeEndpoints
         var isGroup = data["isGroup"]?.GetValueKind() == System.Text.Json.JsonValueKind.True;
         string? refusal;
         if (isGroup)
-            refusal = state.GroupMembers.TryGetValue(toUid, out var members) && members.Contains(me.UserId) ? null : "你已不在该群聊中";
+            refusal = state.GroupMembers.TryGetValue(toUid, out var members) && members.Contains(me.UserId) ? state.GroupMuteRefusal(toUid, me.UserId) : "你已不在该群聊中";
         else if (!state.Users.ContainsKey(toUid))
             refusal = "对方账号不存在";
         else

@@ -82,14 +82,10 @@ public sealed partial class ServerState
         return msgId;
     }
 
-    /// <summary>
-    /// Why a group message from sender is refused, or null when it may be delivered: the sender
-    /// must be a member and not muted.
-    /// </summary>
-    public string? GroupMessageRefusal(long groupId, long sender) =>
-        !Groups.TryGetValue(groupId, out var group) || !group.Members.TryGetValue(sender, out var member) ? "你已不在该群聊中"
-        : member.MuteUntil > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() ? "你已被禁言"
-        : null;
+    /// <summary>Refuses a group message from a member muted in the group; the relay asks it after membership.</summary>
+    public string? GroupMuteRefusal(long groupId, long sender) =>
+        Groups.GetValueOrDefault(groupId)?.Members.GetValueOrDefault(sender) is { } member
+        && member.MuteUntil > DateTimeOffset.UtcNow.ToUnixTimeMilliseconds() ? "你已被禁言" : null;
 
     /// <summary>The name a user shows as: the nickname, else the username.</summary>
     public string NameOf(long userId) =>

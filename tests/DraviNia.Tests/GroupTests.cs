@@ -60,5 +60,13 @@ public sealed class GroupTests(ChatServerFixture server)
         Assert.Equal("周五聚餐", (await catApi.GetGroupDetailAsync(groupId, None))!.Notice);
         refused = await Assert.ThrowsAsync<InvalidOperationException>(() => catApi.UpdateGroupAsync(groupId, "改名", null, null, null, None));
         Assert.Equal("只有群主或管理员可以修改群资料", refused.Message);
+
+        // A muted member's messages are refused until the mute is lifted.
+        await amyApi.MuteGroupMemberAsync(groupId, cat.Uid, DateTimeOffset.UtcNow.AddHours(1).ToUnixTimeMilliseconds(), None);
+        await cat.Client.SendMessageAsync(cat.Text(groupId, "说话", groupId));
+        Assert.Equal("你已被禁言", (await cat.NextAsync<RealtimeSendFailureEvent>()).SystemText);
+        await amyApi.MuteGroupMemberAsync(groupId, cat.Uid, 0, None);
+        await cat.Client.SendMessageAsync(cat.Text(groupId, "说话", groupId));
+        Assert.Equal("说话", (await owner.NextAsync<ChatMessage>(m => m.MessageType == "text")).TextContent);
     }
 }
