@@ -177,11 +177,7 @@ public sealed partial class ShellViewModel
         if (query is not null)
         {
             var groupId = SelectedConversation!.TargetId > 0 ? SelectedConversation.TargetId : SelectedConversation.ConvId;
-            if (_mentionMembersGroupId != groupId && _mentionMembersLoadingGroupId != groupId)
-            {
-                _mentionMembersLoadingGroupId = groupId;
-                _mentionMembersLoadTask = LoadMentionMembersAsync(groupId);
-            }
+            EnsureMentionMembersLoading(groupId);
 
             if (PinyinSearch.Matches(MentionAllName, query))
                 MentionSuggestions.Add(new GroupMemberItem { GroupId = groupId, UserId = MentionAllUserId, Nickname = MentionAllName });
@@ -193,6 +189,38 @@ public sealed partial class ShellViewModel
         OnPropertyChanged(nameof(HasMentionSuggestions));
         SelectNextMentionCommand.RaiseCanExecuteChanged();
         SelectPreviousMentionCommand.RaiseCanExecuteChanged();
+    }
+
+    /// <summary>
+    /// Loads the group's members once per group; when they arrive, the open list and the sender
+    /// names of the shown messages are filled in from them.
+    /// </summary>
+    private void EnsureMentionMembersLoading(long groupId)
+    {
+        if (_mentionMembersGroupId == groupId || _mentionMembersLoadingGroupId == groupId)
+            return;
+        _mentionMembersLoadingGroupId = groupId;
+        _mentionMembersLoadTask = LoadMentionMembersAsync(groupId);
+        _ = ApplyMentionMembersWhenLoadedAsync(_mentionMembersLoadTask, groupId);
+    }
+
+    private async Task ApplyMentionMembersWhenLoadedAsync(Task load, long groupId)
+    {
+        try
+        {
+            await load;
+        }
+        catch (Exception exception)
+        {
+            AddEvent("GROUP_MEMBERS failed: " + exception.Message);
+            return;
+        }
+        if (SelectedConversation is not { IsGroup: true } conversation || _mentionMembersGroupId != groupId)
+            return;
+        foreach (var message in Messages)
+            EnrichMessageSender(message, conversation, true);
+        if (ReadMentionQuery(_composerText) is not null)
+            UpdateMentionSuggestions();
     }
 
     /// <summary>"hi @zh" gives "zh", "hi @" gives "", text without a trailing @word gives null.</summary>

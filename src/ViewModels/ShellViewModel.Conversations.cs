@@ -326,19 +326,22 @@ public sealed partial class ShellViewModel
         {
             var groupId = conversation.TargetId > 0 ? conversation.TargetId : conversation.ConvId;
             _ = LoadSelectedGroupNoticeAsync(conversation, groupId);
-            if (_mentionMembersGroupId != groupId && _mentionMembersLoadingGroupId != groupId)
-            {
-                _mentionMembersLoadingGroupId = groupId;
-                _mentionMembersLoadTask = LoadMentionMembersAsync(groupId);
-            }
+            EnsureMentionMembersLoading(groupId);
         }
     }
 
     public void CloseSelectedConversation()
     {
-        ++_conversationOpenVersion;
+        // The draft of the conversation being left is kept on this machine.
         if (SelectedConversation is { } previous)
             _ = _chatRepository.UpsertConversationAsync(previous);
+        ResetSelectedConversation();
+    }
+
+    /// <summary>Leaves the open conversation without storing it (it is being deleted or cleared).</summary>
+    private void ResetSelectedConversation()
+    {
+        ++_conversationOpenVersion;
         ReplyToMessage = null;
         ClearMessageSelection();
         CloseInlinePanels();
@@ -497,7 +500,7 @@ public sealed partial class ShellViewModel
         }
 
         if (ReferenceEquals(SelectedConversation, conversation))
-            CloseSelectedConversation();
+            ResetSelectedConversation();
         Conversations.Remove(conversation);
         FilteredConversations.Remove(conversation);
         await _chatRepository.DeleteConversationAsync(conversation.ConvId);

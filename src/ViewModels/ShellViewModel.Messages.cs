@@ -262,6 +262,8 @@ public sealed partial class ShellViewModel
                 UpdateTimeSeparators(Messages);
                 FilteredMessages.InsertRange(0, added);
                 RaiseMessageStateChanged();
+                // Older messages still unread on the server are read now that they are shown.
+                await MarkConversationReadAsync(conversation);
             }
             return added.Count;
         }
@@ -438,6 +440,8 @@ public sealed partial class ShellViewModel
                 IsMine = recall.ActorUid == CurrentUser?.UserId,
                 Status = "sent"
             };
+            // Whether the recalled message was the latest one decides if the list's preview changes.
+            var latest = await _chatRepository.LoadMessagesAsync(recall.ConvId, 0, 1);
             await _chatRepository.SaveMessageAsync(notice);
 
             var index = Messages.ToList().FindIndex(item => item.MessageId == recall.MessageId);
@@ -450,7 +454,7 @@ public sealed partial class ShellViewModel
                 ReplyToMessage = null;
 
             var conversation = Conversations.FirstOrDefault(item => item.ConvId == recall.ConvId);
-            if (conversation is not null && (Messages.Count == 0 || index == Messages.Count - 1 || !ReferenceEquals(conversation, SelectedConversation)))
+            if (conversation is not null && latest.Count == 1 && latest[0].MessageId == recall.MessageId)
             {
                 conversation.LastMessage = notice.DisplayContent;
                 await _chatRepository.UpsertConversationAsync(conversation);
