@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
+using AlibabaCloud.OSS.V2;
 using DraviNia.Models;
 using DraviNia.Services;
 using Microsoft.UI.Xaml.Media;
