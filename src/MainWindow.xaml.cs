@@ -138,6 +138,8 @@ public sealed partial class MainWindow : Window
         ChatPanel.ViewModel = shell;
         NotificationsPanel.ViewModel = shell;
         SettingsPanel.ViewModel = shell;
+        ContactListPanel.ViewModel = shell;
+        GroupListPanel.ViewModel = shell;
         LoginRoot.Visibility = Visibility.Collapsed;
         ShellRoot.Visibility = Visibility.Visible;
         ShowSection(shell.ActiveSection);
@@ -177,8 +179,14 @@ public sealed partial class MainWindow : Window
 
     private void ShowSection(string section)
     {
-        ChatListColumn.Visibility = section == "chat" ? Visibility.Visible : Visibility.Collapsed;
+        var list = section is "chat" or "contacts" or "groups";
+        ChatListColumn.Visibility = list ? Visibility.Visible : Visibility.Collapsed;
         ChatPanel.Visibility = ChatListColumn.Visibility;
+        ConversationList.Visibility = section == "chat" ? Visibility.Visible : Visibility.Collapsed;
+        ContactListPanel.Visibility = section == "contacts" ? Visibility.Visible : Visibility.Collapsed;
+        GroupListPanel.Visibility = section == "groups" ? Visibility.Visible : Visibility.Collapsed;
+        ChatListHeader.SearchKind = section is "contacts" or "groups" ? section : "conversation";
+        ChatListHeader.PlaceholderText = section switch { "contacts" => "搜索联系人", "groups" => "搜索群聊", _ => "搜索会话" };
         NotificationsPanel.Visibility = section == "notifications" ? Visibility.Visible : Visibility.Collapsed;
         SettingsPanel.Visibility = section == "settings" ? Visibility.Visible : Visibility.Collapsed;
     }

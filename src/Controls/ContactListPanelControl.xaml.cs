@@ -1,6 +1,7 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using DraviNia.Models;
+using DraviNia.Utilities;
 using DraviNia.ViewModels;
 
 namespace DraviNia.Controls;
@@ -21,6 +22,15 @@ public sealed partial class ContactListPanelControl : UserControl
         get => (ShellViewModel)GetValue(ViewModelProperty);
         set => SetValue(ViewModelProperty, value);
     }
+
+    private async void FriendRequestsButton_Click(object sender, RoutedEventArgs e) =>
+        await ShowDialogAsync("新的朋友", new FriendRequestsDialog(new FriendRequestsViewModel(ViewModel)));
+
+    private async void BlackListButton_Click(object sender, RoutedEventArgs e) =>
+        await ShowDialogAsync("黑名单", new BlackListDialog(new BlackListViewModel(ViewModel)));
+
+    private Task ShowDialogAsync(string title, UIElement content) =>
+        ContentDialogQueue.ShowAsync(new ContentDialog { Title = title, Content = content, CloseButtonText = "关闭", XamlRoot = XamlRoot });
 
     private async void ContactList_ItemClick(object sender, ItemClickEventArgs e)
     {

@@ -1,5 +1,6 @@
 using System.Collections.ObjectModel;
 using DraviNia.Models;
+using DraviNia.Services;
 
 namespace DraviNia.ViewModels;
 
@@ -8,19 +9,108 @@ public sealed partial class ShellViewModel
     private string _contactSearchText = "";
     private string _groupSearchText = "";
 
+    private List<GroupItem> _groups = [];
+
     /// <summary>The friend list as last loaded from the server.</summary>
     public ObservableCollection<FriendItem> Contacts { get; } = new();
+
+    /// <summary>The friends whose name, remark or account contains ContactSearchText.</summary>
+    public ObservableCollection<FriendItem> FilteredContacts { get; } = new();
+
+    /// <summary>The groups, split into the ones the user owns and the ones joined, filtered by GroupSearchText.</summary>
+    public ObservableCollection<GroupListSection> GroupSections { get; } = new();
+
+    /// <summary>The session's API client, for the contact and group dialogs' view models.</summary>
+    public PelnorioApiClient Api => _api;
+
+    /// <summary>Cancelled when the session ends, so the dialogs' requests end with it.</summary>
+    public CancellationToken SessionToken => _sessionCts.Token;
 
     public string ContactSearchText
     {
         get => _contactSearchText;
-        set => SetProperty(ref _contactSearchText, value ?? "");
+        set
+        {
+            if (SetProperty(ref _contactSearchText, value ?? ""))
+                ApplyContactFilter();
+        }
     }
 
     public string GroupSearchText
     {
         get => _groupSearchText;
-        set => SetProperty(ref _groupSearchText, value ?? "");
+        set
+        {
+            if (SetProperty(ref _groupSearchText, value ?? ""))
+                ApplyGroupSections();
+        }
+    }
+
+    private void ApplyContactFilter()
+    {
+        var keyword = _contactSearchText.Trim();
+        FilteredContacts.Clear();
+        foreach (var friend in Contacts.Where(friend => keyword.Length == 0
+            || friend.DisplayName.Contains(keyword, StringComparison.OrdinalIgnoreCase)
+            || (friend.Username?.Contains(keyword, StringComparison.OrdinalIgnoreCase) ?? false)
+            || (friend.Nickname?.Contains(keyword, StringComparison.OrdinalIgnoreCase) ?? false)))
+            FilteredContacts.Add(friend);
+    }
+
+    private void ApplyGroupSections()
+    {
+        var keyword = _groupSearchText.Trim();
+        var owned = new GroupListSection("我创建的群聊");
+        var joined = new GroupListSection("我加入的群聊");
+        foreach (var group in _groups.Where(group => keyword.Length == 0 || group.DisplayName.Contains(keyword, StringComparison.OrdinalIgnoreCase)))
+            (group.OwnerId == CurrentUser?.UserId ? owned : joined).Items.Add(group);
+        GroupSections.Clear();
+        GroupSections.Add(owned);
+        GroupSections.Add(joined);
+    }
+
+    /// <summary>Loads the group list from the server into GroupSections.</summary>
+    public async Task LoadGroupsAsync()
+    {
+        _groups = await _api.GetGroupsAsync(_sessionCts.Token);
+        ApplyGroupSections();
+    }
+
+    /// <summary>Friends and groups are loaded at start and again when the server reports a change; a failure keeps the old lists.</summary>
+    private async Task RefreshContactsAndGroupsAsync()
+    {
+        try
+        {
+            await LoadFriendsAsync();
+            await LoadGroupsAsync();
+        }
+        catch (Exception exception) when (exception is not OperationCanceledException)
+        {
+            AddEvent("CONTACTS failed: " + exception.Message);
+        }
+    }
+
+    /// <summary>Opens the group's chat, creating the conversation entry when the list has none yet.</summary>
+    public async Task OpenGroupChatAsync(GroupItem group)
+    {
+        var groupId = group.EffectiveGroupId;
+        var conversation = Conversations.FirstOrDefault(item => item.IsGroup && (item.TargetId == groupId || item.ConvId == groupId));
+        if (conversation == null)
+        {
+            conversation = new ConversationItem
+            {
+                ConvId = groupId,
+                TargetId = groupId,
+                IsGroup = true,
+                Name = group.DisplayName,
+                AvatarUrl = group.Avatar ?? "",
+                UpdatedAt = DateTimeOffset.Now.ToUnixTimeMilliseconds()
+            };
+            Conversations.Add(conversation);
+        }
+
+        ActiveSection = "chat";
+        await SelectConversationAsync(conversation);
     }
 
     /// <summary>Loads the friend list from the server and keeps it in Contacts.</summary>
@@ -35,6 +125,7 @@ public sealed partial class ShellViewModel
             Contacts.Clear();
             foreach (var friend in friends)
                 Contacts.Add(friend);
+            ApplyContactFilter();
             return friends;
         }
         finally
@@ -78,6 +169,7 @@ public sealed partial class ShellViewModel
         {
             _friendRequestUnread++;
             ShowInfo(notification.Title);
+            _ = RefreshContactsAndGroupsAsync();
         });
     }
 }

@@ -381,6 +381,7 @@ public sealed partial class ShellViewModel
         _dispatcher.RunAsync(() =>
         {
             AddEvent($"GROUP_EVENT {groupEvent.GroupId} {groupEvent.EventName}");
+            _ = RefreshContactsAndGroupsAsync();
             var conversation = SelectedConversation;
             if (conversation is not { IsGroup: true })
                 return;

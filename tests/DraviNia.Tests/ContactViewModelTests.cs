@@ -99,6 +99,32 @@ public sealed class ContactViewModelTests(ChatServerFixture server)
     }
 
     [Fact]
+    public async Task ShellListsFriendsAndGroupsBySearch()
+    {
+        await using var owner = await Peer.ConnectAsync(server);
+        await using var amy = await Peer.ConnectAsync(server);
+        await ContactTests.MakeFriendsAsync(server, owner, amy);
+        using var ownerShell = Shell(owner);
+        using var amyShell = Shell(amy);
+        await ownerShell.LoadFriendsAsync();
+        ownerShell.ContactSearchText = amy.Nickname[..2];
+        Assert.Equal(amy.Uid, Assert.Single(ownerShell.FilteredContacts).FriendId);
+        ownerShell.ContactSearchText = "没有这个人";
+        Assert.Empty(ownerShell.FilteredContacts);
+
+        var create = new CreateGroupViewModel(ownerShell) { GroupName = "读书会" };
+        await create.LoadFriendsAsync();
+        create.ToggleFriend(create.FriendEntries.Single(entry => entry.IsFriend).Friend);
+        Assert.True(await create.CreateAsync());
+        await ownerShell.LoadGroupsAsync();
+        await amyShell.LoadGroupsAsync();
+        Assert.Equal("读书会", Assert.Single(ownerShell.GroupSections[0].Items).DisplayName);
+        Assert.Equal("读书会", Assert.Single(amyShell.GroupSections[1].Items).DisplayName);
+        amyShell.GroupSearchText = "篮球";
+        Assert.All(amyShell.GroupSections, section => Assert.False(section.HasItems));
+    }
+
+    [Fact]
     public async Task GroupIsCreatedManagedAndLeft()
     {
         await using var owner = await Peer.ConnectAsync(server);
