@@ -329,7 +329,7 @@ public sealed class RealtimeClient
     /// text or object), senderName/fromName, timestamp, status. The server sends status "sent" only
     /// to the sender's own devices, so that status marks the message as mine.
     /// </summary>
-    private static ChatMessage ToMessage(JsonElement d)
+    internal static ChatMessage ToMessage(JsonElement d)
     {
         var status = Text(d, "status", "received");
         return new ChatMessage

@@ -15,6 +15,8 @@ public static class ChatServerHost
         app.MapAuthEndpoints();
         app.MapUserEndpoints();
         app.MapRealtimeEndpoints();
+        app.MapAppEndpoints();
+        app.MapNoticeEndpoints();
         return app;
     }
 }

@@ -1,0 +1,69 @@
+using System.Net.Http.Json;
+using DraviNia.Models;
+using DraviNia.Services;
+using DraviNia.ViewModels;
+using Xunit;
+
+namespace DraviNia.Tests;
+
+/// <summary>Settings and account, the about page, system notices and desktop notifications.</summary>
+[Collection("server")]
+public sealed class SettingsNoticeTests(ChatServerFixture server)
+{
+    private static readonly CancellationToken None = CancellationToken.None;
+
+    [Fact]
+    public async Task SystemNoticeIsPushedListedAndCleared()
+    {
+        var session = await server.RegisterAsync("notice" + Guid.NewGuid().ToString("N")[..8], ChatServerFixture.NewPhone());
+        var realtime = new RealtimeClient(new ClientEndpointService(server.EndpointCachePath));
+        var pushed = new TaskCompletionSource<SystemNotificationItem>(TaskCreationOptions.RunContinuationsAsynchronously);
+        realtime.SystemNoticeReceived += item => pushed.TrySetResult(item);
+        await realtime.ConnectAsync(session.Token, None);
+        try
+        {
+            await PublishNoticeAsync(session.User.UserId, "维护通知", "今晚升级，详见 example.com/notice。");
+
+            var notice = await pushed.Task.WaitAsync(TimeSpan.FromSeconds(5));
+            Assert.Equal("维护通知", notice.Title);
+            Assert.Equal("https://example.com/notice", notice.FirstLink);
+            var api = server.NewApi(session.Token);
+            Assert.Equal(notice.Message.MessageId, Assert.Single(await api.GetSystemNotificationsAsync(None)).Message.MessageId);
+            await api.ClearSystemNotificationsAsync(None);
+            Assert.Empty(await api.GetSystemNotificationsAsync(None));
+        }
+        finally
+        {
+            await realtime.DisconnectAsync();
+        }
+    }
+
+    [Fact]
+    public void NotificationRequestsRespectMuteOwnMessagesAndTheSwitch()
+    {
+        var notifications = new DesktopNotificationService { BannersEnabled = false };
+        var requests = new List<TrayNotificationEventArgs>();
+        notifications.NotificationRequested += (_, request) => requests.Add(request);
+        var group = new ConversationItem { ConvId = 42, TargetId = 42, IsGroup = true, Name = "项目群" };
+        var message = new ChatMessage { ConvId = 42, MessageType = "text", Content = "开会了", SenderName = "小王" };
+
+        Assert.True(notifications.NotifyMessage(group, message, 3));
+        var request = Assert.Single(requests);
+        Assert.Equal((42L, "项目群", "小王：开会了", 3), (request.ConversationId, request.Title, request.Body, request.UnreadCount));
+
+        group.IsMuted = true;
+        Assert.False(notifications.NotifyMessage(group, message, 4));
+        group.IsMuted = false;
+        Assert.False(notifications.NotifyMessage(group, new ChatMessage { ConvId = 42, Content = "我发的", IsMine = true }, 4));
+        notifications.NotificationsEnabled = false;
+        Assert.False(notifications.NotifyMessage(group, message, 4));
+        Assert.Single(requests);
+    }
+
+    /// <summary>Plays the operator's console of the stand-in.</summary>
+    private async Task PublishNoticeAsync(long userId, string title, string content)
+    {
+        using var http = new HttpClient();
+        (await http.PostAsJsonAsync($"{server.BaseUrl}/api/admin/system-notices", new { userId, title, content })).EnsureSuccessStatusCode();
+    }
+}
