@@ -27,6 +27,18 @@ public sealed class DetachedChatWindow : Window
     }
 
     /// <summary>
+    /// Opens the conversation in its own window on a second shell view model over the same session
+    /// (detached: it raises no notifications of its own), which the window owns and disposes.
+    /// </summary>
+    public static async Task OpenAsync(ShellViewModel owner, ConversationItem conversation)
+    {
+        var viewModel = owner.CreateDetachedChatViewModel();
+        new DetachedChatWindow(viewModel, conversation, ownsViewModel: true).Activate();
+        await viewModel.StartAsync();
+        await viewModel.SelectConversationAsync(viewModel.Conversations.FirstOrDefault(item => item.ConvId == conversation.ConvId) ?? conversation);
+    }
+
+    /// <summary>
     /// Saves the scroll position before any disposal, while the view model is still usable. The
     /// view model is disposed only when this window was given ownership; a shared one is left to
     /// its owner.
