@@ -13,6 +13,26 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     private static readonly CancellationToken None = CancellationToken.None;
 
     [Fact]
+    public async Task PrivacySwitchIsSavedAndAFailedSaveIsRolledBack()
+    {
+        var session = await server.RegisterAsync("privacy" + Guid.NewGuid().ToString("N")[..8], ChatServerFixture.NewPhone());
+        var vm = new PrivacySettingsViewModel(server.NewApi(session.Token), None);
+        await vm.InitializeAsync();
+
+        await SwitchAsync(vm, () => vm.AllowPhoneSearch = false);
+        Assert.Equal("隐私设置已更新", vm.Status);
+        var reloaded = new PrivacySettingsViewModel(server.NewApi(session.Token), None);
+        await reloaded.InitializeAsync();
+        Assert.Equal((false, true), (reloaded.AllowPhoneSearch, reloaded.AllowIdSearch));
+
+        // The session ends (e.g. signed in elsewhere and deleted): the switch goes back.
+        var signedOut = new PrivacySettingsViewModel(server.NewApi("expired-token"), None);
+        await SwitchAsync(signedOut, () => signedOut.AllowIdSearch = false);
+        Assert.True(signedOut.HasError);
+        Assert.True(signedOut.AllowIdSearch);
+    }
+
+    [Fact]
     public async Task SystemNoticeIsPushedListedAndCleared()
     {
         var session = await server.RegisterAsync("notice" + Guid.NewGuid().ToString("N")[..8], ChatServerFixture.NewPhone());
@@ -58,6 +78,18 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
         notifications.NotificationsEnabled = false;
         Assert.False(notifications.NotifyMessage(group, message, 4));
         Assert.Single(requests);
+    }
+
+    /// <summary>Flips a switch and waits for the save it starts to finish.</summary>
+    private static async Task SwitchAsync(PrivacySettingsViewModel vm, Action flip)
+    {
+        var saved = new TaskCompletionSource();
+        vm.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(vm.IsSaving) && !vm.IsSaving) saved.TrySetResult();
+        };
+        flip();
+        await saved.Task.WaitAsync(TimeSpan.FromSeconds(5));
     }
 
     /// <summary>Plays the operator's console of the stand-in.</summary>
