@@ -14,6 +14,8 @@ public static class ChatServerHost
         app.MapConfigEndpoints();
         app.MapAuthEndpoints();
         app.MapUserEndpoints();
+        app.MapUploadEndpoints();
+        app.MapStickerEndpoints();
         app.MapRealtimeEndpoints();
         app.MapAppEndpoints();
         app.MapNoticeEndpoints();
