@@ -19,6 +19,7 @@ public static class ChatServerHost
         app.MapRealtimeEndpoints();
         app.MapAppEndpoints();
         app.MapNoticeEndpoints();
+        app.MapChatEndpoints();
         return app;
     }
 }
