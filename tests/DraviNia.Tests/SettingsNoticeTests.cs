@@ -12,6 +12,87 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
 {
     private static readonly CancellationToken None = CancellationToken.None;
 
+    private static string NewName(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
+
+    /// <summary>The shell as MainWindow builds it after a login, without a window.</summary>
+    private ShellViewModel NewShell(AuthenticatedSession session) =>
+        new(session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
+
+    [Fact]
+    public async Task ChangedPasswordIsTheOneThatLogsIn()
+    {
+        var name = NewName("pwd");
+        using var shell = NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
+        var vm = new ChangePasswordViewModel(shell) { OldPassword = "secret1", NewPassword = "secret2", ConfirmPassword = "secret3" };
+        await vm.ChangePasswordCommand.ExecuteAsync(null);
+        Assert.Equal("两次输入的密码不一致", vm.Status);
+        vm.OldPassword = "wrong-password";
+        vm.ConfirmPassword = "secret2";
+        await vm.ChangePasswordCommand.ExecuteAsync(null);
+        Assert.Equal("修改密码失败：原密码错误", vm.Status);
+
+        vm.OldPassword = "secret1";
+        await vm.ChangePasswordCommand.ExecuteAsync(null);
+        Assert.False(vm.HasError, vm.Status);
+        Assert.Equal(name, (await server.NewApi().LoginAsync(name, "secret2", None)).User!.Username);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => server.NewApi().LoginAsync(name, "secret1", None));
+    }
+
+    [Fact]
+    public async Task NicknameAndAvatarChangesReachTheServer()
+    {
+        var session = await server.RegisterAsync(NewName("nick"), ChatServerFixture.NewPhone());
+        using var shell = NewShell(session);
+        var profile = shell.CreateProfileSettingsViewModel();
+        profile.Nickname = "  新昵称 ";
+        await profile.SaveNicknameCommand.ExecuteAsync(null);
+        Assert.Equal(("新昵称", "新昵称"), (profile.Nickname, shell.CurrentUserName));
+
+        // What PickAndUpdateAvatarAsync does with the file the picker returns.
+        var file = Path.Combine(server.AppData, NewName("avatar") + ".png");
+        File.WriteAllBytes(file, new byte[2048]);
+        var api = server.NewApi(session.Token);
+        var url = await api.UploadDirectAsync(file, "avatar", None);
+        await api.UpdateAvatarAsync(url!, None);
+        var me = await api.GetMeAsync(None);
+        Assert.Equal(("新昵称", url), (me!.Nickname, me.Avatar));
+    }
+
+    [Fact]
+    public async Task DeletedAccountIsSignedOutAndCannotLogInAgain()
+    {
+        var name = NewName("gone");
+        using var shell = NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
+        var signedOut = false;
+        shell.LogoutRequested += (_, _) => signedOut = true;
+        using var vm = new DeleteAccountViewModel(shell);
+        Assert.False(vm.DeleteAccountCommand.CanExecute(null));
+
+        vm.Agreed = true;
+        await vm.DeleteAccountCommand.ExecuteAsync(null);
+        Assert.True(vm.IsDeleted && signedOut, vm.Status);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => server.NewApi().LoginAsync(name, "secret1", None));
+    }
+
+    [Fact]
+    public async Task UnreadTotalAndBadgeFollowMessagesAndLeaveOutMutedConversations()
+    {
+        var (a, b) = (await server.RegisterAsync(NewName("ua"), ChatServerFixture.NewPhone()), await server.RegisterAsync(NewName("ub"), ChatServerFixture.NewPhone()));
+        using var alice = NewShell(a);
+        using var bob = NewShell(b);
+        await alice.StartAsync();
+        await bob.StartAsync();
+        await Until(() => alice.IsConnected && bob.IsConnected);
+
+        await alice.OpenFriendChatAsync(b.User.UserId);
+        alice.ComposerText = "在吗";
+        await alice.SendCommand.ExecuteAsync(null);
+        await Until(() => bob.TotalUnread == 1);
+        Assert.Equal("1", bob.TotalUnreadBadgeValue);
+        await bob.SetConversationMuteAsync(bob.Conversations.Single(item => item.ConvId == alice.SelectedConversation!.ConvId), true);
+        Assert.Equal((0, "0"), (bob.TotalUnread, bob.TotalUnreadBadgeValue));
+    }
+
     [Fact]
     public async Task PrivacySwitchIsSavedAndAFailedSaveIsRolledBack()
     {
@@ -78,6 +159,12 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
         notifications.NotificationsEnabled = false;
         Assert.False(notifications.NotifyMessage(group, message, 4));
         Assert.Single(requests);
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
+        Assert.True(condition());
     }
 
     /// <summary>Flips a switch and waits for the save it starts to finish.</summary>
