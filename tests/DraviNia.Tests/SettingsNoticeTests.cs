@@ -116,27 +116,23 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     [Fact]
     public async Task SystemNoticeIsPushedListedAndCleared()
     {
-        var session = await server.RegisterAsync("notice" + Guid.NewGuid().ToString("N")[..8], ChatServerFixture.NewPhone());
-        var realtime = new RealtimeClient(new ClientEndpointService(server.EndpointCachePath));
-        var pushed = new TaskCompletionSource<SystemNotificationItem>(TaskCreationOptions.RunContinuationsAsynchronously);
-        realtime.SystemNoticeReceived += item => pushed.TrySetResult(item);
-        await realtime.ConnectAsync(session.Token, None);
-        try
-        {
-            await PublishNoticeAsync(session.User.UserId, "维护通知", "今晚升级，详见 example.com/notice。");
+        var session = await server.RegisterAsync(NewName("notice"), ChatServerFixture.NewPhone());
+        using var shell = NewShell(session);
+        await shell.StartAsync();
+        await Until(() => shell.IsConnected);
 
-            var notice = await pushed.Task.WaitAsync(TimeSpan.FromSeconds(5));
-            Assert.Equal("维护通知", notice.Title);
-            Assert.Equal("https://example.com/notice", notice.FirstLink);
-            var api = server.NewApi(session.Token);
-            Assert.Equal(notice.Message.MessageId, Assert.Single(await api.GetSystemNotificationsAsync(None)).Message.MessageId);
-            await api.ClearSystemNotificationsAsync(None);
-            Assert.Empty(await api.GetSystemNotificationsAsync(None));
-        }
-        finally
-        {
-            await realtime.DisconnectAsync();
-        }
+        await PublishNoticeAsync(session.User.UserId, "维护通知", "今晚升级，详见 example.com/notice。");
+        await Until(() => shell.SystemNotifications.Count == 1);
+        var notice = shell.SystemNotifications[0];
+        Assert.Equal(("维护通知", "https://example.com/notice", 1), (notice.Title, notice.FirstLink, shell.SystemNotificationUnread));
+        await shell.ClearSystemNotificationsCommand.ExecuteAsync(null);
+        Assert.True(shell.IsSystemNotificationEmpty);
+
+        // The server keeps the notice for devices that were offline, until it is cleared there too.
+        var api = server.NewApi(session.Token);
+        Assert.Equal(notice.Message.MessageId, Assert.Single(await api.GetSystemNotificationsAsync(None)).Message.MessageId);
+        await api.ClearSystemNotificationsAsync(None);
+        Assert.Empty(await api.GetSystemNotificationsAsync(None));
     }
 
     [Fact]
