@@ -17,6 +17,8 @@ public static class ChatServerHost
         app.MapUploadEndpoints();
         app.MapStickerEndpoints();
         app.MapRealtimeEndpoints();
+        app.MapAppEndpoints();
+        app.MapNoticeEndpoints();
         app.MapChatEndpoints();
         app.MapContactEndpoints();
         app.MapGroupEndpoints();

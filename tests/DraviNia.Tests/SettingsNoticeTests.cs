@@ -1,0 +1,184 @@
+using System.Net.Http.Json;
+using DraviNia.Models;
+using DraviNia.Services;
+using DraviNia.ViewModels;
+using Xunit;
+
+namespace DraviNia.Tests;
+
+/// <summary>Settings and account, the about page, system notices and desktop notifications.</summary>
+[Collection("server")]
+public sealed class SettingsNoticeTests(ChatServerFixture server)
+{
+    private static readonly CancellationToken None = CancellationToken.None;
+
+    private static string NewName(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
+
+    /// <summary>The shell as MainWindow builds it after a login, without a window.</summary>
+    private ShellViewModel NewShell(AuthenticatedSession session) =>
+        new(session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
+
+    [Fact]
+    public async Task ChangedPasswordIsTheOneThatLogsIn()
+    {
+        var name = NewName("pwd");
+        using var shell = NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
+        var vm = new ChangePasswordViewModel(shell) { OldPassword = "secret1", NewPassword = "secret2", ConfirmPassword = "secret3" };
+        await vm.ChangePasswordCommand.ExecuteAsync(null);
+        Assert.Equal("两次输入的密码不一致", vm.Status);
+        vm.OldPassword = "wrong-password";
+        vm.ConfirmPassword = "secret2";
+        await vm.ChangePasswordCommand.ExecuteAsync(null);
+        Assert.Equal("修改密码失败：原密码错误", vm.Status);
+
+        vm.OldPassword = "secret1";
+        await vm.ChangePasswordCommand.ExecuteAsync(null);
+        Assert.False(vm.HasError, vm.Status);
+        Assert.Equal(name, (await server.NewApi().LoginAsync(name, "secret2", None)).User!.Username);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => server.NewApi().LoginAsync(name, "secret1", None));
+    }
+
+    [Fact]
+    public async Task NicknameAndAvatarChangesReachTheServer()
+    {
+        var session = await server.RegisterAsync(NewName("nick"), ChatServerFixture.NewPhone());
+        using var shell = NewShell(session);
+        var profile = shell.CreateProfileSettingsViewModel();
+        profile.Nickname = "  新昵称 ";
+        await profile.SaveNicknameCommand.ExecuteAsync(null);
+        Assert.Equal(("新昵称", "新昵称"), (profile.Nickname, shell.CurrentUserName));
+
+        // What PickAndUpdateAvatarAsync does with the file the picker returns.
+        var file = Path.Combine(server.AppData, NewName("avatar") + ".png");
+        File.WriteAllBytes(file, new byte[2048]);
+        var api = server.NewApi(session.Token);
+        var url = await api.UploadDirectAsync(file, "avatar", None);
+        await api.UpdateAvatarAsync(url!, None);
+        var me = await api.GetMeAsync(None);
+        Assert.Equal(("新昵称", url), (me!.Nickname, me.Avatar));
+    }
+
+    [Fact]
+    public async Task DeletedAccountIsSignedOutAndCannotLogInAgain()
+    {
+        var name = NewName("gone");
+        using var shell = NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
+        var signedOut = false;
+        shell.LogoutRequested += (_, _) => signedOut = true;
+        using var vm = new DeleteAccountViewModel(shell);
+        Assert.False(vm.DeleteAccountCommand.CanExecute(null));
+
+        vm.Agreed = true;
+        await vm.DeleteAccountCommand.ExecuteAsync(null);
+        Assert.True(vm.IsDeleted && signedOut, vm.Status);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => server.NewApi().LoginAsync(name, "secret1", None));
+    }
+
+    [Fact]
+    public async Task UnreadTotalAndBadgeFollowMessagesAndLeaveOutMutedConversations()
+    {
+        var (a, b) = (await server.RegisterAsync(NewName("ua"), ChatServerFixture.NewPhone()), await server.RegisterAsync(NewName("ub"), ChatServerFixture.NewPhone()));
+        using var alice = NewShell(a);
+        using var bob = NewShell(b);
+        await alice.StartAsync();
+        await bob.StartAsync();
+        await Until(() => alice.IsConnected && bob.IsConnected);
+
+        await alice.OpenFriendChatAsync(b.User.UserId);
+        alice.ComposerText = "在吗";
+        await alice.SendCommand.ExecuteAsync(null);
+        await Until(() => bob.TotalUnread == 1);
+        Assert.Equal("1", bob.TotalUnreadBadgeValue);
+        await bob.SetConversationMuteAsync(bob.Conversations.Single(item => item.ConvId == alice.SelectedConversation!.ConvId), true);
+        Assert.Equal((0, "0"), (bob.TotalUnread, bob.TotalUnreadBadgeValue));
+    }
+
+    [Fact]
+    public async Task PrivacySwitchIsSavedAndAFailedSaveIsRolledBack()
+    {
+        var session = await server.RegisterAsync("privacy" + Guid.NewGuid().ToString("N")[..8], ChatServerFixture.NewPhone());
+        var vm = new PrivacySettingsViewModel(server.NewApi(session.Token), None);
+        await vm.InitializeAsync();
+
+        await SwitchAsync(vm, () => vm.AllowPhoneSearch = false);
+        Assert.Equal("隐私设置已更新", vm.Status);
+        var reloaded = new PrivacySettingsViewModel(server.NewApi(session.Token), None);
+        await reloaded.InitializeAsync();
+        Assert.Equal((false, true), (reloaded.AllowPhoneSearch, reloaded.AllowIdSearch));
+
+        // The session ends (e.g. signed in elsewhere and deleted): the switch goes back.
+        var signedOut = new PrivacySettingsViewModel(server.NewApi("expired-token"), None);
+        await SwitchAsync(signedOut, () => signedOut.AllowIdSearch = false);
+        Assert.True(signedOut.HasError);
+        Assert.True(signedOut.AllowIdSearch);
+    }
+
+    [Fact]
+    public async Task SystemNoticeIsPushedListedAndCleared()
+    {
+        var session = await server.RegisterAsync(NewName("notice"), ChatServerFixture.NewPhone());
+        using var shell = NewShell(session);
+        await shell.StartAsync();
+        await Until(() => shell.IsConnected);
+
+        await PublishNoticeAsync(session.User.UserId, "维护通知", "今晚升级，详见 example.com/notice。");
+        await Until(() => shell.SystemNotifications.Count == 1);
+        var notice = shell.SystemNotifications[0];
+        Assert.Equal(("维护通知", "https://example.com/notice", 1), (notice.Title, notice.FirstLink, shell.SystemNotificationUnread));
+        await shell.ClearSystemNotificationsCommand.ExecuteAsync(null);
+        Assert.True(shell.IsSystemNotificationEmpty);
+
+        // The server keeps the notice for devices that were offline, until it is cleared there too.
+        var api = server.NewApi(session.Token);
+        Assert.Equal(notice.Message.MessageId, Assert.Single(await api.GetSystemNotificationsAsync(None)).Message.MessageId);
+        await api.ClearSystemNotificationsAsync(None);
+        Assert.Empty(await api.GetSystemNotificationsAsync(None));
+    }
+
+    [Fact]
+    public void NotificationRequestsRespectMuteOwnMessagesAndTheSwitch()
+    {
+        var notifications = new DesktopNotificationService { BannersEnabled = false };
+        var requests = new List<TrayNotificationEventArgs>();
+        notifications.NotificationRequested += (_, request) => requests.Add(request);
+        var group = new ConversationItem { ConvId = 42, TargetId = 42, IsGroup = true, Name = "项目群" };
+        var message = new ChatMessage { ConvId = 42, MessageType = "text", Content = "开会了", SenderName = "小王" };
+
+        Assert.True(notifications.NotifyMessage(group, message, 3));
+        var request = Assert.Single(requests);
+        Assert.Equal((42L, "项目群", "小王：开会了", 3), (request.ConversationId, request.Title, request.Body, request.UnreadCount));
+
+        group.IsMuted = true;
+        Assert.False(notifications.NotifyMessage(group, message, 4));
+        group.IsMuted = false;
+        Assert.False(notifications.NotifyMessage(group, new ChatMessage { ConvId = 42, Content = "我发的", IsMine = true }, 4));
+        notifications.NotificationsEnabled = false;
+        Assert.False(notifications.NotifyMessage(group, message, 4));
+        Assert.Single(requests);
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
+        Assert.True(condition());
+    }
+
+    /// <summary>Flips a switch and waits for the save it starts to finish.</summary>
+    private static async Task SwitchAsync(PrivacySettingsViewModel vm, Action flip)
+    {
+        var saved = new TaskCompletionSource();
+        vm.PropertyChanged += (_, e) =>
+        {
+            if (e.PropertyName == nameof(vm.IsSaving) && !vm.IsSaving) saved.TrySetResult();
+        };
+        flip();
+        await saved.Task.WaitAsync(TimeSpan.FromSeconds(5));
+    }
+
+    /// <summary>Plays the operator's console of the stand-in.</summary>
+    private async Task PublishNoticeAsync(long userId, string title, string content)
+    {
+        using var http = new HttpClient();
+        (await http.PostAsJsonAsync($"{server.BaseUrl}/api/admin/system-notices", new { userId, title, content })).EnsureSuccessStatusCode();
+    }
+}
