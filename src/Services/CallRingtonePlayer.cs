@@ -6,6 +6,7 @@ namespace DraviNia.Services;
 /// <summary>
 /// Loops the call ringtone (Assets\Sounds\ringtone.wav) while a call rings. The player is created on the first
 /// PlayLoop; where no media player can be created (no audio stack) the call goes on without a ringtone.
+/// Off Windows (the tests) no player is tried: a failed WinRT start leaves a finalizer that ends the process.
 /// </summary>
 public sealed class CallRingtonePlayer : IDisposable
 {
@@ -13,6 +14,7 @@ public sealed class CallRingtonePlayer : IDisposable
 
     public void PlayLoop()
     {
+        if (!OperatingSystem.IsWindows()) return;
         try
         {
             _player ??= new MediaPlayer

@@ -18,6 +18,7 @@ public static class ChatServerHost
         app.MapStickerEndpoints();
         app.MapRealtimeEndpoints();
         app.MapChatEndpoints();
+        app.MapRtcEndpoints();
         return app;
     }
 }

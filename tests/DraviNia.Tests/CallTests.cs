@@ -1,0 +1,128 @@
+using System.Reflection;
+using DraviNia.Models;
+using DraviNia.Services;
+using DraviNia.ViewModels;
+using Xunit;
+
+namespace DraviNia.Tests;
+
+/// <summary>
+/// 1:1 calls through ShellViewModel with two or three signed-in clients on the stand-in. Answering,
+/// rejecting and hanging up have no command in the tree (their window is missing), so the tests
+/// call the view model's own handlers by name, as that window would.
+/// </summary>
+[Collection("server")]
+public sealed class CallTests(ChatServerFixture server)
+{
+    private async Task<AuthenticatedSession> UserAsync() =>
+        await server.RegisterAsync("c" + Guid.NewGuid().ToString("N")[..10], ChatServerFixture.NewPhone());
+
+    private async Task<ShellViewModel> StartAsync(AuthenticatedSession session)
+    {
+        var shell = new ShellViewModel(session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
+        await shell.StartAsync();
+        await Until(() => shell.IsConnected);
+        return shell;
+    }
+
+    private static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
+        Assert.True(condition());
+    }
+
+    private static Task Call(ShellViewModel shell, string handler) =>
+        (Task)typeof(ShellViewModel).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(shell, null)!;
+
+    /// <summary>Opens the chat with the callee and starts an audio call; the callee rings.</summary>
+    private static async Task RingAsync(ShellViewModel caller, ShellViewModel callee, long calleeUid)
+    {
+        await caller.OpenFriendChatAsync(calleeUid);
+        await caller.StartAudioCallCommand.ExecuteAsync(null);
+        await Until(() => callee.CallState.IsRinging && caller.CallState.Status == "对方响铃中...");
+    }
+
+    private static string LastRecord(ShellViewModel shell) => shell.FilteredMessages.LastOrDefault()?.Content ?? "";
+
+    [Fact]
+    public async Task InviteAndAcceptConnectBothSidesAndHangupLeavesACallRecord()
+    {
+        var (a, b) = (await UserAsync(), await UserAsync());
+        using var alice = await StartAsync(a);
+        using var bob = await StartAsync(b);
+        await bob.OpenFriendChatAsync(a.User.UserId);
+        await alice.OpenFriendChatAsync(b.User.UserId);
+        Assert.True(alice.CanStartCall);
+
+        await alice.StartVideoCallCommand.ExecuteAsync(null);
+        await Until(() => bob.CallState.IsRinging);
+        Assert.Equal("视频通话来电，30s", bob.CallState.PrimaryStatus);
+        Assert.False(alice.CanStartCall);
+        Assert.Equal(Microsoft.UI.Xaml.Visibility.Visible, bob.CurrentConversationCallBannerVisibility);
+
+        await Call(bob, "AcceptCallAsync");
+        await Until(() => alice.CallState.IsInCall && bob.CallState.IsInCall);
+        Assert.Equal(alice.CallState.ChannelId, bob.CallState.ChannelId);
+        Assert.NotEqual(alice.CallState.Token, bob.CallState.Token);
+        Assert.Equal(a.User.UserId, bob.CallState.PeerUid);
+
+        Assert.True(alice.CallState.SpeakerOn);
+        await Call(alice, "ToggleCallMicAsync");
+        await Call(alice, "ToggleCallCameraAsync");
+        await Call(alice, "ToggleCallSpeakerAsync");
+        Assert.True(alice.CallState.MicMuted && alice.CallState.CameraMuted && !alice.CallState.SpeakerOn);
+
+        await Until(() => alice.CallState.Seconds >= 1);
+        Assert.Matches(@"^视频通话 00:0[1-9]$", alice.CurrentConversationCallBannerDetail);
+        await Call(alice, "CancelOrHangupCallAsync");
+        Assert.False(alice.CallState.IsActive);
+        Assert.Matches(@"^视频通话 00:0\d$", LastRecord(alice));
+        Assert.Equal("video_call", alice.FilteredMessages.Last().MessageType);
+        await Until(() => bob.CallState.Status == "通话已结束" && LastRecord(bob).StartsWith("视频通话 00:0"));
+        await Until(() => !bob.CallState.IsActive && bob.CanStartCall);
+    }
+
+    [Fact]
+    public async Task RejectCancelBusyOfflineAndUnansweredEachEndTheCall()
+    {
+        var (a, b, c, d) = (await UserAsync(), await UserAsync(), await UserAsync(), await UserAsync());
+        using var alice = await StartAsync(a);
+        using var bob = await StartAsync(b);
+        using var carol = await StartAsync(c);
+        await bob.OpenFriendChatAsync(a.User.UserId);
+
+        // Rejected: both sides end and record it.
+        await RingAsync(alice, bob, b.User.UserId);
+        await Call(bob, "RejectCallAsync");
+        Assert.False(bob.CallState.IsActive);
+        Assert.Equal("已拒绝语音通话", LastRecord(bob));
+        await Until(() => alice.CallState.Status == "对方已拒绝" && LastRecord(alice) == "已拒绝语音通话");
+        await Until(() => !alice.CallState.IsActive);
+
+        // Cancelled by the caller while it rings.
+        await RingAsync(alice, bob, b.User.UserId);
+        await Call(alice, "CancelOrHangupCallAsync");
+        Assert.Equal("已取消语音通话", LastRecord(alice));
+        await Until(() => bob.CallState.Status == "对方已取消" && LastRecord(bob) == "未接语音通话");
+        await Until(() => !bob.CallState.IsActive && !alice.CallState.IsActive);
+
+        // A second caller meets a busy callee, whose ringing call goes on.
+        await RingAsync(alice, bob, b.User.UserId);
+        await carol.OpenFriendChatAsync(b.User.UserId);
+        await carol.StartAudioCallCommand.ExecuteAsync(null);
+        await Until(() => carol.CallState.Status == "对方忙线中" && LastRecord(carol) == "语音通话未接通");
+        Assert.True(bob.CallState.IsRinging);
+
+        // Nobody answers: the callee's countdown runs out (shortened here) and it declines.
+        bob.CallState.IncomingLeft = 1;
+        await Until(() => bob.CallState.Status == "未接听" && LastRecord(bob) == "未接语音通话");
+        await Until(() => alice.CallState.Status == "对方已拒绝");
+
+        // A callee with no device online.
+        await Until(() => !carol.CallState.IsActive);
+        await carol.OpenFriendChatAsync(d.User.UserId);
+        await carol.StartAudioCallCommand.ExecuteAsync(null);
+        await Until(() => carol.CallState.Status == "对方不在线" && LastRecord(carol) == "语音通话未接通");
+        await Until(() => !carol.CallState.IsActive);
+    }
+}
