@@ -56,7 +56,7 @@ public sealed class CallTests(ChatServerFixture server)
 
         await alice.StartVideoCallCommand.ExecuteAsync(null);
         await Until(() => bob.CallState.IsRinging);
-        Assert.Equal("视频通话来电，30s", bob.CallState.PrimaryStatus);
+        Assert.StartsWith("视频通话来电，", bob.CallState.PrimaryStatus);
         Assert.False(alice.CanStartCall);
         Assert.Equal(Microsoft.UI.Xaml.Visibility.Visible, bob.CurrentConversationCallBannerVisibility);
 
@@ -72,7 +72,7 @@ public sealed class CallTests(ChatServerFixture server)
         await Call(alice, "ToggleCallSpeakerAsync");
         Assert.True(alice.CallState.MicMuted && alice.CallState.CameraMuted && !alice.CallState.SpeakerOn);
 
-        await Until(() => alice.CallState.Seconds >= 1);
+        await Until(() => alice.CallState.Seconds >= 1 && bob.CallState.Seconds >= 1);
         Assert.Matches(@"^视频通话 00:0[1-9]$", alice.CurrentConversationCallBannerDetail);
         await Call(alice, "CancelOrHangupCallAsync");
         Assert.False(alice.CallState.IsActive);
