@@ -22,6 +22,7 @@ public static class ChatServerHost
         app.MapChatEndpoints();
         app.MapContactEndpoints();
         app.MapGroupEndpoints();
+        app.MapRtcEndpoints();
         return app;
     }
 }
