@@ -38,6 +38,7 @@ public sealed partial class MainWindow : Window
         AppWindow.SetIcon(Path.Combine(AppContext.BaseDirectory, AppBrand.IconRelativePath));
         AppWindow.Resize(new Windows.Graphics.SizeInt32(1120, 760));
         AppLockHost.ProtectWindow(this);
+        DesktopNotificationService.ConversationActivated += Notification_ConversationActivated;
         Closed += MainWindow_Closed;
         _ = StartAsync();
     }
@@ -255,11 +256,7 @@ public sealed partial class MainWindow : Window
         AddMenuItem(menu, conversation.IsPinned ? "取消置顶" : "置顶", () => shell.SetConversationPinAsync(conversation, !conversation.IsPinned));
         AddMenuItem(menu, conversation.IsMuted ? "关闭免打扰" : "消息免打扰", () => shell.SetConversationMuteAsync(conversation, !conversation.IsMuted));
         AddMenuItem(menu, "标为已读", () => shell.MarkConversationReadAsync(conversation));
-        AddMenuItem(menu, "在独立窗口中打开", () =>
-        {
-            new DetachedChatWindow(shell, conversation).Activate();
-            return shell.SelectConversationAsync(conversation);
-        });
+        AddMenuItem(menu, "在独立窗口中打开", () => DetachedChatWindow.OpenAsync(shell, conversation));
         var folders = new MenuFlyoutSubItem { Text = "分组" };
         ConversationFolderMenu.Populate(folders, shell, element, conversation);
         menu.Items.Add(folders);
@@ -290,8 +287,24 @@ public sealed partial class MainWindow : Window
         menu.Items.Add(item);
     }
 
+    /// <summary>A clicked notification banner: this window comes to the front on that conversation (or the friend requests).</summary>
+    private void Notification_ConversationActivated(object? sender, long conversationId) => DispatcherQueue.TryEnqueue(() =>
+    {
+        ActivateFromExternalRequest();
+        if (ShellViewModel is not { } shell)
+            return;
+        if (conversationId == ViewModels.ShellViewModel.FriendRequestsTrayConversationId)
+            shell.ActiveSection = "contacts";
+        else if (shell.Conversations.FirstOrDefault(item => item.ConvId == conversationId) is { } conversation)
+        {
+            shell.ActivateChatSection();
+            _ = shell.SelectConversationAsync(conversation);
+        }
+    });
+
     private void MainWindow_Closed(object sender, WindowEventArgs args)
     {
+        DesktopNotificationService.ConversationActivated -= Notification_ConversationActivated;
         LeaveShell();
         LoginViewModel.Dispose();
     }

@@ -58,7 +58,8 @@ public sealed class DesktopNotificationService
         }
 
         NotificationRequested?.Invoke(this, request);
-        if (BannersEnabled)
+        // Banners and the badge need the Windows notification platform; elsewhere (tests) only the request is raised.
+        if (BannersEnabled && OperatingSystem.IsWindows())
         {
             ShowBanner(request);
         }
@@ -72,6 +73,11 @@ public sealed class DesktopNotificationService
     public void UpdateTaskbarBadge(int unreadCount, int pendingCount)
     {
         BadgeMode = pendingCount > 0 ? TaskbarBadgeMode.Red : unreadCount > 0 ? TaskbarBadgeMode.Grey : TaskbarBadgeMode.None;
+        if (!OperatingSystem.IsWindows())
+        {
+            return;
+        }
+
         try
         {
             switch (BadgeMode)

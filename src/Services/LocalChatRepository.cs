@@ -323,6 +323,47 @@ DELETE FROM chat_conversations WHERE owner_uid = $uid;
         await JsonSerializer.SerializeAsync(stream, backup);
     }
 
+    /// <summary>
+    /// Replaces all of this user's conversations and messages with those of a file ExportBackupAsync
+    /// wrote; a file that cannot be read leaves the local data as it was.
+    /// </summary>
+    public async Task ImportBackupAsync(string path)
+    {
+        BackupFile backup;
+        await using (var stream = File.OpenRead(path))
+        {
+            backup = await JsonSerializer.DeserializeAsync<BackupFile>(stream, JsonSerializerOptions.Web)
+                ?? throw new InvalidDataException("备份文件无效");
+        }
+
+        await ClearAllAsync();
+        foreach (var item in backup.Conversations)
+        {
+            await UpsertConversationAsync(new ConversationItem
+            {
+                ConvId = item.ConvId, TargetId = item.TargetId, IsGroup = item.IsGroup, Name = item.Name, AvatarUrl = item.Avatar,
+                LastMessage = item.LastMessage, LastMessageSenderName = item.LastMessageSenderName,
+                LastMessageStatus = item.LastMessageStatus, IsLastMessageMine = item.IsLastMessageMine, Unread = item.Unread,
+                IsMuted = item.IsMuted, IsPinned = item.IsPinned, BurnSeconds = item.BurnSeconds, UpdatedAt = item.UpdatedAt
+            });
+        }
+        await SaveMessagesAsync(backup.Messages.Select(item => new ChatMessage
+        {
+            ConvId = item.ConvId, MessageId = item.MsgId, FromUid = item.FromUid, ToUid = item.ToUid, MessageType = item.MsgType,
+            Content = item.Content, PayloadJson = item.Payload, ReplyToJson = item.ReplyTo, SenderName = item.SenderName,
+            Timestamp = item.Timestamp, Status = item.Status, IsMine = item.IsMine
+        }));
+    }
+
+    private sealed record BackupFile(List<BackupConversation> Conversations, List<BackupMessage> Messages);
+
+    private sealed record BackupConversation(long ConvId, long TargetId, bool IsGroup, string Name, string Avatar, string LastMessage,
+        string LastMessageSenderName, string LastMessageStatus, bool IsLastMessageMine, int Unread, bool IsMuted, bool IsPinned,
+        int BurnSeconds, long UpdatedAt);
+
+    private sealed record BackupMessage(long ConvId, string MsgId, long FromUid, long ToUid, string MsgType, string Content,
+        string Payload, string ReplyTo, string SenderName, long Timestamp, string Status, bool IsMine);
+
     private static async Task<List<ChatMessage>> ReadMessagesAsync(SqliteCommand command)
     {
         var messages = new List<ChatMessage>();

@@ -43,6 +43,18 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
         return result?.BackupUrl;
     }
 
+    /// <summary>
+    /// 用备份文件替换当前账号的本地聊天记录，然后重新加载会话列表。
+    /// </summary>
+    public async Task RestoreChatHistoryAsync(string backupPath)
+    {
+        await _chatRepository.ImportBackupAsync(backupPath);
+        ResetSelectedConversation();
+        Conversations.Clear();
+        await LoadLocalConversationsAsync();
+        ShowInfo("聊天记录已恢复");
+    }
+
     // ---------------- 群成员（@ 提及） ----------------
 
     private async Task LoadMentionMembersAsync(long groupId)

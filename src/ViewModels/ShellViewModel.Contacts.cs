@@ -169,6 +169,8 @@ public sealed partial class ShellViewModel
         {
             _friendRequestUnread++;
             ShowInfo(notification.Title);
+            NotifyDesktop(notification.Title, notification.Body, FriendRequestsTrayConversationId);
+            UpdateTaskbarBadge();
             _ = RefreshContactsAndGroupsAsync();
         });
     }

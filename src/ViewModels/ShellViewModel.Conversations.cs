@@ -228,6 +228,7 @@ public sealed partial class ShellViewModel
     {
         OnPropertyChanged(nameof(TotalUnread));
         OnPropertyChanged(nameof(TotalUnreadBadgeValue));
+        UpdateTaskbarBadge();
     }
 
     private ConversationItem EnsureFriendConversation(FriendItem friend)

@@ -533,7 +533,11 @@ public sealed partial class ShellViewModel
             if (ReferenceEquals(conversation, SelectedConversation))
                 AddMessageToCurrentView(message);
             else if (!message.IsMine && !message.IsSystemNotice)
+            {
                 conversation.Unread++;
+                if (!_isDetachedChatWindow)
+                    _notifications.NotifyMessage(conversation, message, TotalUnread);
+            }
         }
 
         await _chatRepository.SaveMessageAsync(message);

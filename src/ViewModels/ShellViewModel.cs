@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using AlibabaCloud.OSS.V2;
 using DraviNia.Models;
 using DraviNia.Services;
+using DraviNia.Utilities;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using Windows.ApplicationModel.DataTransfer;
@@ -797,6 +798,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
         NotifyCallStateChanged();
         _callRingtone.PlayLoop();
         StartIncomingCountdown();
+        NotifyDesktop(_callState.PeerName, _callState.Status, ConvIdUtil.BuildPrivate(CurrentUser!.UserId, data.FromUid));
     }
 
     private async Task HandleCallStartAsync(CallSignalData data)

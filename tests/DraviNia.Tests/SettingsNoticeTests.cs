@@ -75,22 +75,76 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task UnreadTotalAndBadgeFollowMessagesAndLeaveOutMutedConversations()
+    public async Task UnreadTotalBadgeAndNotificationsFollowMessagesAndLeaveOutMutedConversations()
     {
         var (a, b) = (await server.RegisterAsync(NewName("ua"), ChatServerFixture.NewPhone()), await server.RegisterAsync(NewName("ub"), ChatServerFixture.NewPhone()));
         using var alice = NewShell(a);
         using var bob = NewShell(b);
+        // Bob also has a conversation open in its own window (DetachedChatWindow.OpenAsync): that shell notifies nothing.
+        using var bobWindow = bob.CreateDetachedChatViewModel();
+        var (requests, windowRequests) = (new List<TrayNotificationEventArgs>(), new List<TrayNotificationEventArgs>());
+        bob.NotificationRequested += (_, request) => requests.Add(request);
+        bobWindow.NotificationRequested += (_, request) => windowRequests.Add(request);
         await alice.StartAsync();
         await bob.StartAsync();
-        await Until(() => alice.IsConnected && bob.IsConnected);
+        await bobWindow.StartAsync();
+        await Until(() => alice.IsConnected && bob.IsConnected && bobWindow.IsConnected);
 
         await alice.OpenFriendChatAsync(b.User.UserId);
         alice.ComposerText = "在吗";
         await alice.SendCommand.ExecuteAsync(null);
-        await Until(() => bob.TotalUnread == 1);
+        await Until(() => bob.TotalUnread == 1 && bobWindow.TotalUnread == 1);
         Assert.Equal("1", bob.TotalUnreadBadgeValue);
-        await bob.SetConversationMuteAsync(bob.Conversations.Single(item => item.ConvId == alice.SelectedConversation!.ConvId), true);
+        Assert.Empty(windowRequests);
+        var convId = alice.SelectedConversation!.ConvId;
+        Assert.Equal((convId, "在吗", 1), (requests[0].ConversationId, requests[0].Body, requests[0].UnreadCount));
+        var conversation = bob.Conversations.Single(item => item.ConvId == convId);
+        await bob.SetConversationMuteAsync(conversation, true);
         Assert.Equal((0, "0"), (bob.TotalUnread, bob.TotalUnreadBadgeValue));
+
+        alice.ComposerText = "还在吗";
+        await alice.SendCommand.ExecuteAsync(null);
+        await Until(() => conversation.Unread == 2);
+        Assert.Single(requests);
+    }
+
+    [Fact]
+    public async Task AboutPageFindsTheNewerVersion()
+    {
+        using var shell = NewShell(await server.RegisterAsync(NewName("ver"), ChatServerFixture.NewPhone()));
+        var about = shell.CreateAboutSettingsViewModel();
+        await about.CheckUpdateCommand.ExecuteAsync(null);
+        Assert.Equal("发现新版本 1.1.0", about.Status);
+        Assert.True(about.CanDownloadUpdate);
+    }
+
+    [Fact]
+    public async Task BackedUpChatsComeBackAfterTheLocalCopyIsCleared()
+    {
+        var (a, b) = (await server.RegisterAsync(NewName("ba"), ChatServerFixture.NewPhone()), await server.RegisterAsync(NewName("bb"), ChatServerFixture.NewPhone()));
+        using var alice = NewShell(a);
+        await alice.StartAsync();
+        await Until(() => alice.IsConnected);
+        await alice.OpenFriendChatAsync(b.User.UserId);
+        alice.ComposerText = "备份这条";
+        await alice.SendCommand.ExecuteAsync(null);
+        var convId = alice.SelectedConversation!.ConvId;
+        await Until(() => alice.Messages.All(message => message.Status == "sent"));
+
+        var url = await alice.BackupChatHistoryAsync();
+        await alice.ClearAllLocalChatDataAsync();
+        Assert.Empty(alice.Conversations);
+
+        // What RestoreChatsWithProgressAsync does, with the object store's https address reached over the stand-in's http.
+        var backup = await server.NewApi(a.Token).GetLatestBackupAsync(None);
+        Assert.Equal(url, backup!.BackupUrl);
+        var file = Path.Combine(server.AppData, NewName("restore") + ".json");
+        await new AttachmentDownloadService().SaveAsync(server.BaseUrl + new Uri(url!).PathAndQuery, file, null, None);
+        await alice.RestoreChatHistoryAsync(file);
+        Assert.Equal(convId, Assert.Single(alice.Conversations).ConvId);
+        var database = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "DraviNia", "chat.db");
+        var messages = await new LocalChatRepository("Data Source=" + database, a.User.UserId).LoadMessagesAsync(convId, 0, 20);
+        Assert.Equal("备份这条", Assert.Single(messages).Content);
     }
 
     [Fact]
@@ -114,24 +168,27 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     }
 
     [Fact]
-    public async Task SystemNoticeIsPushedListedAndCleared()
+    public async Task SystemNoticesSentOfflineOrPushedAreListedRemovedAndCleared()
     {
         var session = await server.RegisterAsync(NewName("notice"), ChatServerFixture.NewPhone());
+        await PublishNoticeAsync(session.User.UserId, "离线通知", "登录前发出的通知");
         using var shell = NewShell(session);
         await shell.StartAsync();
         await Until(() => shell.IsConnected);
+        Assert.Equal("离线通知", Assert.Single(shell.SystemNotifications).Title);
 
         await PublishNoticeAsync(session.User.UserId, "维护通知", "今晚升级，详见 example.com/notice。");
-        await Until(() => shell.SystemNotifications.Count == 1);
+        await Until(() => shell.SystemNotifications.Count == 2);
         var notice = shell.SystemNotifications[0];
-        Assert.Equal(("维护通知", "https://example.com/notice", 1), (notice.Title, notice.FirstLink, shell.SystemNotificationUnread));
+        Assert.Equal(("维护通知", "https://example.com/notice", 2), (notice.Title, notice.FirstLink, shell.SystemNotificationUnread));
+
+        // Deleted here, a notice is gone from the server too, so the next start does not bring it back.
+        var api = server.NewApi(session.Token);
+        await shell.RemoveSystemNotificationAsync(shell.SystemNotifications[1]);
+        Assert.Equal((notice, "共 1 条系统通知"), (Assert.Single(shell.SystemNotifications), shell.SystemNotificationSummary));
+        Assert.Equal(notice.Message.MessageId, Assert.Single(await api.GetSystemNotificationsAsync(None)).Message.MessageId);
         await shell.ClearSystemNotificationsCommand.ExecuteAsync(null);
         Assert.True(shell.IsSystemNotificationEmpty);
-
-        // The server keeps the notice for devices that were offline, until it is cleared there too.
-        var api = server.NewApi(session.Token);
-        Assert.Equal(notice.Message.MessageId, Assert.Single(await api.GetSystemNotificationsAsync(None)).Message.MessageId);
-        await api.ClearSystemNotificationsAsync(None);
         Assert.Empty(await api.GetSystemNotificationsAsync(None));
     }
 
