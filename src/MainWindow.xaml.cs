@@ -23,6 +23,7 @@ public sealed partial class MainWindow : Window
     private readonly ClientEndpointService _endpoints;
     private readonly PelnorioApiClient _api;
     private readonly TokenStore _tokenStore = new();
+    private CallWindow? _callWindow;
 
     public MainWindow()
     {
@@ -154,6 +155,7 @@ public sealed partial class MainWindow : Window
         shell.LogoutRequested -= Shell_LogoutRequested;
         shell.SessionExpired -= Shell_SessionExpired;
         shell.PropertyChanged -= Shell_PropertyChanged;
+        _callWindow?.Close();
         shell.Dispose();
         ShellViewModel = null;
     }
@@ -175,6 +177,41 @@ public sealed partial class MainWindow : Window
     {
         if (e.PropertyName == nameof(ViewModels.ShellViewModel.ActiveSection))
             ShowSection(ShellViewModel?.ActiveSection ?? "chat");
+        else if (e.PropertyName == nameof(ViewModels.ShellViewModel.CallState))
+            UpdateCallWindow();
+    }
+
+    /// <summary>A call that starts or rings opens the call window; the call's end closes it.</summary>
+    private void UpdateCallWindow()
+    {
+        if (ShellViewModel is not { } shell)
+            return;
+        if (shell.CallState.IsActive && _callWindow is null)
+        {
+            try
+            {
+                var window = new CallWindow(shell);
+                // Closing the window while the call is still on hangs up or cancels it.
+                window.Closed += (_, _) =>
+                {
+                    if (_callWindow != window) return;
+                    _callWindow = null;
+                    shell.CancelOrHangupCallCommand.Execute(null);
+                };
+                _callWindow = window;
+                window.Activate();
+            }
+            catch (Exception exception)
+            {
+                _callWindow = null;
+                shell.ReportCallWindowFailure(exception.Message);
+            }
+        }
+        else if (!shell.CallState.IsActive && _callWindow is { } open)
+        {
+            _callWindow = null;
+            open.Close();
+        }
     }
 
     private void ShowSection(string section)

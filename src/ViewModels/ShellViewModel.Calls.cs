@@ -13,11 +13,24 @@ public sealed partial class ShellViewModel
 
     public AsyncRelayCommand StartAudioCallCommand { get; private set; } = null!;
     public AsyncRelayCommand StartVideoCallCommand { get; private set; } = null!;
+    // The call window's buttons.
+    public AsyncRelayCommand AcceptCallCommand { get; private set; } = null!;
+    public AsyncRelayCommand RejectCallCommand { get; private set; } = null!;
+    public AsyncRelayCommand CancelOrHangupCallCommand { get; private set; } = null!;
+    public AsyncRelayCommand ToggleCallMicCommand { get; private set; } = null!;
+    public AsyncRelayCommand ToggleCallCameraCommand { get; private set; } = null!;
+    public AsyncRelayCommand ToggleCallSpeakerCommand { get; private set; } = null!;
 
     private void InitializeCallCommands()
     {
         StartAudioCallCommand = new AsyncRelayCommand(StartAudioCallAsync, () => CanStartCall);
         StartVideoCallCommand = new AsyncRelayCommand(StartVideoCallAsync, () => CanStartCall);
+        AcceptCallCommand = new AsyncRelayCommand(AcceptCallAsync);
+        RejectCallCommand = new AsyncRelayCommand(RejectCallAsync);
+        CancelOrHangupCallCommand = new AsyncRelayCommand(CancelOrHangupCallAsync);
+        ToggleCallMicCommand = new AsyncRelayCommand(ToggleCallMicAsync);
+        ToggleCallCameraCommand = new AsyncRelayCommand(ToggleCallCameraAsync);
+        ToggleCallSpeakerCommand = new AsyncRelayCommand(ToggleCallSpeakerAsync);
     }
 
     /// <summary>Call buttons belong to private chats with a friend; groups, guests and notices get none.</summary>

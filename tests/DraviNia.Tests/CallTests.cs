@@ -1,4 +1,3 @@
-using System.Reflection;
 using DraviNia.Models;
 using DraviNia.Services;
 using DraviNia.ViewModels;
@@ -31,9 +30,6 @@ public sealed class CallTests(ChatServerFixture server)
         Assert.True(condition());
     }
 
-    private static Task Call(ShellViewModel shell, string handler) =>
-        (Task)typeof(ShellViewModel).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(shell, null)!;
-
     /// <summary>Opens the chat with the callee and starts an audio call; the callee rings.</summary>
     private static async Task RingAsync(ShellViewModel caller, ShellViewModel callee, long calleeUid)
     {
@@ -60,21 +56,21 @@ public sealed class CallTests(ChatServerFixture server)
         Assert.False(alice.CanStartCall);
         Assert.Equal(Microsoft.UI.Xaml.Visibility.Visible, bob.CurrentConversationCallBannerVisibility);
 
-        await Call(bob, "AcceptCallAsync");
+        await bob.AcceptCallCommand.ExecuteAsync(null);
         await Until(() => alice.CallState.IsInCall && bob.CallState.IsInCall);
         Assert.Equal(alice.CallState.ChannelId, bob.CallState.ChannelId);
         Assert.NotEqual(alice.CallState.Token, bob.CallState.Token);
         Assert.Equal(a.User.UserId, bob.CallState.PeerUid);
 
         Assert.True(alice.CallState.SpeakerOn);
-        await Call(alice, "ToggleCallMicAsync");
-        await Call(alice, "ToggleCallCameraAsync");
-        await Call(alice, "ToggleCallSpeakerAsync");
+        await alice.ToggleCallMicCommand.ExecuteAsync(null);
+        await alice.ToggleCallCameraCommand.ExecuteAsync(null);
+        await alice.ToggleCallSpeakerCommand.ExecuteAsync(null);
         Assert.True(alice.CallState.MicMuted && alice.CallState.CameraMuted && !alice.CallState.SpeakerOn);
 
         await Until(() => alice.CallState.Seconds >= 1 && bob.CallState.Seconds >= 1);
         Assert.Matches(@"^视频通话 00:0[1-9]$", alice.CurrentConversationCallBannerDetail);
-        await Call(alice, "CancelOrHangupCallAsync");
+        await alice.CancelOrHangupCallCommand.ExecuteAsync(null);
         Assert.False(alice.CallState.IsActive);
         Assert.Matches(@"^视频通话 00:0\d$", LastRecord(alice));
         Assert.Equal("video_call", alice.FilteredMessages.Last().MessageType);
@@ -93,7 +89,7 @@ public sealed class CallTests(ChatServerFixture server)
 
         // Rejected: both sides end and record it.
         await RingAsync(alice, bob, b.User.UserId);
-        await Call(bob, "RejectCallAsync");
+        await bob.RejectCallCommand.ExecuteAsync(null);
         Assert.False(bob.CallState.IsActive);
         Assert.Equal("已拒绝语音通话", LastRecord(bob));
         await Until(() => alice.CallState.Status == "对方已拒绝" && LastRecord(alice) == "已拒绝语音通话");
@@ -101,7 +97,7 @@ public sealed class CallTests(ChatServerFixture server)
 
         // Cancelled by the caller while it rings.
         await RingAsync(alice, bob, b.User.UserId);
-        await Call(alice, "CancelOrHangupCallAsync");
+        await alice.CancelOrHangupCallCommand.ExecuteAsync(null);
         Assert.Equal("已取消语音通话", LastRecord(alice));
         await Until(() => bob.CallState.Status == "对方已取消" && LastRecord(bob) == "未接语音通话");
         await Until(() => !bob.CallState.IsActive && !alice.CallState.IsActive);
