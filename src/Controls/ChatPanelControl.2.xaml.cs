@@ -114,6 +114,57 @@ public sealed partial class ChatPanelControl : UserControl
 		ViewModel.ShowUserNotice("没有定位到这条聊天记录，较久的历史可能还没有同步或缓存到本机。");
 	}
 
+	/// <summary>
+	/// Scrolls the list until the message sits a third of the way down the view, using the same
+	/// anchor search that restores a saved reading position, and briefly highlights it. False when
+	/// the message is not among the loaded messages or the search was cancelled.
+	/// </summary>
+	private async Task<bool> LocateMessageAsync(ChatMessage message, CancellationToken cancellationToken = default)
+	{
+		var conversationId = _activeConversationId;
+		var target = ViewModel.FilteredMessages.FirstOrDefault(item => item.MessageId == message.MessageId);
+		if (target is null || conversationId == 0)
+		{
+			return false;
+		}
+
+		// Jumping into history stops following the newest message.
+		CancelAutomaticBottomScroll();
+		_messageScrollInteractionVersion++;
+		_followMessageBottom = false;
+		_stickToBottomUntil = DateTimeOffset.MinValue;
+		var state = new ConversationScrollState(
+			target.MessageId,
+			MessageScrollHost.ViewportHeight / 3,
+			MessageScrollHost.VerticalOffset,
+			false,
+			target.Timestamp);
+		try
+		{
+			await RestoreMessageAnchorAsync(conversationId, state, cancellationToken);
+		}
+		catch (OperationCanceledException)
+		{
+			return false;
+		}
+
+		if (_activeConversationId != conversationId)
+		{
+			return false;
+		}
+
+		UpdateNearBottomState();
+		UpdateScrollToBottomButton();
+		SaveCurrentConversationScrollState(conversationId);
+		target.IsHighlighted = true;
+		DispatcherQueue.TryEnqueue(async () =>
+		{
+			await Task.Delay(1600);
+			target.IsHighlighted = false;
+		});
+		return true;
+	}
+
 	private async Task ShowInlineImagePreviewAsync(string imageUrl)
 	{
 		if (string.IsNullOrWhiteSpace(imageUrl))
@@ -206,6 +257,19 @@ public sealed partial class ChatPanelControl : UserControl
 		return filePaths.All(IsImageFilePath)
 			? await ConfirmSendDroppedImagesAsync(filePaths)
 			: await ConfirmSendDroppedAttachmentsAsync(filePaths);
+	}
+
+	private ContentDialog CreateSendConfirmDialog(string title, FrameworkElement preview)
+	{
+		return new ContentDialog
+		{
+			Title = title,
+			Content = preview,
+			PrimaryButtonText = "发送",
+			CloseButtonText = "取消",
+			DefaultButton = ContentDialogButton.Primary,
+			XamlRoot = XamlRoot
+		};
 	}
 
 	private async Task<bool> ConfirmSendDroppedAttachmentsAsync(IReadOnlyList<string> filePaths)
@@ -524,6 +588,38 @@ public sealed partial class ChatPanelControl : UserControl
 		var extension = Path.GetExtension(path).ToLowerInvariant();
 		// The extension check ignores case, so ".PNG" counts as an image.
 		return extension is ".png" or ".jpg" or ".jpeg" or ".gif" or ".bmp" or ".webp";
+	}
+
+	/// <summary>
+	/// A tapped image opens the overlay on all images loaded in this conversation, so the user can
+	/// page through them; videos and stickers open on their own.
+	/// </summary>
+	private void MessageBubble_MediaPreviewRequested(object? sender, ChatMessage message)
+	{
+		if (message.IsVideo)
+		{
+			MediaPreviewOverlay.ShowVideo(message);
+			return;
+		}
+
+		if (message.IsSticker)
+		{
+			MediaPreviewOverlay.ShowImageUrl(message.AttachmentUrl, true);
+			return;
+		}
+
+		var images = ViewModel.FilteredMessages.Where(item => item.IsImage).ToList();
+		MediaPreviewOverlay.ShowImages(images, Math.Max(0, images.IndexOf(message)));
+	}
+
+	private void MessageBubble_MediaLayoutChanged(object? sender, ChatMessage message)
+	{
+		// A bubble that grew after its media loaded keeps the newest message in view only while
+		// the list follows the bottom.
+		if (_followMessageBottom && message.ConvId == _activeConversationId)
+		{
+			QueueMediaLayoutBottomCorrection(message.ConvId);
+		}
 	}
 
 	private async Task ShowForwardMessageDialogAsync(object? parameter)

@@ -8,11 +8,10 @@ using Microsoft.UI.Xaml.Input;
 using Microsoft.UI.Xaml.Media;
 using Microsoft.UI.Xaml.Media.Imaging;
 using DraviNia.Models;
-using DraviNia.Native;
 using DraviNia.Services;
-using DraviNia.Services.MediaCache;
 using DraviNia.ViewModels;
 using Windows.ApplicationModel.DataTransfer;
+using Windows.Media.Capture;
 using Windows.Storage;
 using Windows.System;
 using Windows.UI.Core;
@@ -21,6 +20,11 @@ namespace DraviNia.Controls;
 
 public sealed partial class ChatPanelControl
 {
+    /// <summary>
+    /// The microphone capture for voice messages; it is released when the control unloads.
+    /// </summary>
+    private readonly MediaCapture _audioRecorder = new();
+
     private void Messages_CollectionChanged(object? sender, NotifyCollectionChangedEventArgs e)
     {
         // The revision is bumped on every collection change, before any early return, including
@@ -142,7 +146,7 @@ public sealed partial class ChatPanelControl
         // handler.
         if (_activeConversationId == 0 && _viewModel?.SelectedConversation is not null)
         {
-            ViewModel_PropertyChanged(_viewModel, new PropertyChangedEventArgs(nameof(PelnorioViewModel.SelectedConversation)));
+            ViewModel_PropertyChanged(_viewModel, new PropertyChangedEventArgs(nameof(ShellViewModel.SelectedConversation)));
         }
     }
 
@@ -189,6 +193,129 @@ public sealed partial class ChatPanelControl
         _pendingScrollRestoreConversationId = 0;
         _isRestoringConversationScroll = false;
         _isMessageViewportResizing = false;
+    }
+
+    private void SubscribeViewModel()
+    {
+        if (_viewModel is null) return;
+        _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+        _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+    }
+
+    private void UnsubscribeViewModel()
+    {
+        if (_viewModel is not null)
+        {
+            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+        }
+    }
+
+    private void ViewModel_PropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        switch (e.PropertyName)
+        {
+            case nameof(ShellViewModel.SelectedConversation):
+                ActivateSelectedConversation();
+                break;
+            case nameof(ShellViewModel.FilteredMessages):
+                // A new collection instance needs its own change subscription.
+                SubscribeMessages();
+                break;
+            case nameof(ShellViewModel.IsMessageSelectionMode):
+            case nameof(ShellViewModel.CurrentMentionMembers):
+                UpdateRealizedBubbles();
+                break;
+        }
+    }
+
+    /// <summary>
+    /// A newly selected conversation starts at the bottom until its saved reading position is
+    /// restored, which happens once its messages are in the list.
+    /// </summary>
+    private void ActivateSelectedConversation()
+    {
+        var conversationId = _viewModel?.SelectedConversation?.ConvId ?? 0;
+        UpdateConversationActionState();
+        if (conversationId == _activeConversationId)
+        {
+            return;
+        }
+
+        CloseHeaderMessageSearch();
+        CancelAutomaticBottomScroll();
+        _scrollRestoreCts?.Cancel();
+        _activeConversationId = conversationId;
+        _stableConversationScrollState = new(string.Empty, 0, 0, true);
+        _followMessageBottom = true;
+        _isNearMessageBottom = true;
+        _pendingIncomingMessages = 0;
+        _stickToBottomUntil = DateTimeOffset.MinValue;
+        _pendingScrollRestoreConversationId = conversationId;
+        UpdateRealizedBubbles();
+        ScheduleRestoreSelectedScroll();
+    }
+
+    private void MessageList_ElementPrepared(ItemsRepeater sender, ItemsRepeaterElementPreparedEventArgs args)
+    {
+        if (args.Element is not MessageBubbleControl bubble)
+        {
+            return;
+        }
+
+        // Recycled bubbles are prepared again, so the handlers are detached first to stay single.
+        bubble.MediaPreviewRequested -= MessageBubble_MediaPreviewRequested;
+        bubble.MediaPreviewRequested += MessageBubble_MediaPreviewRequested;
+        bubble.MediaLayoutChanged -= MessageBubble_MediaLayoutChanged;
+        bubble.MediaLayoutChanged += MessageBubble_MediaLayoutChanged;
+        ApplyBubbleHostState(bubble);
+    }
+
+    private void UpdateRealizedBubbles()
+    {
+        var count = _viewModel?.FilteredMessages.Count ?? 0;
+        for (var index = 0; index < count; index++)
+        {
+            if (MessageList.TryGetElement(index) is MessageBubbleControl bubble)
+            {
+                ApplyBubbleHostState(bubble);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Hands each bubble the conversation facts and the commands of its menus. The bubble palette
+    /// comes through its own binding to ChatBubblePaletteId.
+    /// </summary>
+    private void ApplyBubbleHostState(MessageBubbleControl bubble)
+    {
+        var viewModel = ViewModel;
+        var conversation = viewModel.SelectedConversation;
+        bubble.IsGroupConversation = conversation?.IsGroup == true;
+        bubble.IsGuestConversation = conversation?.IsGuest == true;
+        bubble.IsSelectionMode = viewModel.IsMessageSelectionMode;
+        bubble.MentionMembers = viewModel.CurrentMentionMembers;
+        bubble.ForwardMessageCommand = ForwardMessageCommand;
+        bubble.ReplyMessageCommand = viewModel.ReplyMessageCommand;
+        bubble.CopyMessageCommand = viewModel.CopyMessageCommand;
+        bubble.CopyImageCommand = viewModel.CopyImageCommand;
+        bubble.CopyAttachmentCommand = viewModel.CopyAttachmentCommand;
+        bubble.OpenAttachmentCommand = viewModel.OpenAttachmentCommand;
+        bubble.SaveAttachmentCommand = viewModel.SaveAttachmentCommand;
+        bubble.RedownloadAttachmentCommand = viewModel.RedownloadAttachmentCommand;
+        bubble.ShowAttachmentInFolderCommand = viewModel.ShowAttachmentInFolderCommand;
+        bubble.RetryCommand = viewModel.RetryCommand;
+        bubble.RecallMessageCommand = viewModel.RecallMessageCommand;
+        bubble.DeleteMessageCommand = viewModel.DeleteMessageCommand;
+        bubble.EnterMessageSelectionCommand = viewModel.EnterMessageSelectionCommand;
+        bubble.ToggleMessageSelectionCommand = viewModel.ToggleMessageSelectionCommand;
+        bubble.StartAudioCallCommand = viewModel.StartAudioCallCommand;
+        bubble.StartVideoCallCommand = viewModel.StartVideoCallCommand;
+    }
+
+    private void StopVoiceRecordingTimer()
+    {
+        _voiceRecordingTimer?.Stop();
+        _voiceRecordingTimer = null;
     }
 
     private void ChatPanel_AppLockChanged(object? sender, EventArgs args)
@@ -331,6 +458,20 @@ public sealed partial class ChatPanelControl
         StickerPopupScroll.MaxHeight = Math.Min(260, available);
         EmojiPopup.VerticalOffset = -EmojiPopupScroll.MaxHeight - 10;
         StickerPopup.VerticalOffset = -StickerPopupScroll.MaxHeight - 10;
+    }
+
+    /// <summary>
+    /// The panels take their items through their bindings; an open popup is placed again for the
+    /// new content.
+    /// </summary>
+    private void RenderEmojiPopup()
+    {
+        if (EmojiPopup.IsOpen) UpdateInlinePanelPopupLayout();
+    }
+
+    private void RenderStickerPopup()
+    {
+        if (StickerPopup.IsOpen) UpdateInlinePanelPopupLayout();
     }
 
     private void CancelInlinePanelClose()

@@ -1,5 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
+using Microsoft.UI.Xaml.Media;
 using DraviNia.Models;
 using DraviNia.ViewModels;
 using Windows.ApplicationModel.DataTransfer;
@@ -52,27 +53,6 @@ public sealed partial class ChatPanelControl
         // Own messages resolve to the current user's id, or 0 when there is no current user.
         long userId = message.IsMine ? (ViewModel.CurrentUser?.UserId ?? 0L) : message.FromUid;
         await ShowFriendDetailByUserIdAsync(userId);
-    }
-
-    private async Task<bool> TryPasteClipboardTextAsync()
-    {
-        try
-        {
-            var content = Clipboard.GetContent();
-            // Only plain text is handled. Other formats and any clipboard exception report false,
-            // so the caller can fall back.
-            if (!content.Contains(StandardDataFormats.Text)) return false;
-
-            var text = await content.GetTextAsync();
-            if (!string.IsNullOrEmpty(text))
-            {
-                InsertComposerText(text);
-                return true;
-            }
-        }
-        catch { }
-
-        return false;
     }
 
     private async Task RestoreViewportAfterResizeAsync(long conversationId, ConversationScrollState resizeState, CancellationTokenSource cts)
@@ -291,5 +271,320 @@ public sealed partial class ChatPanelControl
 
             cts.Dispose();
         }
+    }
+
+    /// <summary>
+    /// After the user's own message the view stays pinned to the bottom for a short while, longer
+    /// when the new bubble still has media or text to lay out.
+    /// </summary>
+    private static readonly TimeSpan OutgoingBottomStickDuration = TimeSpan.FromMilliseconds(1200);
+    private static readonly TimeSpan MediaBottomStickDuration = TimeSpan.FromMilliseconds(3000);
+
+    /// <summary>
+    /// Within this distance of the end the view counts as "at the newest message".
+    /// </summary>
+    private const double NearBottomDistance = 48;
+    private const double HistoryLoadDistance = 120;
+    private static readonly TimeSpan UserScrollHoldDuration = TimeSpan.FromMilliseconds(400);
+
+    private bool _followMessageBottom = true;
+    private bool _isNearMessageBottom = true;
+
+    private void MessageScrollHost_ViewChanged(object? sender, ScrollViewerViewChangedEventArgs e)
+    {
+        if (_isProgrammaticMessageScroll)
+        {
+            if (!e.IsIntermediate) _isProgrammaticMessageScroll = false;
+        }
+        else if (!_isRestoringConversationScroll && !_isMessageViewportResizing && !IsStickingToBottom())
+        {
+            // Any other offset change is the user's: wheel, touch, scroll bar or keys.
+            _userMessageScrollGesture = true;
+            _lastUserMessageScrollAt = DateTimeOffset.Now;
+            _messageScrollInteractionVersion++;
+            CancelAutomaticBottomScroll();
+            RestartUserScrollSettlementTimer();
+            if (MessageScrollHost.VerticalOffset <= HistoryLoadDistance && DateTimeOffset.Now >= _suppressTopHistoryLoadUntil)
+            {
+                _ = LoadOlderMessagesFromScrollAsync();
+            }
+        }
+
+        UpdateNearBottomState();
+        UpdateScrollToBottomButton();
+    }
+
+    private void RestartUserScrollSettlementTimer()
+    {
+        if (_userScrollSettlementTimer is null)
+        {
+            _userScrollSettlementTimer = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(180) };
+            _userScrollSettlementTimer.Tick += (_, _) =>
+            {
+                _userScrollSettlementTimer.Stop();
+                _userMessageScrollGesture = false;
+                // Scrolling back to the end by hand resumes following new messages; stopping
+                // anywhere else leaves the view where the user put it.
+                _followMessageBottom = _isNearMessageBottom;
+                SaveCurrentConversationScrollState();
+            };
+        }
+
+        _userScrollSettlementTimer.Stop();
+        _userScrollSettlementTimer.Start();
+    }
+
+    private bool IsUserControllingMessageScroll() =>
+        _userMessageScrollGesture || DateTimeOffset.Now - _lastUserMessageScrollAt < UserScrollHoldDuration;
+
+    private bool IsStickingToBottom() =>
+        DateTimeOffset.Now < _stickToBottomUntil && _stickToBottomConversationId == _activeConversationId;
+
+    private void BeginStickToBottom(long conversationId, TimeSpan duration)
+    {
+        _stickToBottomConversationId = conversationId;
+        _stickToBottomUntil = DateTimeOffset.Now + duration;
+        _followMessageBottom = true;
+        _userMessageScrollGesture = false;
+        _lastUserMessageScrollAt = DateTimeOffset.MinValue;
+    }
+
+    /// <summary>
+    /// Stops the bottom-following work that was started automatically; a restore or a locate is
+    /// not touched.
+    /// </summary>
+    private void CancelAutomaticBottomScroll()
+    {
+        _scrollToBottomCts?.Cancel();
+        _collectionScrollCts?.Cancel();
+        _mediaLayoutScrollCts?.Cancel();
+    }
+
+    private void MessageList_SizeChanged(object sender, SizeChangedEventArgs e)
+    {
+        // A new or re-measured bubble changes the list height, which counts as a layout change.
+        _messageLayoutRevision++;
+        if (_activeConversationId != 0 &&
+            _followMessageBottom &&
+            !_isRestoringConversationScroll &&
+            !_isMessageViewportResizing &&
+            !_isPrependingOlderMessages)
+        {
+            _ = ScrollToBottomAfterCollectionChangeAsync(_activeConversationId);
+        }
+    }
+
+    private void MessageScrollHost_SizeChanged(object sender, SizeChangedEventArgs e)
+    {
+        // The composer, reply bar or window changed the viewport: the reading position from before
+        // the change is put back once the layout settles.
+        if (e.PreviousSize.Height <= 0 || _activeConversationId == 0 || _isRestoringConversationScroll)
+        {
+            return;
+        }
+
+        QueueViewportRestore(_activeConversationId, _stableConversationScrollState);
+    }
+
+    private void ScrollToBottomButton_Click(object sender, RoutedEventArgs e)
+    {
+        if (_activeConversationId == 0) return;
+        CancelAutomaticBottomScroll();
+        _bottomScrollAnchor = _viewModel?.FilteredMessages.LastOrDefault();
+        BeginStickToBottom(_activeConversationId, OutgoingBottomStickDuration);
+        MaintainMessageBottomAfterLayout();
+    }
+
+    private void QueueRestoreConversationScroll(long conversationId)
+    {
+        _scrollRestoreCts?.Cancel();
+        var cts = new CancellationTokenSource();
+        _scrollRestoreCts = cts;
+        _isRestoringConversationScroll = true;
+        _pendingScrollRestoreConversationId = conversationId;
+        _ = RestoreConversationScrollAsync(conversationId, cts);
+    }
+
+    private void QueueViewportRestore(long conversationId, ConversationScrollState state)
+    {
+        _viewportResizeCts?.Cancel();
+        var cts = new CancellationTokenSource();
+        _viewportResizeCts = cts;
+        _isMessageViewportResizing = true;
+        _ = RestoreViewportAfterResizeAsync(conversationId, state, cts);
+    }
+
+    private void QueueMediaLayoutBottomCorrection(long conversationId)
+    {
+        _mediaLayoutScrollCts?.Cancel();
+        var cts = new CancellationTokenSource();
+        _mediaLayoutScrollCts = cts;
+        _ = ScheduleMaintainMessageBottomUntilLayoutStableAsync(cts, conversationId);
+    }
+
+    /// <summary>
+    /// Several reloads in one pass are checked once, after the list has taken them in.
+    /// </summary>
+    private void QueueMessageLayoutCheck()
+    {
+        if (_messageLayoutCheckQueued) return;
+        _messageLayoutCheckQueued = true;
+        DispatcherQueue.TryEnqueue(() =>
+        {
+            _messageLayoutCheckQueued = false;
+            if (!_isRestoringConversationScroll) MaintainMessageBottomAfterLayout();
+            UpdateNearBottomState();
+            UpdateScrollToBottomButton();
+        });
+    }
+
+    private void MaintainMessageBottomAfterLayout()
+    {
+        if (!_followMessageBottom || IsUserControllingMessageScroll() || _isRestoringConversationScroll) return;
+        _ = MaintainMessageBottomUntilLayoutStableAsync(CancellationToken.None);
+    }
+
+    private static bool IsLayoutSensitiveBubble(ChatMessage message) =>
+        message.IsImage || message.IsVideo || message.IsSticker;
+
+    private void ChangeViewWithoutUserScroll(double verticalOffset)
+    {
+        var target = Math.Clamp(verticalOffset, 0d, Math.Max(0d, MessageScrollHost.ScrollableHeight));
+        // An offset already in place raises no ViewChanged, so the flag is set only when one follows.
+        if (Math.Abs(MessageScrollHost.VerticalOffset - target) < 0.5) return;
+        _isProgrammaticMessageScroll = true;
+        MessageScrollHost.ChangeView(null, target, null, true);
+    }
+
+    private async Task ForceScrollMessagesToBottomAsync(CancellationToken cancellationToken)
+    {
+        // Bubbles below the view are measured only once realized, so the end can move after the
+        // first jump; a few frames are spent reaching the real bottom.
+        for (var attempt = 0; attempt < 4; attempt++)
+        {
+            MessageList.UpdateLayout();
+            MessageScrollHost.UpdateLayout();
+            ChangeViewWithoutUserScroll(MessageScrollHost.ScrollableHeight);
+            await WaitForNextRenderAsync(cancellationToken);
+            if (MessageScrollHost.ScrollableHeight - MessageScrollHost.VerticalOffset <= 2 && IsLastMessageBottomVisible()) break;
+        }
+
+        UpdateNearBottomState();
+    }
+
+    private async Task WaitForNextRenderAsync(CancellationToken cancellationToken = default)
+    {
+        var rendered = new TaskCompletionSource();
+        void OnRendering(object? sender, object e) => rendered.TrySetResult();
+        CompositionTarget.Rendering += OnRendering;
+        try
+        {
+            await rendered.Task.WaitAsync(cancellationToken);
+        }
+        finally
+        {
+            CompositionTarget.Rendering -= OnRendering;
+        }
+    }
+
+    /// <summary>
+    /// Waits until two frames in a row show the same scroll extent and no new layout change, or at
+    /// most 30 frames.
+    /// </summary>
+    private async Task WaitForMessageLayoutStableAsync(CancellationToken cancellationToken)
+    {
+        var lastScrollableHeight = -1d;
+        var lastLayoutRevision = -1L;
+        var stableFrames = 0;
+        for (var frame = 0; frame < 30 && stableFrames < 2; frame++)
+        {
+            await WaitForNextRenderAsync(cancellationToken);
+            var scrollableHeight = MessageScrollHost.ScrollableHeight;
+            stableFrames = Math.Abs(scrollableHeight - lastScrollableHeight) < 0.5 && lastLayoutRevision == _messageLayoutRevision
+                ? stableFrames + 1
+                : 0;
+            lastScrollableHeight = scrollableHeight;
+            lastLayoutRevision = _messageLayoutRevision;
+        }
+    }
+
+    private bool IsLastMessageBottomVisible()
+    {
+        var count = _viewModel?.FilteredMessages.Count ?? 0;
+        if (count == 0) return true;
+        if (MessageList.TryGetElement(count - 1) is not FrameworkElement last) return false;
+        var bottom = last.TransformToVisual(MessageScrollHost).TransformPoint(new Windows.Foundation.Point(0, last.ActualHeight)).Y;
+        return bottom <= MessageScrollHost.ViewportHeight + 2;
+    }
+
+    private void UpdateNearBottomState()
+    {
+        _isNearMessageBottom = MessageScrollHost.ScrollableHeight - MessageScrollHost.VerticalOffset <= NearBottomDistance;
+    }
+
+    private void UpdateScrollToBottomButton()
+    {
+        ScrollToBottomButton.Visibility = !_isNearMessageBottom && (_viewModel?.FilteredMessages.Count ?? 0) > 0
+            ? Visibility.Visible
+            : Visibility.Collapsed;
+    }
+
+    /// <summary>
+    /// The anchor is the top-most message still in view, kept with its distance from the top of the
+    /// view, so the same spot can be found again after the list changed.
+    /// </summary>
+    private ConversationScrollState CreateCurrentConversationScrollState()
+    {
+        var wasAtBottom = MessageScrollHost.ScrollableHeight - MessageScrollHost.VerticalOffset <= NearBottomDistance;
+        var messages = _viewModel?.FilteredMessages;
+        if (messages is not null)
+        {
+            for (var index = 0; index < messages.Count; index++)
+            {
+                if (MessageList.TryGetElement(index) is not FrameworkElement element) continue;
+                var top = element.TransformToVisual(MessageScrollHost).TransformPoint(new Windows.Foundation.Point(0, 0)).Y;
+                if (top + element.ActualHeight <= 0) continue;
+                return new ConversationScrollState(messages[index].MessageId, top, MessageScrollHost.VerticalOffset, wasAtBottom, messages[index].Timestamp);
+            }
+        }
+
+        return new ConversationScrollState(string.Empty, 0, MessageScrollHost.VerticalOffset, wasAtBottom);
+    }
+
+    /// <summary>
+    /// Zero means the active conversation. While a restore or a resize is still moving the view, the
+    /// live position is not the user's, so nothing is saved.
+    /// </summary>
+    private void SaveCurrentConversationScrollState(long conversationId = 0)
+    {
+        if (conversationId == 0) conversationId = _activeConversationId;
+        if (conversationId == 0 || conversationId != _activeConversationId ||
+            _isRestoringConversationScroll || _isMessageViewportResizing ||
+            (_viewModel?.FilteredMessages.Count ?? 0) == 0)
+        {
+            return;
+        }
+
+        CommitRestoredScrollState(conversationId, CreateCurrentConversationScrollState());
+    }
+
+    private void CommitRestoredScrollState(long conversationId, ConversationScrollState state)
+    {
+        _stableConversationScrollState = state;
+        _viewModel?.ScrollPositions?.Set(conversationId, state);
+    }
+
+    /// <summary>
+    /// Moves the view so the realized anchor message sits where it sat when the state was taken.
+    /// False while the anchor is not realized.
+    /// </summary>
+    private bool TryRestoreAnchorPosition(ConversationScrollState state)
+    {
+        var messages = _viewModel?.FilteredMessages;
+        var anchor = messages?.FirstOrDefault(message => message.MessageId == state.AnchorMessageId);
+        if (anchor is null || MessageList.TryGetElement(messages!.IndexOf(anchor)) is not FrameworkElement element) return false;
+        var top = element.TransformToVisual(MessageScrollHost).TransformPoint(new Windows.Foundation.Point(0, 0)).Y;
+        ChangeViewWithoutUserScroll(MessageScrollHost.VerticalOffset + top - state.AnchorTop);
+        return true;
     }
 }

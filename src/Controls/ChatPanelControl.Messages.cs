@@ -11,45 +11,6 @@ namespace DraviNia.Controls;
 
 public sealed partial class ChatPanelControl
 {
-    private async void OnChatDrop(object sender, DragEventArgs e)
-    {
-        // Marked handled first so the drop stays consumed even when nothing is sent.
-        e.Handled = true;
-
-        if (e.DataView.Contains(StandardDataFormats.StorageItems) &&
-            ViewModel.SelectedConversation is not null)
-        {
-            // Any failure reading or sending the dropped items is swallowed, because an async void
-            // handler would otherwise crash the app.
-            try
-            {
-                var items = await e.DataView.GetStorageItemsAsync();
-                // Folders and items without a real, existing file path are dropped, so only
-                // sendable files reach the confirmation.
-                var paths = items.OfType<StorageFile>()
-                    .Select(item => item.Path)
-                    .Where(path => !string.IsNullOrWhiteSpace(path) && File.Exists(path))
-                    .ToArray();
-                if (paths.Length > 0)
-                {
-                    if (!await ConfirmSendDroppedFilesAsync(paths))
-                    {
-                        return;
-                    }
-                    // Uploads run one after another, in drop order.
-                    foreach (var path in paths)
-                    {
-                        await ViewModel.SendUploadedFileAsync(path);
-                    }
-                    return;
-                }
-            }
-            catch
-            {
-            }
-        }
-    }
-
     private static async Task<string[]> GetDroppedFilePathsAsync(DataPackageView content)
     {
         if (content.Contains(StandardDataFormats.StorageItems))

@@ -11,8 +11,6 @@ using System.Text.Json;
 using System.Security.Cryptography;
 using System.Threading;
 using System.Threading.Tasks;
-using Microsoft.Graphics.Canvas.Effects;
-using Microsoft.Graphics.Canvas.UI.Xaml;
 using Microsoft.UI;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
@@ -33,7 +31,6 @@ using Windows.Storage.Pickers;
 using Windows.Media.Core;
 using Windows.Media.Playback;
 using Windows.System;
-using DraviNia.Attachments;
 using DraviNia.Models;
 using DraviNia.Services;
 using DraviNia.Utilities;
@@ -43,7 +40,7 @@ namespace DraviNia.Controls;
 
 public sealed partial class ChatPanelControl : UserControl
 {
-    private readonly ChatBackgroundStore _chatBackgroundStore = AppServices.ChatBackgroundStore;
+    private readonly ChatBackgroundStore _chatBackgroundStore = ChatBackgroundStore.Shared;
     /// <summary>
     /// Until a background setting is applied, bubbles use the catalog's default palette.
     /// </summary>
@@ -51,9 +48,37 @@ public sealed partial class ChatPanelControl : UserControl
         nameof(ChatBubblePaletteId),
         typeof(string),
         typeof(ChatPanelControl),
-        new PropertyMetadata(ChatBubbleColorCatalog.DefaultPaletteId));
+        new PropertyMetadata(ChatBubblePalette.All[0].Id));
 
     public AsyncRelayCommand ConfirmPasteImageCommand { get; }
+    public AsyncRelayCommand FriendDetailCommand { get; }
+    public AsyncRelayCommand GroupDetailCommand { get; }
+    public AsyncRelayCommand ConversationDetailCommand { get; }
+    public AsyncRelayCommand ForwardMessageCommand { get; }
+    public AsyncRelayCommand ForwardSelectedMessagesCommand { get; }
+    public AsyncRelayCommand ConfirmDeleteSelectedMessagesCommand { get; }
+    public AsyncRelayCommand ClearMessagesCommand { get; }
+    public AsyncRelayCommand CloseConversationCommand { get; }
+
+    /// <summary>
+    /// Space kept around the message list inside its scroll host.
+    /// </summary>
+    public Thickness MessageScrollPadding { get; } = new(0, 8, 0, 16);
+
+    public bool IsMessageSearchPanelOpen
+    {
+        get => _isMessageSearchPanelOpen;
+        private set
+        {
+            _isMessageSearchPanelOpen = value;
+            Bindings.Update();
+        }
+    }
+
+    /// <summary>
+    /// "3/12" while stepping through matches, "无结果" when nothing matched, empty before a search.
+    /// </summary>
+    public string MessageSearchCounterText { get; private set; } = "";
 
     private bool _messageLayoutCheckQueued;
     private DispatcherTimer? _userScrollSettlementTimer;
@@ -84,6 +109,50 @@ public sealed partial class ChatPanelControl : UserControl
         private set => SetValue(ChatBubblePaletteIdProperty, value);
     }
 
+    public ChatPanelControl()
+    {
+        // The detail commands are enabled only for conversations that have such a page; the
+        // methods they wrap check the same again.
+        FriendDetailCommand = new AsyncRelayCommand(ShowFriendDetailAsync,
+            () => ViewModel?.SelectedConversation is { IsGroup: false, IsGuest: false, IsSystemNotification: false });
+        GroupDetailCommand = new AsyncRelayCommand(ShowGroupDetailAsync, () => ViewModel?.SelectedConversation?.IsGroup == true);
+        ConversationDetailCommand = new AsyncRelayCommand(ShowConversationDetailAsync,
+            () => ViewModel?.SelectedConversation is { IsGuest: false, IsSystemNotification: false });
+        ForwardMessageCommand = new AsyncRelayCommand(ShowForwardMessageDialogAsync);
+        ForwardSelectedMessagesCommand = new AsyncRelayCommand(ShowForwardSelectedMessagesDialogAsync);
+        ConfirmDeleteSelectedMessagesCommand = new AsyncRelayCommand(ConfirmDeleteSelectedMessagesAsync);
+        ClearMessagesCommand = new AsyncRelayCommand(ConfirmClearMessagesAsync, () => ViewModel?.SelectedConversation is not null);
+        CloseConversationCommand = new AsyncRelayCommand(CloseConversationAsync);
+        ConfirmPasteImageCommand = new AsyncRelayCommand(ConfirmPasteImageAsync, CanPasteClipboardImage);
+        InitializeComponent();
+
+        // The media overlay only raises requests; the actions themselves are the shell's, as for
+        // the same actions in the chat-history search dialog.
+        MediaPreviewOverlay.CopyImageRequested += async (_, message) =>
+        {
+            if (ViewModel.CopyImageCommand.CanExecute(message))
+            {
+                await ViewModel.CopyImageCommand.ExecuteAsync(message);
+            }
+        };
+        MediaPreviewOverlay.SaveMediaRequested += async (_, message) =>
+        {
+            if (ViewModel.SaveAttachmentCommand.CanExecute(message))
+            {
+                await ViewModel.SaveAttachmentCommand.ExecuteAsync(message);
+            }
+        };
+        MediaPreviewOverlay.ShowInFolderRequested += async (_, message) =>
+        {
+            if (ViewModel.ShowAttachmentInFolderCommand.CanExecute(message))
+            {
+                await ViewModel.ShowAttachmentInFolderCommand.ExecuteAsync(message);
+            }
+        };
+        MediaPreviewOverlay.LocateMessageRequested += async (_, message) => await LocateMessageByIdAsync(message);
+        MediaPreviewOverlay.SendEditedImageRequested += async (_, filePath) => await ViewModel.SendUploadedFileAsync(filePath);
+    }
+
     private CancellationTokenSource? _inlinePanelCloseCts;
     private bool _isEmojiHovering;
     private bool _isStickerHovering;
@@ -97,13 +166,16 @@ public sealed partial class ChatPanelControl : UserControl
     private DispatcherTimer? _voiceRecordingTimer;
     private bool _isMessageSearchPanelOpen;
     private CancellationTokenSource? _messageSearchCts;
+    private readonly List<ChatMessage> _messageSearchResults = [];
+    private string _messageSearchKeyword = "";
+    private int _messageSearchIndex;
     private CancellationTokenSource? _scrollToBottomCts;
     private CancellationTokenSource? _collectionScrollCts;
     private CancellationTokenSource? _mediaLayoutScrollCts;
     private CancellationTokenSource? _scrollRestoreCts;
     private CancellationTokenSource? _viewportResizeCts;
     private ChatMessage? _bottomScrollAnchor;
-    private ConversationScrollState _stableConversationScrollState = new();
+    private ConversationScrollState _stableConversationScrollState = new(string.Empty, 0, 0, true);
     private long _activeConversationId;
     private long _pendingScrollRestoreConversationId = -1;
     private bool _isRestoringConversationScroll;
@@ -287,7 +359,7 @@ public sealed partial class ChatPanelControl : UserControl
         string[] filePaths;
         try
         {
-            filePaths = await GetClipboardFilePathsAsync(content);
+            filePaths = await GetDroppedFilePathsAsync(content);
         }
         catch
         {
@@ -372,32 +444,6 @@ public sealed partial class ChatPanelControl : UserControl
     [DllImport("shell32.dll", CharSet = CharSet.Unicode)]
     private static extern uint DragQueryFile(IntPtr hDrop, uint iFile, StringBuilder? lpszFile, uint cch);
 
-    private static async Task<string[]> GetClipboardFilePathsAsync(DataPackageView content)
-    {
-        // StorageItems is tried first. When it yields no existing files, the Win32 CF_HDROP list
-        // is read instead.
-        if (content.Contains(StandardDataFormats.StorageItems))
-        {
-            var paths = new List<string>();
-            var items = await content.GetStorageItemsAsync();
-            foreach (var item in items)
-            {
-                // Items without a path on disk, such as virtual items, are skipped.
-                if (!string.IsNullOrWhiteSpace(item.Path) && System.IO.File.Exists(item.Path))
-                {
-                    paths.Add(item.Path);
-                }
-            }
-
-            if (paths.Count > 0)
-            {
-                return paths.ToArray();
-            }
-        }
-
-        return GetClipboardFileDropPaths();
-    }
-
     private static string[] GetClipboardFileDropPaths()
     {
         // Windows Forms clipboard APIs belong to the STA GUI thread in packaged WinUI apps.
@@ -456,6 +502,23 @@ public sealed partial class ChatPanelControl : UserControl
             // The clipboard stays locked for every other process until it is closed, so this runs
             // on every exit path, including the early empty returns.
             CloseClipboard();
+        }
+    }
+
+    /// <summary>
+    /// An image paste needs an open conversation and a bitmap on the clipboard. A clipboard that
+    /// another program holds counts as no image, so the paste goes on as text.
+    /// </summary>
+    private bool CanPasteClipboardImage()
+    {
+        try
+        {
+            return ViewModel?.SelectedConversation is not null &&
+                Clipboard.GetContent().Contains(StandardDataFormats.Bitmap);
+        }
+        catch
+        {
+            return false;
         }
     }
 
@@ -572,6 +635,111 @@ public sealed partial class ChatPanelControl : UserControl
     private void CloseMessageSearchButton_Click(object sender, RoutedEventArgs e)
     {
         CloseMessageSearchPanel();
+    }
+
+    private async void MessageSearchButton_Click(object sender, RoutedEventArgs e)
+    {
+        await OpenMessageSearchPanelAsync();
+    }
+
+    private async Task OpenHeaderMessageSearchAsync()
+    {
+        IsMessageSearchPanelOpen = true;
+        // The box is focused once the panel has been laid out; a collapsed box takes no focus.
+        await WaitForNextRenderAsync();
+        MessageSearchBox.Focus(FocusState.Programmatic);
+    }
+
+    private void CloseHeaderMessageSearch()
+    {
+        _messageSearchCts?.Cancel();
+        _messageSearchCts?.Dispose();
+        _messageSearchCts = null;
+        _messageSearchResults.Clear();
+        _messageSearchKeyword = "";
+        MessageSearchBox.Text = "";
+        MessageSearchCounterText = "";
+        IsMessageSearchPanelOpen = false;
+    }
+
+    /// <summary>
+    /// Enter searches the loaded messages of this conversation, newest first, and each further
+    /// Enter with the same text moves to the next older match; Escape closes the panel.
+    /// </summary>
+    private async void MessageSearchBox_KeyDown(object sender, KeyRoutedEventArgs e)
+    {
+        if (e.Key == Windows.System.VirtualKey.Escape)
+        {
+            e.Handled = true;
+            CloseMessageSearchPanel();
+            return;
+        }
+
+        if (e.Key != Windows.System.VirtualKey.Enter)
+        {
+            return;
+        }
+
+        e.Handled = true;
+        var keyword = MessageSearchBox.Text.Trim();
+        if (keyword.Length == 0)
+        {
+            _messageSearchResults.Clear();
+            _messageSearchKeyword = "";
+            MessageSearchCounterText = "";
+            Bindings.Update();
+            return;
+        }
+
+        if (!string.Equals(keyword, _messageSearchKeyword, StringComparison.Ordinal))
+        {
+            _messageSearchKeyword = keyword;
+            _messageSearchIndex = -1;
+            _messageSearchResults.Clear();
+            _messageSearchResults.AddRange(ViewModel.FilteredMessages
+                .Where(message => message.TextContent.Contains(keyword, StringComparison.OrdinalIgnoreCase))
+                .Reverse());
+        }
+
+        if (_messageSearchResults.Count == 0)
+        {
+            MessageSearchCounterText = "无结果";
+            Bindings.Update();
+            return;
+        }
+
+        // Past the oldest match the search starts again at the newest.
+        _messageSearchIndex = (_messageSearchIndex + 1) % _messageSearchResults.Count;
+        MessageSearchCounterText = $"{_messageSearchIndex + 1}/{_messageSearchResults.Count}";
+        Bindings.Update();
+
+        // A newer search or closing the panel cancels this one, so only the latest step scrolls.
+        _messageSearchCts?.Cancel();
+        _messageSearchCts?.Dispose();
+        var cts = new CancellationTokenSource();
+        _messageSearchCts = cts;
+        await LocateMessageAsync(_messageSearchResults[_messageSearchIndex], cts.Token);
+    }
+
+    /// <summary>
+    /// The detail commands depend on the kind of the selected conversation, so their buttons are
+    /// re-evaluated whenever the selection changes.
+    /// </summary>
+    private void UpdateConversationActionState()
+    {
+        FriendDetailCommand.RaiseCanExecuteChanged();
+        GroupDetailCommand.RaiseCanExecuteChanged();
+        ConversationDetailCommand.RaiseCanExecuteChanged();
+        ClearMessagesCommand.RaiseCanExecuteChanged();
+    }
+
+    /// <summary>
+    /// 页面壳：关闭窗口前保存当前会话的阅读位置。
+    /// </summary>
+    public void PersistConversationScrollPosition()
+    {
+        SaveCurrentConversationScrollState();
+        _viewModel?.ScrollPositions?.Flush();
     }
 
     /// <summary>
