@@ -453,7 +453,7 @@ public sealed partial class ChatPanelControl
         // An offset already in place raises no ViewChanged, so the flag is set only when one follows.
         if (Math.Abs(MessageScrollHost.VerticalOffset - target) < 0.5) return;
         _isProgrammaticMessageScroll = true;
-        MessageScrollHost.ChangeView(null, target, null, true);
+        if (!MessageScrollHost.ChangeView(null, target, null, true)) _isProgrammaticMessageScroll = false;
     }
 
     private async Task ForceScrollMessagesToBottomAsync(CancellationToken cancellationToken)
