@@ -18,6 +18,8 @@ public static class ChatServerHost
         app.MapStickerEndpoints();
         app.MapRealtimeEndpoints();
         app.MapChatEndpoints();
+        app.MapContactEndpoints();
+        app.MapGroupEndpoints();
         return app;
     }
 }
