@@ -17,9 +17,12 @@ public static class ChatServerHost
         app.MapUploadEndpoints();
         app.MapStickerEndpoints();
         app.MapRealtimeEndpoints();
+        app.MapAppEndpoints();
+        app.MapNoticeEndpoints();
         app.MapChatEndpoints();
         app.MapContactEndpoints();
         app.MapGroupEndpoints();
+        app.MapRtcEndpoints();
         return app;
     }
 }
