@@ -241,14 +241,13 @@ public sealed partial class ChatPanelControl
             return;
         }
 
-        CloseHeaderMessageSearch();
+        if (IsMessageSearchPanelOpen) CloseHeaderMessageSearch();
         CancelAutomaticBottomScroll();
         _scrollRestoreCts?.Cancel();
         _activeConversationId = conversationId;
         _stableConversationScrollState = new(string.Empty, 0, 0, true);
         _followMessageBottom = true;
         _isNearMessageBottom = true;
-        _pendingIncomingMessages = 0;
         _stickToBottomUntil = DateTimeOffset.MinValue;
         _pendingScrollRestoreConversationId = conversationId;
         UpdateRealizedBubbles();
