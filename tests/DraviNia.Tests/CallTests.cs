@@ -2,13 +2,13 @@ using DraviNia.Models;
 using DraviNia.Services;
 using DraviNia.ViewModels;
 using Xunit;
+using static DraviNia.Tests.ChatServerFixture;
 
 namespace DraviNia.Tests;
 
 /// <summary>
-/// 1:1 calls through ShellViewModel with two or three signed-in clients on the stand-in. Answering,
-/// rejecting and hanging up have no command in the tree (their window is missing), so the tests
-/// call the view model's own handlers by name, as that window would.
+/// 1:1 calls through ShellViewModel with two or three signed-in clients on the stand-in, driven by
+/// the commands the call window binds.
 /// </summary>
 [Collection("server")]
 public sealed class CallTests(ChatServerFixture server)
@@ -16,19 +16,7 @@ public sealed class CallTests(ChatServerFixture server)
     private async Task<AuthenticatedSession> UserAsync() =>
         await server.RegisterAsync("c" + Guid.NewGuid().ToString("N")[..10], ChatServerFixture.NewPhone());
 
-    private async Task<ShellViewModel> StartAsync(AuthenticatedSession session)
-    {
-        var shell = new ShellViewModel(session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
-        await shell.StartAsync();
-        await Until(() => shell.IsConnected);
-        return shell;
-    }
 
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
-        Assert.True(condition());
-    }
 
     /// <summary>Opens the chat with the callee and starts an audio call; the callee rings.</summary>
     private static async Task RingAsync(ShellViewModel caller, ShellViewModel callee, long calleeUid)
@@ -44,8 +32,8 @@ public sealed class CallTests(ChatServerFixture server)
     public async Task InviteAndAcceptConnectBothSidesAndHangupLeavesACallRecord()
     {
         var (a, b) = (await UserAsync(), await UserAsync());
-        using var alice = await StartAsync(a);
-        using var bob = await StartAsync(b);
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
         await bob.OpenFriendChatAsync(a.User.UserId);
         await alice.OpenFriendChatAsync(b.User.UserId);
         Assert.True(alice.CanStartCall);
@@ -82,9 +70,9 @@ public sealed class CallTests(ChatServerFixture server)
     public async Task RejectCancelBusyOfflineAndUnansweredEachEndTheCall()
     {
         var (a, b, c, d) = (await UserAsync(), await UserAsync(), await UserAsync(), await UserAsync());
-        using var alice = await StartAsync(a);
-        using var bob = await StartAsync(b);
-        using var carol = await StartAsync(c);
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
+        using var carol = await server.StartShellAsync(c);
         await bob.OpenFriendChatAsync(a.User.UserId);
 
         // Rejected: both sides end and record it.

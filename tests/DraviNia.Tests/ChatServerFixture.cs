@@ -48,6 +48,26 @@ public sealed class ChatServerFixture : IAsyncLifetime
 
     public static string NewPhone() => "139" + Interlocked.Increment(ref _phoneSeed);
 
+    /// <summary>The composition MainWindow uses after a login, without a window (work runs inline).</summary>
+    public ShellViewModel NewShell(AuthenticatedSession session, string? endpointCache = null, TokenStore? tokens = null) =>
+        new(session, NewApi(), new ClientEndpointService(endpointCache ?? EndpointCachePath), tokens ?? new TokenStore(), new UiDispatcher(null));
+
+    /// <summary>A started shell whose realtime socket is connected.</summary>
+    public async Task<ShellViewModel> StartShellAsync(AuthenticatedSession session)
+    {
+        var shell = NewShell(session);
+        await shell.StartAsync();
+        await Until(() => shell.IsConnected);
+        return shell;
+    }
+
+    /// <summary>Waits up to 5 s for the condition, then asserts it.</summary>
+    public static async Task Until(Func<bool> condition)
+    {
+        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
+        Assert.True(condition());
+    }
+
     /// <summary>Reads the code the server "sent", as the user would read the SMS.</summary>
     public string SmsCode(string purpose, string phone)
     {

@@ -2,6 +2,7 @@ using DraviNia.Models;
 using DraviNia.Services;
 using DraviNia.ViewModels;
 using Xunit;
+using static DraviNia.Tests.ChatServerFixture;
 
 namespace DraviNia.Tests;
 
@@ -15,23 +16,8 @@ public sealed class ChatTests(ChatServerFixture server)
     private async Task<AuthenticatedSession> UserAsync() =>
         await server.RegisterAsync("u" + Guid.NewGuid().ToString("N")[..10], ChatServerFixture.NewPhone());
 
-    /// <summary>The composition MainWindow uses after a login, without a window (work runs inline).</summary>
-    private ShellViewModel NewShell(AuthenticatedSession session, string? endpointCache = null) =>
-        new(session, server.NewApi(), new ClientEndpointService(endpointCache ?? server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
 
-    private async Task<ShellViewModel> StartAsync(AuthenticatedSession session)
-    {
-        var shell = NewShell(session);
-        await shell.StartAsync();
-        await Until(() => shell.IsConnected);
-        return shell;
-    }
 
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
-        Assert.True(condition());
-    }
 
     private static async Task SendTextAsync(ShellViewModel shell, string text)
     {
@@ -45,8 +31,8 @@ public sealed class ChatTests(ChatServerFixture server)
     public async Task TextEmojiStickerAndReplyArriveAndReadReceiptsClearUnread()
     {
         var (a, b) = (await UserAsync(), await UserAsync());
-        using var alice = await StartAsync(a);
-        using var bob = await StartAsync(b);
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
 
         await alice.OpenFriendChatAsync(b.User.UserId);
         alice.ComposerText = "你好";
@@ -81,8 +67,8 @@ public sealed class ChatTests(ChatServerFixture server)
         var (a, b) = (await UserAsync(), await UserAsync());
         const long groupId = 7001;
         lock (server.State.Gate) server.State.GroupMembers[groupId] = [a.User.UserId, b.User.UserId];
-        using var alice = await StartAsync(a);
-        using var bob = await StartAsync(b);
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
 
         await alice.SelectConversationAsync(new ConversationItem { ConvId = groupId, TargetId = groupId, IsGroup = true, Name = "项目组" });
         Assert.True(alice.CanTriggerMention);
@@ -105,8 +91,8 @@ public sealed class ChatTests(ChatServerFixture server)
     public async Task RecallReplacesTheMessageEverywhereButOnlyWithinFiveMinutes()
     {
         var (a, b) = (await UserAsync(), await UserAsync());
-        using var alice = await StartAsync(a);
-        using var bob = await StartAsync(b);
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
         await alice.OpenFriendChatAsync(b.User.UserId);
         var convId = alice.SelectedConversation!.ConvId;
         await SendTextAsync(alice, "说错了");
@@ -134,8 +120,8 @@ public sealed class ChatTests(ChatServerFixture server)
     public async Task ForwardSendsCopiesAndSelectedMessagesAreDeletedLocally()
     {
         var (a, b, c) = (await UserAsync(), await UserAsync(), await UserAsync());
-        using var alice = await StartAsync(a);
-        using var carol = await StartAsync(c);
+        using var alice = await server.StartShellAsync(a);
+        using var carol = await server.StartShellAsync(c);
         await alice.OpenFriendChatAsync(c.User.UserId);
         var carolConv = alice.SelectedConversation!;
         await alice.OpenFriendChatAsync(b.User.UserId);
@@ -165,8 +151,8 @@ public sealed class ChatTests(ChatServerFixture server)
     public async Task OlderMessagesComeTwentyAtATimeAndBothSearchesFindThem()
     {
         var (a, b) = (await UserAsync(), await UserAsync());
-        using var alice = await StartAsync(a);
-        using var bob = await StartAsync(b);
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
         await bob.OpenFriendChatAsync(a.User.UserId);
         for (var i = 1; i <= 25; i++)
             await SendTextAsync(bob, i == 3 ? "第3条 暗号 https://example.org/doc" : $"第{i}条");
@@ -203,7 +189,7 @@ public sealed class ChatTests(ChatServerFixture server)
     {
         var (a, b, c) = (await UserAsync(), await UserAsync(), await UserAsync());
         long convId;
-        using (var alice = await StartAsync(a))
+        using (var alice = await server.StartShellAsync(a))
         {
             await alice.OpenFriendChatAsync(b.User.UserId);
             convId = alice.SelectedConversation!.ConvId;
@@ -217,7 +203,7 @@ public sealed class ChatTests(ChatServerFixture server)
         // Restart with no reachable server: the list, the history and the draft come from this machine.
         var offline = Path.Combine(server.AppData, "offline-endpoint.json");
         File.WriteAllText(offline, """{"code":200,"message":"ok","data":{"baseUrl":"http://127.0.0.1:1"}}""");
-        using var restarted = NewShell(a, offline);
+        using var restarted = server.NewShell(a, offline);
         await restarted.StartAsync();
         Assert.False(restarted.IsConnected);
         var conversation = With(restarted, convId);
@@ -231,8 +217,8 @@ public sealed class ChatTests(ChatServerFixture server)
     public async Task PinMuteBurnAndDeleteAreKeptPerUserOnTheServer()
     {
         var (a, b) = (await UserAsync(), await UserAsync());
-        using var alice = await StartAsync(a);
-        using var bob = await StartAsync(b);
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
         await alice.OpenFriendChatAsync(b.User.UserId);
         var conversation = alice.SelectedConversation!;
         await alice.SetConversationPinAsync(conversation, true);
@@ -249,7 +235,7 @@ public sealed class ChatTests(ChatServerFixture server)
         // Read on both sides, the message counts down and is gone.
         await Until(() => bob.FilteredMessages.Count == 0 && alice.FilteredMessages.Count == 0);
 
-        using (var again = await StartAsync(a))
+        using (var again = await server.StartShellAsync(a))
         {
             var kept = With(again, conversation.ConvId);
             Assert.True(kept.IsPinned && kept.IsMuted);
@@ -258,7 +244,7 @@ public sealed class ChatTests(ChatServerFixture server)
             await again.DeleteConversationAsync(kept);
             Assert.DoesNotContain(again.Conversations, item => item.ConvId == conversation.ConvId);
         }
-        using var third = await StartAsync(a);
+        using var third = await server.StartShellAsync(a);
         Assert.DoesNotContain(third.Conversations, item => item.ConvId == conversation.ConvId);
     }
 }

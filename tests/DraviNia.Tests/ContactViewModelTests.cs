@@ -13,8 +13,7 @@ namespace DraviNia.Tests;
 [Collection("server")]
 public sealed class ContactViewModelTests(ChatServerFixture server)
 {
-    private ShellViewModel Shell(Peer peer) =>
-        new(peer.Session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
+    private ShellViewModel Shell(Peer peer) => server.NewShell(peer.Session);
 
     [Fact]
     public async Task AddFriendThenAcceptOrRejectInTheRequestList()

@@ -33,7 +33,7 @@ public sealed class GroupTests(ChatServerFixture server)
         Assert.Equal(group.Name, Assert.Single(await amyApi.GetConversationsAsync(None), item => item.IsGroup).Name);
 
         // The invite dialog offers only friends not yet in the group.
-        using var ownerShell = new ShellViewModel(owner.Session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
+        using var ownerShell = server.NewShell(owner.Session);
         var invite = new InviteGroupMembersViewModel(ownerShell, groupId, await ownerApi.GetGroupMembersAsync(groupId, None));
         await invite.LoadFriendsAsync();
         invite.ToggleFriend(Assert.Single(invite.Friends));

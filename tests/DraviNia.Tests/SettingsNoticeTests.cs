@@ -3,6 +3,7 @@ using DraviNia.Models;
 using DraviNia.Services;
 using DraviNia.ViewModels;
 using Xunit;
+using static DraviNia.Tests.ChatServerFixture;
 
 namespace DraviNia.Tests;
 
@@ -15,14 +16,12 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     private static string NewName(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
 
     /// <summary>The shell as MainWindow builds it after a login, without a window.</summary>
-    private ShellViewModel NewShell(AuthenticatedSession session) =>
-        new(session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), new TokenStore(), new UiDispatcher(null));
 
     [Fact]
     public async Task ChangedPasswordIsTheOneThatLogsIn()
     {
         var name = NewName("pwd");
-        using var shell = NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
+        using var shell = server.NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
         var vm = new ChangePasswordViewModel(shell) { OldPassword = "secret1", NewPassword = "secret2", ConfirmPassword = "secret3" };
         await vm.ChangePasswordCommand.ExecuteAsync(null);
         Assert.Equal("两次输入的密码不一致", vm.Status);
@@ -42,7 +41,7 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     public async Task NicknameAndAvatarChangesReachTheServer()
     {
         var session = await server.RegisterAsync(NewName("nick"), ChatServerFixture.NewPhone());
-        using var shell = NewShell(session);
+        using var shell = server.NewShell(session);
         var profile = shell.CreateProfileSettingsViewModel();
         profile.Nickname = "  新昵称 ";
         await profile.SaveNicknameCommand.ExecuteAsync(null);
@@ -62,7 +61,7 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     public async Task DeletedAccountIsSignedOutAndCannotLogInAgain()
     {
         var name = NewName("gone");
-        using var shell = NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
+        using var shell = server.NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
         var signedOut = false;
         shell.LogoutRequested += (_, _) => signedOut = true;
         using var vm = new DeleteAccountViewModel(shell);
@@ -78,8 +77,8 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     public async Task UnreadTotalBadgeAndNotificationsFollowMessagesAndLeaveOutMutedConversations()
     {
         var (a, b) = (await server.RegisterAsync(NewName("ua"), ChatServerFixture.NewPhone()), await server.RegisterAsync(NewName("ub"), ChatServerFixture.NewPhone()));
-        using var alice = NewShell(a);
-        using var bob = NewShell(b);
+        using var alice = server.NewShell(a);
+        using var bob = server.NewShell(b);
         // Bob also has a conversation open in its own window (DetachedChatWindow.OpenAsync): that shell notifies nothing.
         using var bobWindow = bob.CreateDetachedChatViewModel();
         var (requests, windowRequests) = (new List<TrayNotificationEventArgs>(), new List<TrayNotificationEventArgs>());
@@ -111,7 +110,7 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     [Fact]
     public async Task AboutPageFindsTheNewerVersion()
     {
-        using var shell = NewShell(await server.RegisterAsync(NewName("ver"), ChatServerFixture.NewPhone()));
+        using var shell = server.NewShell(await server.RegisterAsync(NewName("ver"), ChatServerFixture.NewPhone()));
         var about = shell.CreateAboutSettingsViewModel();
         await about.CheckUpdateCommand.ExecuteAsync(null);
         Assert.Equal("发现新版本 1.1.0", about.Status);
@@ -122,7 +121,7 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     public async Task BackedUpChatsComeBackAfterTheLocalCopyIsCleared()
     {
         var (a, b) = (await server.RegisterAsync(NewName("ba"), ChatServerFixture.NewPhone()), await server.RegisterAsync(NewName("bb"), ChatServerFixture.NewPhone()));
-        using var alice = NewShell(a);
+        using var alice = server.NewShell(a);
         await alice.StartAsync();
         await Until(() => alice.IsConnected);
         await alice.OpenFriendChatAsync(b.User.UserId);
@@ -172,7 +171,7 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     {
         var session = await server.RegisterAsync(NewName("notice"), ChatServerFixture.NewPhone());
         await PublishNoticeAsync(session.User.UserId, "离线通知", "登录前发出的通知");
-        using var shell = NewShell(session);
+        using var shell = server.NewShell(session);
         await shell.StartAsync();
         await Until(() => shell.IsConnected);
         Assert.Equal("离线通知", Assert.Single(shell.SystemNotifications).Title);
@@ -214,11 +213,6 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
         Assert.Single(requests);
     }
 
-    private static async Task Until(Func<bool> condition)
-    {
-        for (var i = 0; i < 200 && !condition(); i++) await Task.Delay(25);
-        Assert.True(condition());
-    }
 
     /// <summary>Flips a switch and waits for the save it starts to finish.</summary>
     private static async Task SwitchAsync(PrivacySettingsViewModel vm, Action flip)

@@ -8,8 +8,6 @@ namespace DraviNia.Tests;
 [Collection("server")]
 public sealed class StartTests(ChatServerFixture server)
 {
-    private ShellViewModel NewShell(DraviNia.Models.AuthenticatedSession session, TokenStore tokens) =>
-        new(session, server.NewApi(), new ClientEndpointService(server.EndpointCachePath), tokens, new UiDispatcher(null));
 
     [Fact]
     public async Task SavedSessionOpensTheShellWithTheServersUserAndLogoutClearsIt()
@@ -21,7 +19,7 @@ public sealed class StartTests(ChatServerFixture server)
         await server.NewApi(session.Token).UpdateNicknameAsync("新昵称", CancellationToken.None);
 
         var saved = await tokens.LoadAsync();
-        using var shell = NewShell(saved!, tokens);
+        using var shell = server.NewShell(saved!, tokens: tokens);
         var loggedOut = false;
         shell.LogoutRequested += (_, _) => loggedOut = true;
         await shell.StartAsync();
@@ -38,7 +36,7 @@ public sealed class StartTests(ChatServerFixture server)
     {
         var session = await server.RegisterAsync("s" + Guid.NewGuid().ToString("N")[..10], ChatServerFixture.NewPhone());
         lock (server.State.Gate) server.State.Tokens.Remove(session.Token);
-        using var shell = NewShell(session, new TokenStore());
+        using var shell = server.NewShell(session);
         string? notice = null;
         shell.SessionExpired += (_, text) => notice = text;
 
