@@ -136,6 +136,7 @@ public sealed partial class MainWindow : Window
         shell.LogoutRequested += Shell_LogoutRequested;
         shell.SessionExpired += Shell_SessionExpired;
         shell.PropertyChanged += Shell_PropertyChanged;
+        ShowTray(shell);
         ChatListHeader.ViewModel = shell;
         ChatPanel.ViewModel = shell;
         NotificationsPanel.ViewModel = shell;
@@ -157,6 +158,7 @@ public sealed partial class MainWindow : Window
         shell.SessionExpired -= Shell_SessionExpired;
         shell.PropertyChanged -= Shell_PropertyChanged;
         _callWindow?.Close();
+        HideTray(shell);
         shell.Dispose();
         ShellViewModel = null;
     }
