@@ -13,11 +13,6 @@ namespace DraviNia.Tests;
 [Collection("server")]
 public sealed class CallTests(ChatServerFixture server)
 {
-    private async Task<AuthenticatedSession> UserAsync() =>
-        await server.RegisterAsync("c" + Guid.NewGuid().ToString("N")[..10], ChatServerFixture.NewPhone());
-
-
-
     /// <summary>Opens the chat with the callee and starts an audio call; the callee rings.</summary>
     private static async Task RingAsync(ShellViewModel caller, ShellViewModel callee, long calleeUid)
     {
@@ -31,7 +26,7 @@ public sealed class CallTests(ChatServerFixture server)
     [Fact]
     public async Task InviteAndAcceptConnectBothSidesAndHangupLeavesACallRecord()
     {
-        var (a, b) = (await UserAsync(), await UserAsync());
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
         using var alice = await server.StartShellAsync(a);
         using var bob = await server.StartShellAsync(b);
         await bob.OpenFriendChatAsync(a.User.UserId);
@@ -69,7 +64,7 @@ public sealed class CallTests(ChatServerFixture server)
     [Fact]
     public async Task RejectCancelBusyOfflineAndUnansweredEachEndTheCall()
     {
-        var (a, b, c, d) = (await UserAsync(), await UserAsync(), await UserAsync(), await UserAsync());
+        var (a, b, c, d) = (await server.NewUserAsync(), await server.NewUserAsync(), await server.NewUserAsync(), await server.NewUserAsync());
         using var alice = await server.StartShellAsync(a);
         using var bob = await server.StartShellAsync(b);
         using var carol = await server.StartShellAsync(c);

@@ -48,6 +48,10 @@ public sealed class ChatServerFixture : IAsyncLifetime
 
     public static string NewPhone() => "139" + Interlocked.Increment(ref _phoneSeed);
 
+    /// <summary>A newly registered user with a unique name.</summary>
+    public Task<AuthenticatedSession> NewUserAsync() =>
+        RegisterAsync("u" + Guid.NewGuid().ToString("N")[..10], NewPhone());
+
     /// <summary>The composition MainWindow uses after a login, without a window (work runs inline).</summary>
     public ShellViewModel NewShell(AuthenticatedSession session, string? endpointCache = null, TokenStore? tokens = null) =>
         new(session, NewApi(), new ClientEndpointService(endpointCache ?? EndpointCachePath), tokens ?? new TokenStore(), new UiDispatcher(null));

@@ -13,12 +13,6 @@ namespace DraviNia.Tests;
 [Collection("server")]
 public sealed class ChatTests(ChatServerFixture server)
 {
-    private async Task<AuthenticatedSession> UserAsync() =>
-        await server.RegisterAsync("u" + Guid.NewGuid().ToString("N")[..10], ChatServerFixture.NewPhone());
-
-
-
-
     private static async Task SendTextAsync(ShellViewModel shell, string text)
     {
         shell.ComposerText = text;
@@ -30,7 +24,7 @@ public sealed class ChatTests(ChatServerFixture server)
     [Fact]
     public async Task TextEmojiStickerAndReplyArriveAndReadReceiptsClearUnread()
     {
-        var (a, b) = (await UserAsync(), await UserAsync());
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
         using var alice = await server.StartShellAsync(a);
         using var bob = await server.StartShellAsync(b);
 
@@ -64,7 +58,7 @@ public sealed class ChatTests(ChatServerFixture server)
     [Fact]
     public async Task MentionAllInAGroupReachesTheMembers()
     {
-        var (a, b) = (await UserAsync(), await UserAsync());
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
         const long groupId = 7001;
         lock (server.State.Gate) server.State.GroupMembers[groupId] = [a.User.UserId, b.User.UserId];
         using var alice = await server.StartShellAsync(a);
@@ -90,7 +84,7 @@ public sealed class ChatTests(ChatServerFixture server)
     [Fact]
     public async Task RecallReplacesTheMessageEverywhereButOnlyWithinFiveMinutes()
     {
-        var (a, b) = (await UserAsync(), await UserAsync());
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
         using var alice = await server.StartShellAsync(a);
         using var bob = await server.StartShellAsync(b);
         await alice.OpenFriendChatAsync(b.User.UserId);
@@ -119,7 +113,7 @@ public sealed class ChatTests(ChatServerFixture server)
     [Fact]
     public async Task ForwardSendsCopiesAndSelectedMessagesAreDeletedLocally()
     {
-        var (a, b, c) = (await UserAsync(), await UserAsync(), await UserAsync());
+        var (a, b, c) = (await server.NewUserAsync(), await server.NewUserAsync(), await server.NewUserAsync());
         using var alice = await server.StartShellAsync(a);
         using var carol = await server.StartShellAsync(c);
         await alice.OpenFriendChatAsync(c.User.UserId);
@@ -150,7 +144,7 @@ public sealed class ChatTests(ChatServerFixture server)
     [Fact]
     public async Task OlderMessagesComeTwentyAtATimeAndBothSearchesFindThem()
     {
-        var (a, b) = (await UserAsync(), await UserAsync());
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
         using var alice = await server.StartShellAsync(a);
         using var bob = await server.StartShellAsync(b);
         await bob.OpenFriendChatAsync(a.User.UserId);
@@ -187,7 +181,7 @@ public sealed class ChatTests(ChatServerFixture server)
     [Fact]
     public async Task HistoryAndDraftsShowFromThisMachineWhenTheServerIsGone()
     {
-        var (a, b, c) = (await UserAsync(), await UserAsync(), await UserAsync());
+        var (a, b, c) = (await server.NewUserAsync(), await server.NewUserAsync(), await server.NewUserAsync());
         long convId;
         using (var alice = await server.StartShellAsync(a))
         {
@@ -216,7 +210,7 @@ public sealed class ChatTests(ChatServerFixture server)
     [Fact]
     public async Task PinMuteBurnAndDeleteAreKeptPerUserOnTheServer()
     {
-        var (a, b) = (await UserAsync(), await UserAsync());
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
         using var alice = await server.StartShellAsync(a);
         using var bob = await server.StartShellAsync(b);
         await alice.OpenFriendChatAsync(b.User.UserId);
