@@ -141,6 +141,7 @@ public sealed partial class MainWindow : Window
         ChatPanel.ViewModel = shell;
         NotificationsPanel.ViewModel = shell;
         SettingsPanel.ViewModel = shell;
+        ShellFooter.ViewModel = shell;
         ContactListPanel.ViewModel = shell;
         GroupListPanel.ViewModel = shell;
         LoginRoot.Visibility = Visibility.Collapsed;
@@ -241,23 +242,6 @@ public sealed partial class MainWindow : Window
     {
         if (ShellViewModel is { } shell)
             shell.IsInfoOpen = false;
-    }
-
-    private async void LogoutButton_Click(object sender, RoutedEventArgs e)
-    {
-        if (ShellViewModel is not { } shell)
-            return;
-        var dialog = new ContentDialog
-        {
-            Title = "退出登录",
-            Content = "退出后需要重新扫码登录，本机聊天记录会保留。",
-            PrimaryButtonText = "退出",
-            CloseButtonText = "取消",
-            DefaultButton = ContentDialogButton.Close,
-            XamlRoot = RootGrid.XamlRoot
-        };
-        if (await ContentDialogQueue.ShowAsync(dialog) == ContentDialogResult.Primary)
-            await shell.LogoutAsync();
     }
 
     // ---------------- 会话列表 ----------------

@@ -72,15 +72,21 @@ public sealed partial class AboutSettingsControl : UserControl
 
     private async void RestoreChatsButton_Click(object sender, RoutedEventArgs e)
     {
-        // Ignores the click while a backup or restore is already running.
-        if (_viewModel is null || _viewModel.IsChatBackupBusy)
-        {
-            return;
-        }
-
         if (sender is FrameworkElement element)
         {
             FlyoutBase.GetAttachedFlyout(element)?.Hide();
+        }
+
+        await RestoreChatsAsync(_viewModel, XamlRoot);
+    }
+
+    /// <summary>The restore with confirmation and progress, shared with the shell footer.</summary>
+    internal static async Task RestoreChatsAsync(AboutSettingsViewModel? viewModel, XamlRoot xamlRoot)
+    {
+        // Ignores the click while a backup or restore is already running.
+        if (viewModel is null || viewModel.IsChatBackupBusy)
+        {
+            return;
         }
 
         // Cancel is the default button, so pressing Enter never overwrites the local cache.
@@ -91,7 +97,7 @@ public sealed partial class AboutSettingsControl : UserControl
             PrimaryButtonText = "恢复",
             CloseButtonText = "取消",
             DefaultButton = ContentDialogButton.Close,
-            XamlRoot = XamlRoot
+            XamlRoot = xamlRoot
         };
 
         if (await ContentDialogQueue.ShowAsync(confirm) != ContentDialogResult.Primary)
@@ -116,7 +122,7 @@ public sealed partial class AboutSettingsControl : UserControl
                     progressText
                 }
             },
-            XamlRoot = XamlRoot
+            XamlRoot = xamlRoot
         };
         // Progress<T> captures the UI context here, so messages update the TextBlock on the UI
         // thread.
@@ -129,7 +135,7 @@ public sealed partial class AboutSettingsControl : UserControl
         {
             // Short pause so the progress dialog can appear before restore work begins.
             await Task.Delay(120);
-            await _viewModel.RestoreChatsWithProgressAsync(progress);
+            await viewModel.RestoreChatsWithProgressAsync(progress);
             progressText.Text = "恢复完成，正在刷新界面...";
             // Keeps the completion message visible briefly before the dialog closes.
             await Task.Delay(250);
@@ -140,7 +146,7 @@ public sealed partial class AboutSettingsControl : UserControl
             // and awaited before the error dialog is shown.
             progressDialog.Hide();
             await showOperation;
-            await ShowRestoreErrorAsync(ex.Message);
+            await ShowRestoreErrorAsync(ex.Message, xamlRoot);
             return;
         }
 
@@ -148,7 +154,7 @@ public sealed partial class AboutSettingsControl : UserControl
         await showOperation;
     }
 
-    private async Task ShowRestoreErrorAsync(string message)
+    private static async Task ShowRestoreErrorAsync(string message, XamlRoot xamlRoot)
     {
         var success = new ContentDialog
         {
@@ -156,7 +162,7 @@ public sealed partial class AboutSettingsControl : UserControl
             Content = string.IsNullOrWhiteSpace(message) ? "恢复聊天记录失败，请稍后重试。" : message,
             CloseButtonText = "知道了",
             DefaultButton = ContentDialogButton.Close,
-            XamlRoot = XamlRoot
+            XamlRoot = xamlRoot
         };
         await ContentDialogQueue.ShowAsync(success);
     }

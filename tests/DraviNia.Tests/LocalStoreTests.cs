@@ -1,5 +1,6 @@
 using DraviNia.Models;
 using DraviNia.Services;
+using DraviNia.ViewModels;
 using Xunit;
 
 namespace DraviNia.Tests;
@@ -25,6 +26,23 @@ public sealed class LocalStoreTests : IDisposable
         Assert.True(restarted.IsLocked);
         await restarted.UnlockAsync("secret-1");
         Assert.False(restarted.IsLocked);
+    }
+
+    [Fact]
+    public async Task AppLockSettingsCheckTheConfirmationAndShowTheServiceErrors()
+    {
+        var service = new AppLockService(Path.Combine(_folder, "app-lock.json"));
+        var settings = new AppLockSettingsViewModel(service) { NewPassword = "secret-1", ConfirmPassword = "secret-2" };
+        await settings.SaveCommand.ExecuteAsync(null);
+        Assert.Equal("两次输入的密码不一致", settings.Status);
+        settings.ConfirmPassword = "secret-1";
+        await settings.SaveCommand.ExecuteAsync(null);
+        Assert.True(settings.IsEnabled);
+
+        settings.CurrentPassword = "wrong-pw";
+        await settings.DisableCommand.ExecuteAsync(null);
+        Assert.Equal("密码不正确，请重新输入。", settings.Status);
+        Assert.True(service.IsEnabled);
     }
 
     [Fact]
