@@ -217,6 +217,14 @@ public sealed partial class MainWindow : Window
         }
     }
 
+    /// <summary>The chat's call banner was clicked: the open call window comes back to the front.</summary>
+    public void ActivateCallWindow()
+    {
+        if (_callWindow?.AppWindow.Presenter is OverlappedPresenter { State: OverlappedPresenterState.Minimized } presenter)
+            presenter.Restore();
+        _callWindow?.Activate();
+    }
+
     private void ShowSection(string section)
     {
         var list = section is "chat" or "contacts" or "groups";

@@ -383,6 +383,9 @@ public sealed partial class ChatPanelControl
         }
     }
 
+    /// <summary>The call banner brings the main window's call window to the front.</summary>
+    private void CallBannerButton_Click(object sender, RoutedEventArgs e) => (App.MainWindow as MainWindow)?.ActivateCallWindow();
+
     private void EmojiButton_Click(object sender, RoutedEventArgs e)
     {
         OpenEmojiPanel();

@@ -206,6 +206,7 @@ public sealed partial class ShellViewModel
             _callState.Status = "通话中";
             _callState.Seconds = 0;
             StartCallTimer();
+            ApplyCallVideoWindows();
         }
         catch (Exception exception)
         {
@@ -216,6 +217,24 @@ public sealed partial class ShellViewModel
             AddEvent("RTC_JOIN failed: " + exception.Message);
         }
         NotifyCallStateChanged();
+    }
+
+    /// <summary>The call window's video surfaces (remote, local); set up on the engine once a video call is joined.</summary>
+    public void SetCallVideoWindows(nint remote, nint local)
+    {
+        (_remoteVideoHwnd, _localVideoHwnd) = (remote, local);
+        ApplyCallVideoWindows();
+    }
+
+    /// <summary>Gives the engine each video window (and the remote user) that differs from what it was last given.</summary>
+    private void ApplyCallVideoWindows()
+    {
+        if (_callState.Phase != CallPhase.InCall || !_callState.IsVideo)
+            return;
+        if (_configuredLocalVideoHwnd != _localVideoHwnd)
+            _rtc.SetupLocalVideo(_configuredLocalVideoHwnd = _localVideoHwnd);
+        if (_configuredRemoteVideoHwnd != _remoteVideoHwnd || _configuredRemoteVideoUid != _callState.PeerUid)
+            _rtc.SetupRemoteVideo(_configuredRemoteVideoUid = _callState.PeerUid, _configuredRemoteVideoHwnd = _remoteVideoHwnd);
     }
 
     // ---------------- 结束 ----------------
@@ -266,6 +285,7 @@ public sealed partial class ShellViewModel
         {
             AddEvent("RTC_LEAVE failed: " + exception.Message);
         }
+        (_remoteVideoHwnd, _localVideoHwnd, _configuredRemoteVideoHwnd, _configuredLocalVideoHwnd, _configuredRemoteVideoUid) = (0, 0, 0, 0, 0);
         _callState.Reset();
         NotifyCallStateChanged();
     }

@@ -1,3 +1,4 @@
+using System.Reflection;
 using DraviNia.Models;
 using DraviNia.Services;
 using DraviNia.ViewModels;
@@ -59,6 +60,36 @@ public sealed class CallTests(ChatServerFixture server)
         Assert.Equal("video_call", alice.FilteredMessages.Last().MessageType);
         await Until(() => bob.CallState.Status == "通话已结束" && LastRecord(bob).StartsWith("视频通话 00:0"));
         await Until(() => !bob.CallState.IsActive && bob.CanStartCall);
+    }
+
+    [Fact]
+    public async Task AVideoCallSetsUpTheCallWindowsVideoOnTheEngineAndAnAudioCallDoesNot()
+    {
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
+        var rtc = typeof(ShellViewModel).GetField("_rtc", BindingFlags.NonPublic | BindingFlags.Instance)!;
+        var (aliceRtc, bobRtc) = ((Rtc.RtcEngine)rtc.GetValue(alice)!, (Rtc.RtcEngine)rtc.GetValue(bob)!);
+        await bob.OpenFriendChatAsync(a.User.UserId);
+
+        // Alice's call window gives its handles before the call is joined, Bob's once it is.
+        await alice.OpenFriendChatAsync(b.User.UserId);
+        await alice.StartVideoCallCommand.ExecuteAsync(null);
+        alice.SetCallVideoWindows(11, 12);
+        await Until(() => bob.CallState.IsRinging);
+        await bob.AcceptCallCommand.ExecuteAsync(null);
+        await Until(() => alice.CallState.IsInCall && bob.CallState.IsInCall);
+        bob.SetCallVideoWindows(21, 22);
+        Assert.Equal((12, 11, b.User.UserId), (aliceRtc.LocalVideoHandle, aliceRtc.RemoteVideoHandle, aliceRtc.RemoteVideoUid));
+        Assert.Equal((22, 21, a.User.UserId), (bobRtc.LocalVideoHandle, bobRtc.RemoteVideoHandle, bobRtc.RemoteVideoUid));
+        await alice.CancelOrHangupCallCommand.ExecuteAsync(null);
+        await Until(() => !bob.CallState.IsActive);
+
+        await RingAsync(alice, bob, b.User.UserId);
+        alice.SetCallVideoWindows(11, 12);
+        await bob.AcceptCallCommand.ExecuteAsync(null);
+        await Until(() => alice.CallState.IsInCall && bob.CallState.IsInCall);
+        Assert.Equal((0, 0, 0L), (aliceRtc.LocalVideoHandle, aliceRtc.RemoteVideoHandle, aliceRtc.RemoteVideoUid));
     }
 
     [Fact]
