@@ -1,7 +1,6 @@
 using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using DraviNia.Models;
-using DraviNia.Utilities;
 using DraviNia.ViewModels;
 
 namespace DraviNia.Controls;
@@ -23,14 +22,15 @@ public sealed partial class ContactListPanelControl : UserControl
         set => SetValue(ViewModelProperty, value);
     }
 
-    private async void FriendRequestsButton_Click(object sender, RoutedEventArgs e) =>
-        await ShowDialogAsync("新的朋友", new FriendRequestsDialog(new FriendRequestsViewModel(ViewModel)));
+    private void FriendRequestsButton_Click(object sender, RoutedEventArgs e) =>
+        ShowListFlyout(sender, new FriendRequestsDialog(new FriendRequestsViewModel(ViewModel)));
 
-    private async void BlackListButton_Click(object sender, RoutedEventArgs e) =>
-        await ShowDialogAsync("黑名单", new BlackListDialog(new BlackListViewModel(ViewModel)));
+    private void BlackListButton_Click(object sender, RoutedEventArgs e) =>
+        ShowListFlyout(sender, new BlackListDialog(new BlackListViewModel(ViewModel)));
 
-    private Task ShowDialogAsync(string title, UIElement content) =>
-        ContentDialogQueue.ShowAsync(new ContentDialog { Title = title, Content = content, CloseButtonText = "关闭", XamlRoot = XamlRoot });
+    /// <summary>The lists open as flyouts under their buttons, so a row's profile (a queued ContentDialog) opens while the list is shown.</summary>
+    private static void ShowListFlyout(object button, UIElement content) =>
+        new Flyout { Content = content }.ShowAt((FrameworkElement)button);
 
     private async void ContactList_ItemClick(object sender, ItemClickEventArgs e)
     {

@@ -650,7 +650,7 @@ namespace DraviNia.Controls
             return Uri.TryCreate(value?.Trim(), UriKind.Absolute, out var uri) ? uri : null;
         }
 
-        private static BitmapImage? CreateBitmap(string? value)
+        public static BitmapImage? CreateBitmap(string? value)
         {
             return CreateMediaUri(value) is { } uri ? new BitmapImage(uri) : null;
         }

@@ -78,6 +78,7 @@ public sealed class FriendRequestsViewModel : ObservableObject, IDisposable
             var requests = await ShellViewModel.Api.GetFriendRequestsAsync(_cts.Token);
             _allRequests.Clear();
             _allRequests.AddRange(requests);
+            ShellViewModel.MarkFriendRequestsRead();
             Status = "";
             RefreshFilter();
             foreach (var item in requests.Where(item => !string.IsNullOrWhiteSpace(item.Avatar)))

@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using DraviNia.Models;
 using DraviNia.Services;
+using DraviNia.Utilities;
 
 namespace DraviNia.ViewModels;
 
@@ -50,10 +51,9 @@ public sealed partial class ShellViewModel
     {
         var keyword = _contactSearchText.Trim();
         FilteredContacts.Clear();
-        foreach (var friend in Contacts.Where(friend => keyword.Length == 0
-            || friend.DisplayName.Contains(keyword, StringComparison.OrdinalIgnoreCase)
+        foreach (var friend in Contacts.Where(friend => PinyinSearch.Matches(friend.DisplayName, keyword)
             || (friend.Username?.Contains(keyword, StringComparison.OrdinalIgnoreCase) ?? false)
-            || (friend.Nickname?.Contains(keyword, StringComparison.OrdinalIgnoreCase) ?? false)))
+            || PinyinSearch.Matches(friend.Nickname, keyword)))
             FilteredContacts.Add(friend);
     }
 
@@ -161,6 +161,13 @@ public sealed partial class ShellViewModel
         if (_mentionMembersGroupId == groupId)
             _mentionMembersGroupId = 0;
         ShowInfo($"已邀请 {userIds.Count} 位好友");
+    }
+
+    /// <summary>The 新的朋友 list was loaded: its requests are seen, so the badge no longer turns red for them.</summary>
+    public void MarkFriendRequestsRead()
+    {
+        _friendRequestUnread = 0;
+        UpdateTaskbarBadge();
     }
 
     private void Realtime_FriendRequestReceived(FriendRequestNotification notification)

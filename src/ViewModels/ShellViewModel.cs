@@ -90,6 +90,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
     {
         await _api.DeleteAccountAsync(cancellationToken);
         ShowInfo("账号已注销");
+        _tokenStore.Clear();
         LogoutRequested?.Invoke(this, EventArgs.Empty);
     }
 

@@ -24,6 +24,7 @@ public sealed class DetachedChatWindow : Window
         InitializeWindow();
         AppLockHost.ProtectWindow(this);
         Closed += DetachedChatWindow_Closed;
+        viewModel.LogoutRequested += (_, _) => DispatcherQueue.TryEnqueue(Close);
     }
 
     /// <summary>

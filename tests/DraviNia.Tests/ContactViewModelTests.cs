@@ -23,6 +23,8 @@ public sealed class ContactViewModelTests(ChatServerFixture server)
         await using var cid = await Peer.ConnectAsync(server);
         using var annShell = Shell(ann);
         using var benShell = Shell(ben);
+        await benShell.StartAsync();
+        await ChatServerFixture.Until(() => benShell.IsConnected);
 
         foreach (var from in new[] { ann, cid })
         {
@@ -33,8 +35,12 @@ public sealed class ContactViewModelTests(ChatServerFixture server)
             Assert.True(await add.SendSelectedAsync());
         }
 
+        // A friend request turns the taskbar badge red until the 新的朋友 list is opened.
+        var notifications = (DesktopNotificationService)typeof(ShellViewModel).GetField("_notifications", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!.GetValue(benShell)!;
+        await ChatServerFixture.Until(() => notifications.BadgeMode == TaskbarBadgeMode.Red);
         using var requests = new FriendRequestsViewModel(benShell);
         await requests.LoadAsync();
+        Assert.Equal(TaskbarBadgeMode.None, notifications.BadgeMode);
         Assert.Equal("共 2 条申请，待处理 2 条", requests.CountLabel);
         var fromAnn = requests.FilteredRequests.Single(item => item.FromId == ann.Uid);
         await requests.AcceptCommand.ExecuteAsync(fromAnn);

@@ -61,7 +61,10 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
     public async Task DeletedAccountIsSignedOutAndCannotLogInAgain()
     {
         var name = NewName("gone");
-        using var shell = server.NewShell(await server.RegisterAsync(name, ChatServerFixture.NewPhone()));
+        var session = await server.RegisterAsync(name, ChatServerFixture.NewPhone());
+        var tokens = new TokenStore();
+        await tokens.SaveAsync(session.Token, session.User);
+        using var shell = server.NewShell(session, tokens: tokens);
         var signedOut = false;
         shell.LogoutRequested += (_, _) => signedOut = true;
         using var vm = new DeleteAccountViewModel(shell);
@@ -70,6 +73,7 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
         vm.Agreed = true;
         await vm.DeleteAccountCommand.ExecuteAsync(null);
         Assert.True(vm.IsDeleted && signedOut, vm.Status);
+        Assert.Null(await tokens.LoadAsync());
         await Assert.ThrowsAsync<InvalidOperationException>(() => server.NewApi().LoginAsync(name, "secret1", None));
     }
 
@@ -180,6 +184,8 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
         await Until(() => shell.SystemNotifications.Count == 2);
         var notice = shell.SystemNotifications[0];
         Assert.Equal(("维护通知", "https://example.com/notice", 2), (notice.Title, notice.FirstLink, shell.SystemNotificationUnread));
+        shell.ActiveSection = "notifications";
+        Assert.Equal(0, shell.SystemNotificationUnread);
 
         // Deleted here, a notice is gone from the server too, so the next start does not bring it back.
         var api = server.NewApi(session.Token);

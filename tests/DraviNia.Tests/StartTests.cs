@@ -32,6 +32,19 @@ public sealed class StartTests(ChatServerFixture server)
     }
 
     [Fact]
+    public async Task LeavingTheShellSignsOutItsDetachedChatWindows()
+    {
+        using var shell = await server.StartShellAsync(await server.NewUserAsync());
+        using var detached = shell.CreateDetachedChatViewModel();
+        var closed = false;
+        detached.LogoutRequested += (_, _) => closed = true;
+        await detached.StartAsync();
+
+        shell.Dispose();
+        Assert.True(closed);
+    }
+
+    [Fact]
     public async Task ATokenTheServerRefusesEndsTheSessionWithANotice()
     {
         var session = await server.RegisterAsync("s" + Guid.NewGuid().ToString("N")[..10], ChatServerFixture.NewPhone());
