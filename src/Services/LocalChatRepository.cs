@@ -48,6 +48,9 @@ CREATE TABLE IF NOT EXISTS chat_messages (
     PRIMARY KEY(owner_uid, msg_id)
 );
 CREATE INDEX IF NOT EXISTS idx_chat_messages_conv ON chat_messages(owner_uid, conv_id, timestamp);
+CREATE TABLE IF NOT EXISTS chat_deleted_messages (owner_uid INTEGER NOT NULL, msg_id TEXT NOT NULL, PRIMARY KEY(owner_uid, msg_id));
+CREATE TABLE IF NOT EXISTS chat_cleared_conversations (
+    owner_uid INTEGER NOT NULL, conv_id INTEGER NOT NULL, cleared_at INTEGER NOT NULL, PRIMARY KEY(owner_uid, conv_id));
 """;
 
     private const string MessageColumns =
@@ -236,10 +239,32 @@ ORDER BY timestamp DESC LIMIT $limit;
         return await ReadMessagesAsync(command);
     }
 
+    /// <summary>The messages not deleted or cleared here, so a server page does not bring them back.</summary>
+    public async Task<List<ChatMessage>> WithoutDeletedAsync(IEnumerable<ChatMessage> messages)
+    {
+        await using var connection = await OpenAsync();
+        await using var command = Command(connection, null, """
+SELECT EXISTS(SELECT 1 FROM chat_deleted_messages WHERE owner_uid = $uid AND msg_id = $id)
+    OR EXISTS(SELECT 1 FROM chat_cleared_conversations WHERE owner_uid = $uid AND conv_id = $conv AND cleared_at >= $ts);
+""");
+        var id = command.Parameters.Add("$id", SqliteType.Text);
+        var conv = command.Parameters.Add("$conv", SqliteType.Integer);
+        var ts = command.Parameters.Add("$ts", SqliteType.Integer);
+        var kept = new List<ChatMessage>();
+        foreach (var message in messages)
+        {
+            (id.Value, conv.Value, ts.Value) = (message.MessageId, message.ConvId, message.Timestamp);
+            if (Convert.ToInt64(await command.ExecuteScalarAsync()) == 0)
+                kept.Add(message);
+        }
+        return kept;
+    }
+
     public async Task DeleteMessagesAsync(IEnumerable<string> messageIds)
     {
         await using var connection = await OpenAsync();
-        await using var command = Command(connection, null, "DELETE FROM chat_messages WHERE owner_uid = $uid AND msg_id = $id;");
+        await using var command = Command(connection, null, "DELETE FROM chat_messages WHERE owner_uid = $uid AND msg_id = $id;"
+            + " INSERT OR IGNORE INTO chat_deleted_messages(owner_uid, msg_id) VALUES($uid, $id);");
         var id = command.Parameters.Add("$id", SqliteType.Text);
         foreach (var messageId in messageIds.Distinct())
         {
@@ -248,10 +273,16 @@ ORDER BY timestamp DESC LIMIT $limit;
         }
     }
 
+    /// <summary>Also remembers the cleared ids and the newest one's time, so older history stays cleared too.</summary>
     public async Task ClearConversationMessagesAsync(long convId)
     {
         await using var connection = await OpenAsync();
-        await using var command = Command(connection, null, "DELETE FROM chat_messages WHERE owner_uid = $uid AND conv_id = $conv;");
+        await using var command = Command(connection, null, """
+INSERT OR IGNORE INTO chat_deleted_messages(owner_uid, msg_id) SELECT owner_uid, msg_id FROM chat_messages WHERE owner_uid = $uid AND conv_id = $conv;
+INSERT OR REPLACE INTO chat_cleared_conversations(owner_uid, conv_id, cleared_at)
+SELECT owner_uid, conv_id, timestamp FROM chat_messages WHERE owner_uid = $uid AND conv_id = $conv ORDER BY timestamp DESC LIMIT 1;
+DELETE FROM chat_messages WHERE owner_uid = $uid AND conv_id = $conv;
+""");
         command.Parameters.AddWithValue("$conv", convId);
         await command.ExecuteNonQueryAsync();
     }

@@ -10,9 +10,6 @@ namespace DraviNia.ViewModels;
 
 public sealed partial class ShellViewModel
 {
-    /// <summary>The burn-after-reading choices offered in the composer menu, in seconds (0 = off).</summary>
-    private static readonly int[] BurnSecondOptions = [0, 5, 10, 30, 60, 300, 3600];
-
     /// <summary>The faces, gestures and symbols that EmojiPanelControl sorts into its tabs.</summary>
     private static readonly IReadOnlyList<string> DefaultEmojiItems =
     [

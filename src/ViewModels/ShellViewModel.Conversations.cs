@@ -402,8 +402,9 @@ public sealed partial class ShellViewModel
     // ---------------- 已读 / 未读 ----------------
 
     /// <summary>
-    /// Reports the other side's messages on screen as read and clears the unread badge; the
-    /// sender then sees "已读" on them.
+    /// Reports the conversation as read and clears the unread badge: the server takes the newest id
+    /// sent as "read up to here" (the newest on screen, or for a conversation not open its newest
+    /// message); the sender then sees "已读" on them.
     /// </summary>
     public async Task MarkConversationReadAsync(ConversationItem conversation)
     {
@@ -416,11 +417,11 @@ public sealed partial class ShellViewModel
         conversation.Unread = 0;
         NotifyConversationListStateChanged();
         await _chatRepository.UpsertConversationAsync(conversation);
-        if (unreadIds.Count == 0)
-            return;
         try
         {
-            await _realtime.SendReadAsync(conversation.ConvId, unreadIds.Select(message => message.MessageId).ToList());
+            var readIds = unreadIds.Count > 0 ? unreadIds
+                : await _api.GetMessagesAsync(conversation.ConvId, 0, "", 1, _sessionCts.Token);
+            await _realtime.SendReadAsync(conversation.ConvId, readIds.Select(message => message.MessageId).ToList());
             foreach (var message in unreadIds)
             {
                 message.Status = "read";

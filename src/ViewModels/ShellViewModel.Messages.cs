@@ -275,12 +275,13 @@ public sealed partial class ShellViewModel
 
     /// <summary>
     /// Takes a history page from the server: my own messages are marked as mine, local state that
-    /// the server does not know (a downloaded copy) is kept, and the page is cached here.
+    /// the server does not know (a downloaded copy) is kept, messages deleted, cleared or burned
+    /// here are left out, and the page is cached here.
     /// </summary>
     private async Task<List<ChatMessage>> MergeServerMessagesAsync(ConversationItem conversation, IEnumerable<ChatMessage> remote)
     {
         var merged = new List<ChatMessage>();
-        foreach (var item in remote)
+        foreach (var item in await _chatRepository.WithoutDeletedAsync(remote))
         {
             var message = WithOwner(item);
             // The shown copy stays (with the server's status) unless the server knows it

@@ -81,7 +81,8 @@ public static class RealtimeEndpoints
                 var ids = (data["messageIds"] as JsonArray ?? new()).Select(id => id?.ToString()).ToHashSet();
                 var convId = Long(data, "convId");
                 if (!state.Messages.TryGetValue(convId, out var read)) break;
-                var newlyRead = read.Where(m => ids.Contains(m.MsgId) && m.FromUid != me.UserId && state.IsMember(m, me.UserId) && m.ReadBy.Add(me.UserId));
+                // The newest message named means "read up to here": every earlier one is read as well.
+                var newlyRead = read.Take(read.FindLastIndex(m => ids.Contains(m.MsgId)) + 1).Where(m => m.FromUid != me.UserId && state.IsMember(m, me.UserId) && m.ReadBy.Add(me.UserId));
                 foreach (var bySender in newlyRead.GroupBy(m => m.FromUid).ToList())
                     state.Push(bySender.Key, "MESSAGE_READ", new { convId, readerId = me.UserId, messageIds = bySender.Select(m => m.MsgId).ToArray() });
                 break;

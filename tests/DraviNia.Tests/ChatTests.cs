@@ -56,6 +56,31 @@ public sealed class ChatTests(ChatServerFixture server)
     }
 
     [Fact]
+    public async Task OpeningOrMarkingAChatReadReadsAllOfItOnTheServer()
+    {
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
+        using var bob = await server.StartShellAsync(b);
+        await bob.OpenFriendChatAsync(a.User.UserId);
+        for (var i = 1; i <= 25; i++)
+            await SendTextAsync(bob, $"第{i}条");
+        var convId = bob.SelectedConversation!.ConvId;
+        using (var alice = await server.StartShellAsync(a))
+        {
+            await Until(() => alice.Conversations.Any(item => item.ConvId == convId && item.Unread == 25));
+            await alice.SelectConversationAsync(With(alice, convId));
+            // 20 are on screen, yet all 25 are read, the sender sees it on each.
+            await Until(() => bob.Messages.All(message => message.Status == "read"));
+            alice.CloseSelectedConversation();
+            await SendTextAsync(bob, "还在吗");
+            await Until(() => With(alice, convId).Unread == 1);
+            await alice.MarkConversationReadAsync(With(alice, convId));
+            await Until(() => bob.Messages.All(message => message.Status == "read"));
+        }
+        using var restarted = await server.StartShellAsync(a);
+        Assert.Equal(0, With(restarted, convId).Unread);
+    }
+
+    [Fact]
     public async Task MentionAllInAGroupReachesTheMembers()
     {
         var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
@@ -139,6 +164,34 @@ public sealed class ChatTests(ChatServerFixture server)
         await alice.DeleteSelectedMessagesAsync();
         Assert.False(alice.IsMessageSelectionMode);
         Assert.Equal(["二"], alice.FilteredMessages.Select(message => message.TextContent));
+    }
+
+    [Fact]
+    public async Task DeletedAndClearedMessagesStayGoneAfterARestart()
+    {
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
+        using var bob = await server.StartShellAsync(b);
+        await bob.OpenFriendChatAsync(a.User.UserId);
+        foreach (var text in new[] { "一", "二", "三", "四" })
+            await SendTextAsync(bob, text);
+        var convId = bob.SelectedConversation!.ConvId;
+        using (var alice = await server.StartShellAsync(a))
+        {
+            await Until(() => alice.Conversations.Any(item => item.ConvId == convId && item.Unread == 4));
+            await alice.SelectConversationAsync(With(alice, convId));
+            await alice.DeleteMessageCommand.ExecuteAsync(alice.FilteredMessages[3]);
+            await alice.EnterMessageSelectionCommand.ExecuteAsync(alice.FilteredMessages[0]);
+            await alice.DeleteSelectedMessagesAsync();
+        }
+        using (var restarted = await server.StartShellAsync(a))
+        {
+            await restarted.SelectConversationAsync(With(restarted, convId));
+            Assert.Equal(["二", "三"], restarted.FilteredMessages.Select(message => message.TextContent));
+            await restarted.ClearSelectedConversationMessagesAsync();
+        }
+        using var again = await server.StartShellAsync(a);
+        await again.SelectConversationAsync(With(again, convId));
+        Assert.Empty(again.FilteredMessages);
     }
 
     [Fact]
@@ -235,6 +288,8 @@ public sealed class ChatTests(ChatServerFixture server)
             Assert.True(kept.IsPinned && kept.IsMuted);
             Assert.Equal(1, kept.BurnSeconds);
             Assert.Same(kept, again.FilteredConversations[0]);
+            await again.SelectConversationAsync(kept);
+            Assert.Empty(again.FilteredMessages);
             await again.DeleteConversationAsync(kept);
             Assert.DoesNotContain(again.Conversations, item => item.ConvId == conversation.ConvId);
         }
