@@ -48,25 +48,6 @@ public sealed partial class BlackListDialog : UserControl
             return;
         }
 
-        var detailViewModel = new FriendDetailViewModel(ViewModel.ShellViewModel, item.UserId);
-        var detailContent = new FriendDetailDialog(detailViewModel);
-        var dialog = new ContentDialog
-        {
-            Content = detailContent,
-            Padding = new Thickness(0),
-            Background = (Microsoft.UI.Xaml.Media.Brush)Application.Current.Resources["SolidBackgroundFillColorBaseBrush"],
-            IsPrimaryButtonEnabled = false,
-            IsSecondaryButtonEnabled = false,
-            XamlRoot = XamlRoot
-        };
-        // Zero padding and a fixed 360-pixel width let the detail content fill the dialog.
-        dialog.Resources["ContentDialogPadding"] = new Thickness(0);
-        dialog.Resources["ContentDialogContentMargin"] = new Thickness(0);
-        dialog.Resources["ContentDialogMinWidth"] = 360d;
-        dialog.Resources["ContentDialogMaxWidth"] = 360d;
-        // Both buttons are disabled, so the detail content closes the dialog itself.
-        detailContent.CloseRequested += (_, _) => dialog.Hide();
-
-        await ContentDialogQueue.ShowAsync(dialog);
+        await ContentDialogQueue.ShowAsync(new FriendDetailDialog(new FriendDetailViewModel(ViewModel.ShellViewModel, item.UserId)).CreateHostDialog(XamlRoot));
     }
 }

@@ -585,26 +585,9 @@ public sealed partial class ChatPanelControl : UserControl
 
         var detailViewModel = new FriendDetailViewModel(ViewModel, userId);
         var detailControl = new FriendDetailDialog(detailViewModel);
-        var dialog = new ContentDialog
-        {
-            Content = detailControl,
-            Padding = new Thickness(0),
-            Background = (Brush)Application.Current.Resources["SolidBackgroundFillColorBaseBrush"],
-            IsPrimaryButtonEnabled = false,
-            IsSecondaryButtonEnabled = false,
-            XamlRoot = XamlRoot
-        };
+        var dialog = detailControl.CreateHostDialog(XamlRoot);
 
-        // These theme resources are overridden on this dialog only, so the detail view fills it
-        // edge to edge at a fixed 360 width.
-        dialog.Resources["ContentDialogPadding"] = new Thickness(0);
-        dialog.Resources["ContentDialogContentMargin"] = new Thickness(0);
-        dialog.Resources["ContentDialogMinWidth"] = 360.0;
-        dialog.Resources["ContentDialogMaxWidth"] = 360.0;
-
-        // WinUI allows only one open ContentDialog at a time. Each action hides this dialog before
-        // it opens the next one.
-        detailControl.CloseRequested += (_, _) => dialog.Hide();
+        // Each action hides this dialog before it opens the next one.
         detailControl.SearchMessagesRequested += async (_, _) =>
         {
             dialog.Hide();

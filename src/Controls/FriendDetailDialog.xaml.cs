@@ -39,6 +39,31 @@ public sealed partial class FriendDetailDialog : UserControl
     public event EventHandler ClearMessagesRequested;
     public event EventHandler<string> AvatarPreviewRequested;
 
+    /// <summary>
+    /// The card's host: a ContentDialog with both buttons disabled, so the card's close request is
+    /// what hides it. Its theme resources are overridden on this dialog only, so the card fills it
+    /// edge to edge at a fixed 360 width. WinUI allows only one open ContentDialog at a time, so it
+    /// is shown through ContentDialogQueue.
+    /// </summary>
+    public ContentDialog CreateHostDialog(XamlRoot xamlRoot)
+    {
+        var dialog = new ContentDialog
+        {
+            Content = this,
+            Padding = new Thickness(0),
+            Background = (Microsoft.UI.Xaml.Media.Brush)Application.Current.Resources["SolidBackgroundFillColorBaseBrush"],
+            IsPrimaryButtonEnabled = false,
+            IsSecondaryButtonEnabled = false,
+            XamlRoot = xamlRoot
+        };
+        dialog.Resources["ContentDialogPadding"] = new Thickness(0);
+        dialog.Resources["ContentDialogContentMargin"] = new Thickness(0);
+        dialog.Resources["ContentDialogMinWidth"] = 360d;
+        dialog.Resources["ContentDialogMaxWidth"] = 360d;
+        CloseRequested += (_, _) => dialog.Hide();
+        return dialog;
+    }
+
     private async void FriendDetailDialog_Loaded(object sender, RoutedEventArgs e)
     {
         // Loaded can fire more than once. Removing the handler first keeps it from being attached

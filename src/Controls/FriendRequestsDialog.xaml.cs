@@ -59,28 +59,6 @@ public sealed partial class FriendRequestsDialog : UserControl
     {
         // Only FriendRequestItem clicks with a positive sender id open the detail dialog.
         if (e.ClickedItem is not FriendRequestItem item || item.FromId <= 0) return;
-        var detail = new FriendDetailDialog(new FriendDetailViewModel(ViewModel.ShellViewModel, item.FromId));
-        var dialog = new ContentDialog
-        {
-            Content = detail,
-            Padding = new Thickness(0),
-            Background = (Microsoft.UI.Xaml.Media.Brush)Application.Current.Resources
-                ["SolidBackgroundFillColorBaseBrush"],
-            IsPrimaryButtonEnabled = false,
-            IsSecondaryButtonEnabled = false,
-            XamlRoot = this.XamlRoot
-        };
-        // Setting these resources on the dialog itself affects only this dialog; equal min and max
-        // widths fix it at 360.
-        dialog.Resources["ContentDialogPadding"] = new Thickness(0);
-        dialog.Resources["ContentDialogContentMargin"] = new Thickness(0);
-        dialog.Resources["ContentDialogMinWidth"] = 360d;
-        dialog.Resources["ContentDialogMaxWidth"] = 360d;
-        // Both dialog buttons are disabled, so the detail view's close request is the way this
-        // dialog gets hidden.
-        detail.CloseRequested += (_, _) => dialog.Hide();
-        // WinUI allows only one open ContentDialog at a time, so showing goes through the shared
-        // queue.
-        await ContentDialogQueue.ShowAsync(dialog);
+        await ContentDialogQueue.ShowAsync(new FriendDetailDialog(new FriendDetailViewModel(ViewModel.ShellViewModel, item.FromId)).CreateHostDialog(XamlRoot));
     }
 }

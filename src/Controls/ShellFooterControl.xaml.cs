@@ -84,22 +84,7 @@ public sealed partial class ShellFooterControl : UserControl
     {
         if (ViewModel?.CurrentUser is not { } user)
             return;
-        var detailControl = new FriendDetailDialog(new FriendDetailViewModel(ViewModel, user.UserId));
-        var dialog = new ContentDialog
-        {
-            Content = detailControl,
-            Padding = new Thickness(0),
-            Background = (Brush)Application.Current.Resources["SolidBackgroundFillColorBaseBrush"],
-            IsPrimaryButtonEnabled = false,
-            IsSecondaryButtonEnabled = false,
-            XamlRoot = XamlRoot
-        };
-        dialog.Resources["ContentDialogPadding"] = new Thickness(0);
-        dialog.Resources["ContentDialogContentMargin"] = new Thickness(0);
-        dialog.Resources["ContentDialogMinWidth"] = 360.0;
-        dialog.Resources["ContentDialogMaxWidth"] = 360.0;
-        detailControl.CloseRequested += (_, _) => dialog.Hide();
-        await ContentDialogQueue.ShowAsync(dialog);
+        await ContentDialogQueue.ShowAsync(new FriendDetailDialog(new FriendDetailViewModel(ViewModel, user.UserId)).CreateHostDialog(XamlRoot));
     }
 
     private async Task ShowChatBackgroundAsync()
