@@ -74,7 +74,8 @@ public partial class App : Application
     {
         if (!_singleInstance.TryStartPrimary())
         {
-            _ = SingleInstanceService.NotifyPrimaryAsync();
+            // Waited for, so the knock reaches the running copy before this process exits.
+            SingleInstanceService.NotifyPrimaryAsync().GetAwaiter().GetResult();
             // Exit before any window is created, so a second launch never shows its own window and
             // leaves activation to the running copy.
             Environment.Exit(0);

@@ -15,6 +15,7 @@ public sealed partial class AboutSettingsControl : UserControl
     public AboutSettingsControl()
     {
         InitializeComponent();
+        Loaded += AboutSettingsControl_Loaded;
         Unloaded += AboutSettingsControl_Unloaded;
     }
 
@@ -29,7 +30,10 @@ public sealed partial class AboutSettingsControl : UserControl
             }
 
             _viewModel = value;
-            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+            if (_viewModel is not null)
+            {
+                _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+            }
 
             Bindings.Update();
             SyncStatusSeverity();
@@ -54,6 +58,21 @@ public sealed partial class AboutSettingsControl : UserControl
             or nameof(AboutSettingsViewModel.UpdateSummary)
             or nameof(AboutSettingsViewModel.CanOpenLatestDownload))
         {
+            Bindings.Update();
+            SyncStatusSeverity();
+        }
+    }
+
+    /// <summary>
+    /// Unloaded unsubscribes, so loading again subscribes again (removed first, so never twice) and
+    /// catches up on what changed meanwhile.
+    /// </summary>
+    private void AboutSettingsControl_Loaded(object sender, RoutedEventArgs e)
+    {
+        if (_viewModel is not null)
+        {
+            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
             Bindings.Update();
             SyncStatusSeverity();
         }
@@ -170,6 +189,6 @@ public sealed partial class AboutSettingsControl : UserControl
     private void SyncStatusSeverity()
     {
         // Severity is not bound in XAML, so it is set in code after each refresh.
-        StatusInfoBar.Severity = ViewModel.HasError ? InfoBarSeverity.Error : InfoBarSeverity.Success;
+        StatusInfoBar.Severity = ViewModel?.HasError == true ? InfoBarSeverity.Error : InfoBarSeverity.Success;
     }
 }

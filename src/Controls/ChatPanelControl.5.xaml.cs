@@ -264,7 +264,7 @@ public sealed partial class ChatPanelControl
                 if (!token.IsCancellationRequested && _viewModel?.SelectedConversation?.ConvId == conversationId)
                 {
                     UpdateScrollToBottomButton();
-                    SaveCurrentConversationScrollState(0);
+                    SaveCurrentConversationScrollState(conversationId);
                     MaintainMessageBottomAfterLayout();
                 }
             }

@@ -193,15 +193,21 @@ namespace DraviNia.Controls
             };
         }
 
+        /// <summary>
+        /// Unloaded stops observing the member, so loading again observes it again and refreshes
+        /// the bindings for what changed meanwhile.
+        /// </summary>
         private async void GroupMemberListItemControl_Loaded(object sender, RoutedEventArgs e)
         {
+            ObserveMember(Member);
+            Bindings.Update();
             await SyncAvatarAsync();
         }
 
         /// <summary>
         /// Detaches from the member's PropertyChanged so the item does not keep this control alive,
-        /// then cancels any pending avatar load. The cache is disposed here, so this control does
-        /// not expect another load after unloading.
+        /// then cancels any pending avatar load. Disposing the cache cancels only its pending loads,
+        /// so a later Loaded can load the avatar again.
         /// </summary>
         private void GroupMemberListItemControl_Unloaded(object sender, RoutedEventArgs e)
         {

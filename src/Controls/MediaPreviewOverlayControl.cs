@@ -725,12 +725,14 @@ public sealed partial class MediaPreviewOverlayControl : UserControl
         await Task.Yield();
 
         var uri = await MediaImageCacheService.GetCachedImageUriAsync(message.AttachmentUrl);
-        if (version != _loadVersion || uri is null)
+        if (version != _loadVersion)
         {
             return;
         }
 
-        PreviewImage.Source = CreatePreviewBitmap(uri);
+        // An image that cannot be had still ends the loading state, so the title, counter and
+        // arrows show and the user can move on.
+        PreviewImage.Source = uri is null ? null : CreatePreviewBitmap(uri);
         SetLoading(false);
         TitleText.Text = "图片预览";
         CounterText.Text = $"{_currentImageIndex + 1} / {_images.Count}";
@@ -983,8 +985,14 @@ public sealed partial class MediaPreviewOverlayControl : UserControl
         });
         SetLoading(true, "正在缓存视频 0%");
         var uri = await MediaVideoCacheService.GetCachedVideoUriAsync(message.AttachmentUrl, progress);
-        if (version != _loadVersion || uri is null)
+        if (version != _loadVersion)
         {
+            return;
+        }
+
+        if (uri is null)
+        {
+            SetLoading(false);
             return;
         }
 

@@ -136,8 +136,8 @@ public sealed partial class MessageBubbleControl : UserControl
             // The sharp corner (radius 2) sits on the bottom edge next to the sender: bottom-right
             // for own messages, bottom-left for incoming ones.
             return Message?.IsMine == true
-                ? new CornerRadius(8, 8, 8, 2)
-                : new CornerRadius(8, 8, 2, 8);
+                ? new CornerRadius(8, 8, 2, 8)
+                : new CornerRadius(8, 8, 8, 2);
         }
     }
 

@@ -46,7 +46,18 @@ public sealed partial class ProfileSettingsControl : UserControl
 
     private async void ProfileSettingsControl_Loaded(object sender, RoutedEventArgs e)
     {
-        if (_initialized || _viewModel is null)
+        if (_viewModel is null)
+        {
+            return;
+        }
+
+        // Unloaded unsubscribes, so loading again subscribes again (removed first, so never twice)
+        // and catches up on what changed meanwhile.
+        _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+        _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+        Bindings.Update();
+        SyncStatusSeverity();
+        if (_initialized)
         {
             return;
         }

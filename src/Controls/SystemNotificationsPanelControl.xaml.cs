@@ -12,6 +12,7 @@ public sealed partial class SystemNotificationsPanelControl : UserControl
     public SystemNotificationsPanelControl()
     {
         InitializeComponent();
+        Loaded += SystemNotificationsPanelControl_Loaded;
         Unloaded += SystemNotificationsPanelControl_Unloaded;
     }
 
@@ -26,7 +27,10 @@ public sealed partial class SystemNotificationsPanelControl : UserControl
             }
 
             _viewModel = value;
-            _viewModel!.PropertyChanged += ViewModel_PropertyChanged;
+            if (_viewModel is not null)
+            {
+                _viewModel.PropertyChanged += ViewModel_PropertyChanged;
+            }
             // ViewModel raises no change notification of its own, so x:Bind must be re-evaluated
             // by hand after a swap.
             Bindings.Update();
@@ -40,6 +44,18 @@ public sealed partial class SystemNotificationsPanelControl : UserControl
         if (e.PropertyName is nameof(ShellViewModel.IsSystemNotificationEmpty)
             or nameof(ShellViewModel.SystemNotificationSummary))
         {
+            Bindings.Update();
+        }
+    }
+
+    private void SystemNotificationsPanelControl_Loaded(object sender, RoutedEventArgs e)
+    {
+        if (_viewModel is not null)
+        {
+            // Unloaded unsubscribes, so loading again subscribes again (removed first, so never
+            // twice) and catches up on what changed meanwhile.
+            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
+            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
             Bindings.Update();
         }
     }

@@ -257,6 +257,9 @@ public sealed class GroupItem : INotifyPropertyChanged
             changed.Add(nameof(GroupId));
             changed.Add(nameof(EffectiveGroupId));
             changed.Add(nameof(AvatarColorKey));
+            // A blank name shows the id, so the name's labels follow it.
+            changed.Add(nameof(DisplayName));
+            changed.Add(nameof(Initial));
         }
 
         // Runs after GroupId is updated. It only fills an Id that is still missing and never
@@ -267,6 +270,8 @@ public sealed class GroupItem : INotifyPropertyChanged
             changed.Add(nameof(Id));
             changed.Add(nameof(EffectiveGroupId));
             changed.Add(nameof(AvatarColorKey));
+            changed.Add(nameof(DisplayName));
+            changed.Add(nameof(Initial));
         }
 
         if (!string.IsNullOrWhiteSpace(detail.Name) && Name != detail.Name)

@@ -239,6 +239,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
                 OnPropertyChanged(nameof(StatusForeground));
                 OnPropertyChanged(nameof(CanRetry));
                 OnPropertyChanged(nameof(RetryVisibility));
+                OnPropertyChanged(nameof(CanRecall));
                 OnPropertyChanged(nameof(HasMessageActions));
             }
         }
@@ -690,7 +691,14 @@ public sealed class ChatMessage : INotifyPropertyChanged
         OnPropertyChanged(nameof(IsAttachmentDownloaded));
         OnPropertyChanged(nameof(CanShowAttachmentInFolder));
         OnPropertyChanged(nameof(AttachmentFileName));
+        OnPropertyChanged(nameof(AttachmentExtension));
+        OnPropertyChanged(nameof(AttachmentKindLabel));
+        OnPropertyChanged(nameof(AttachmentIconGlyph));
         OnPropertyChanged(nameof(AttachmentSizeLabel));
+        OnPropertyChanged(nameof(TextContent));
+        OnPropertyChanged(nameof(CanCopyImage));
+        OnPropertyChanged(nameof(VoiceDuration));
+        OnPropertyChanged(nameof(VoiceDurationLabel));
         OnPropertyChanged(nameof(DisplayContent));
         OnPropertyChanged(nameof(HasInlineText));
         OnPropertyChanged(nameof(InlineTextVisibility));
@@ -1332,7 +1340,8 @@ public sealed class ChatMessage : INotifyPropertyChanged
 
     /// <summary>
     /// A cached path counts only while its file still exists. A remote URL gives null, so
-    /// IsAttachmentDownloaded and CanShowAttachmentInFolder reflect the disk at read time.
+    /// IsAttachmentDownloaded and CanShowAttachmentInFolder reflect the disk at read time. Only an
+    /// own message's URL may be a local path (the file being sent); a received one never is.
     /// </summary>
     private string? ResolveLocalAttachmentPath()
     {
@@ -1342,7 +1351,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
         }
 
         var attachmentPath = AttachmentUrl;
-        if (string.IsNullOrWhiteSpace(attachmentPath))
+        if (!IsMine || string.IsNullOrWhiteSpace(attachmentPath))
         {
             return null;
         }

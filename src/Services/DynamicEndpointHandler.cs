@@ -14,6 +14,12 @@ public sealed class DynamicEndpointHandler : DelegatingHandler
     private readonly ClientEndpointService endpoints;
     private readonly System.Uri initialBase;
 
+    /// <summary>
+    /// The caller's own token, set on the request by the sender. The token SendAsync gets is also
+    /// cancelled by HttpClient.Timeout, so only this one tells a timeout from the caller's cancel.
+    /// </summary>
+    public static readonly HttpRequestOptionsKey<CancellationToken> CallerToken = new(nameof(CallerToken));
+
     public DynamicEndpointHandler(ClientEndpointService endpoints, System.Uri initialBase, HttpMessageHandler inner) : base(inner)
     {
         this.endpoints = endpoints;
@@ -64,12 +70,12 @@ public sealed class DynamicEndpointHandler : DelegatingHandler
             // reaches the caller unchanged.
             throw;
         }
-        catch (OperationCanceledException) when (!token.IsCancellationRequested)
+        catch (OperationCanceledException) when (!(request.Options.TryGetValue(CallerToken, out var callerToken) ? callerToken : token).IsCancellationRequested)
         {
             // 非调用方取消（超时）也视为线路失败，异常继续抛给调用方
             _ = endpoints.ConnectionFailedAsync(config.BaseUrl);
-            // Cancellation asked for by the caller does not match this filter, so it never counts
-            // against the line.
+            // Cancellation asked for by the caller (its CallerToken, or this token when none is
+            // set) does not match this filter, so it never counts against the line.
             throw;
         }
     }

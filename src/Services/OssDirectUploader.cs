@@ -162,9 +162,16 @@ internal sealed class OssDirectUploader
             }
             throw;
         }
-        catch
+        catch (Exception exception)
         {
-            throw new InvalidOperationException("文件上传失败，请检查OSS对象存储服务的访问权限或网络连接后重试");
+            // A failed multipart upload is aborted as a cancelled one is, so its parts are not
+            // left behind; the original error stays as the inner exception.
+            if (uploadId is not null)
+            {
+                try { await _api.AbortAsync(grant.TaskId, uploadId, CancellationToken.None).ConfigureAwait(false); }
+                catch { }
+            }
+            throw new InvalidOperationException("文件上传失败，请检查OSS对象存储服务的访问权限或网络连接后重试", exception);
         }
     }
 

@@ -94,6 +94,7 @@ public sealed partial class PelnorioApiClient
     private async Task<T?> SendAsync<T>(HttpMethod method, string path, object? body, CancellationToken token)
     {
         using var request = new HttpRequestMessage(method, path);
+        request.Options.Set(DynamicEndpointHandler.CallerToken, token);
         if (!string.IsNullOrWhiteSpace(Token)) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Token);
         if (body is not null) request.Content = JsonContent.Create(body, options: JsonOptions);
         using var response = await _http.SendAsync(request, token).ConfigureAwait(false);

@@ -36,11 +36,19 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
         var fileName = $"pelnorio-chat-backup-{CurrentUser.UserId}-{DateTimeOffset.Now:yyyyMMddHHmmss}.json";
         var exportPath = Path.Combine(tempDir, fileName);
 
-        await _chatRepository.ExportBackupAsync(exportPath);
+        try
+        {
+            await _chatRepository.ExportBackupAsync(exportPath);
 
-        var result = await _api.UploadBackupAsync(exportPath, _sessionCts.Token);
-        ShowInfo("聊天记录已备份");
-        return result?.BackupUrl;
+            var result = await _api.UploadBackupAsync(exportPath, _sessionCts.Token);
+            ShowInfo("聊天记录已备份");
+            return result?.BackupUrl;
+        }
+        finally
+        {
+            // The exported copy of the whole history is not kept once it is uploaded or failed.
+            File.Delete(exportPath);
+        }
     }
 
     /// <summary>

@@ -600,7 +600,9 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
         }
         catch (OperationCanceledException)
         {
-            await ResetCallAsync();
+            // A newer call that started meanwhile is not this attempt's to reset.
+            if (string.Equals(_callState.CallId, callId, StringComparison.Ordinal))
+                await ResetCallAsync();
         }
         catch (Exception exception)
         {
@@ -618,7 +620,9 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
 
             ShowInfo("发起通话失败：" + exception.Message);
             AddEvent("CALL_INVITE failed: " + exception.Message);
-            await ResetCallAsync();
+            // Checked again after the delay: a newer call that started meanwhile is left alone.
+            if (string.Equals(_callState.CallId, callId, StringComparison.Ordinal))
+                await ResetCallAsync();
         }
     }
 
@@ -749,6 +753,9 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
                 HandleCallInviteAck(signal.Data);
                 break;
             case "CALL_CANCEL":
+                // A late cancel of an earlier call must not end the current one.
+                if (_callState.CallId != signal.Data.CallId)
+                    break;
                 await EndRemoteCallAsync("对方已取消", "未接" + _callState.MediaLabel);
                 break;
             case "CALL_REJECT" or "CALL_REJECTED":

@@ -19,6 +19,7 @@ public sealed partial class VideoPreviewWindow : Window
 {
     private readonly ChatMessage _message;
     private AppWindow? _appWindow;
+    private bool _closed;
 
     public VideoPreviewWindow(ChatMessage message)
     {
@@ -67,8 +68,17 @@ public sealed partial class VideoPreviewWindow : Window
 
         // Progress created here captures the UI thread's context, so reports can set controls
         // directly.
-        var progress = new Progress<double>(value => CacheProgress = value);
+        var progress = new Progress<double>(value =>
+        {
+            if (!_closed) CacheProgress = value;
+        });
         var uri = await MediaVideoCacheService.GetCachedVideoUriAsync(_message.AttachmentUrl, progress);
+        // A window closed while the video cached has a disposed player; nothing more is shown.
+        if (_closed)
+        {
+            return;
+        }
+
         if (uri is null)
         {
             StatusText.Text = "Video unavailable";
@@ -99,6 +109,7 @@ public sealed partial class VideoPreviewWindow : Window
 
     private void VideoPreviewWindow_Closed(object sender, WindowEventArgs args)
     {
+        _closed = true;
         VideoPlayer.MediaPlayer.Pause();
         VideoPlayer.Source = null;
         VideoPlayer.MediaPlayer.Dispose();

@@ -135,4 +135,32 @@ public sealed class CallTests(ChatServerFixture server)
         await Until(() => carol.CallState.Status == "对方不在线" && LastRecord(carol) == "语音通话未接通");
         await Until(() => !carol.CallState.IsActive);
     }
+
+    [Fact]
+    public async Task AnEarlierCallsFailureOrLateCancelLeavesTheCurrentCallAlone()
+    {
+        var (a, b) = (await server.NewUserAsync(), await server.NewUserAsync());
+        using var alice = await server.StartShellAsync(a);
+        using var bob = await server.StartShellAsync(b);
+        await bob.OpenFriendChatAsync(a.User.UserId);
+
+        // A call to an account that does not exist fails; the caller hangs up while the failure
+        // shows and calls someone else, whose call outlives the failure's 1.2 s.
+        await alice.OpenFriendChatAsync(800000);
+        var failing = alice.StartAudioCallCommand.ExecuteAsync(null);
+        await Until(() => alice.CallState.Status.StartsWith("发起通话失败"));
+        await alice.CancelOrHangupCallCommand.ExecuteAsync(null);
+        await RingAsync(alice, bob, b.User.UserId);
+        await failing;
+        Assert.True(alice.CallState.IsActive && bob.CallState.IsRinging);
+
+        // A cancel naming an earlier call reaches the callee; a message sent after it marks its arrival.
+        var realtime = (RealtimeClient)typeof(ShellViewModel).GetField("_realtime", BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(alice)!;
+        await realtime.SendCallSignalAsync("CALL_CANCEL", new { callId = "earlier", toUid = b.User.UserId });
+        alice.ComposerText = "还在吗";
+        await alice.SendCommand.ExecuteAsync(null);
+        await Until(() => bob.FilteredMessages.Any(message => message.Content == "还在吗"));
+        Assert.True(bob.CallState.IsRinging);
+        Assert.NotEqual("对方已取消", bob.CallState.Status);
+    }
 }

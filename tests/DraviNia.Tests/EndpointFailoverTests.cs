@@ -11,13 +11,14 @@ namespace DraviNia.Tests;
 /// </summary>
 public sealed class EndpointFailoverTests
 {
-    /// <summary>A server line: /api/client-config names Advertised, any other /api/ path answers Status with its own name.</summary>
+    /// <summary>A server line: /api/client-config names Advertised, any other /api/ path answers Status with its own name after Delay.</summary>
     private sealed class Line : IDisposable
     {
         private readonly HttpListener _listener = new();
         public string Url { get; }
         public string Advertised { get; set; }
         public HttpStatusCode Status { get; set; } = HttpStatusCode.OK;
+        public TimeSpan Delay { get; set; }
 
         public Line()
         {
@@ -33,14 +34,17 @@ public sealed class EndpointFailoverTests
 
         private async Task ServeAsync()
         {
-            while (_listener.IsListening)
-            {
-                var context = await _listener.GetContextAsync();
-                var config = context.Request.Url!.AbsolutePath == "/api/client-config";
-                context.Response.StatusCode = config ? 200 : (int)Status;
-                var body = config ? new EndpointConfiguration { BaseUrl = Advertised }.ToEnvelope() : Url;
-                await using (var writer = new StreamWriter(context.Response.OutputStream)) await writer.WriteAsync(body);
-            }
+            while (_listener.IsListening) _ = AnswerAsync(await _listener.GetContextAsync());
+        }
+
+        private async Task AnswerAsync(HttpListenerContext context)
+        {
+            var config = context.Request.Url!.AbsolutePath == "/api/client-config";
+            if (!config) await Task.Delay(Delay);
+            context.Response.StatusCode = config ? 200 : (int)Status;
+            var body = config ? new EndpointConfiguration { BaseUrl = Advertised }.ToEnvelope() : Url;
+            try { await using (var writer = new StreamWriter(context.Response.OutputStream)) await writer.WriteAsync(body); }
+            catch (HttpListenerException) { /* the client gave up waiting */ }
         }
 
         public void Dispose() => _listener.Close();
@@ -57,7 +61,10 @@ public sealed class EndpointFailoverTests
         var endpoints = new ClientEndpointService(cache, now: () => now);
         var changed = 0;
         endpoints.Changed += () => changed++;
-        using var http = new HttpClient(new DynamicEndpointHandler(endpoints, new Uri("https://config.example"), new HttpClientHandler()));
+        using var http = new HttpClient(new DynamicEndpointHandler(endpoints, new Uri("https://config.example"), new HttpClientHandler()))
+        {
+            Timeout = TimeSpan.FromSeconds(1)
+        };
 
         // The first /api/ request waits for discovery and goes to the cached line.
         Assert.Equal(first.Url, await http.GetStringAsync("https://config.example/api/ping"));
@@ -74,5 +81,16 @@ public sealed class EndpointFailoverTests
         Assert.Equal(second.Url, await http.GetStringAsync("https://config.example/api/ping"));
         Assert.Equal(2, changed);
         Assert.Equal(second.Url, EndpointConfiguration.Parse(File.ReadAllText(cache)).BaseUrl);
+
+        // A request that outlives the client's timeout fails the line too, as PelnorioApiClient
+        // sends it (its own token set on the request, never cancelled).
+        second.Delay = TimeSpan.FromSeconds(3);
+        second.Advertised = first.Url;
+        now = now.AddSeconds(20);
+        using var slow = new HttpRequestMessage(HttpMethod.Get, "https://config.example/api/ping");
+        slow.Options.Set(DynamicEndpointHandler.CallerToken, CancellationToken.None);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => http.SendAsync(slow));
+        for (var i = 0; i < 100 && endpoints.Current.BaseUrl != first.Url; i++) await Task.Delay(50);
+        Assert.Equal(first.Url, endpoints.Current.BaseUrl);
     }
 }

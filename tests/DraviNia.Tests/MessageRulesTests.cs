@@ -56,6 +56,13 @@ public sealed class MessageRulesTests
         Assert.False(Message("text", content: "hi", mine: true, status: "failed", timestamp: MinutesAgo(1)).CanRecall);
         Assert.False(Message("text", content: "hi", mine: false, status: "received", timestamp: MinutesAgo(1)).CanRecall);
         Assert.False(Message("text", content: "hi", mine: true, status: "sent").CanRecall);
+
+        // Sent while shown: the recall option appears.
+        var sending = Message("text", content: "hi", mine: true, status: "sending", timestamp: MinutesAgo(0));
+        var raised = new List<string?>();
+        sending.PropertyChanged += (_, e) => raised.Add(e.PropertyName);
+        sending.Status = "sent";
+        Assert.Contains(nameof(ChatMessage.CanRecall), raised);
     }
 
     [Fact]
@@ -88,5 +95,12 @@ public sealed class MessageRulesTests
         Assert.Equal("Ignore", ActionFor(uploading));
         Assert.Equal("Ignore", ActionFor(Message("file", file, mine: true, status: "sending")));
         Assert.Equal("Ignore", ActionFor(Message("text", content: "hi")));
+
+        // A local path counts as the attachment only for the file this side is sending.
+        var local = Path.GetTempFileName();
+        var payload = $$"""{"url":{{System.Text.Json.JsonSerializer.Serialize(local)}},"name":"a.pdf"}""";
+        Assert.Equal(local, Message("file", payload, mine: true, status: "sending").LocalAttachmentPath);
+        Assert.False(Message("file", payload).IsAttachmentDownloaded);
+        File.Delete(local);
     }
 }
