@@ -76,7 +76,8 @@ public sealed class EndpointFailoverTests
         first.Advertised = second.Url;
         now = now.AddSeconds(20);
         Assert.Equal(HttpStatusCode.BadGateway, (await http.GetAsync("https://config.example/api/ping")).StatusCode);
-        for (var i = 0; i < 100 && endpoints.Current.BaseUrl != second.Url; i++) await Task.Delay(50);
+        // Changed is raised last (after the switch and the cache file are written), so it is waited for.
+        for (var i = 0; i < 100 && changed < 2; i++) await Task.Delay(50);
 
         Assert.Equal(second.Url, await http.GetStringAsync("https://config.example/api/ping"));
         Assert.Equal(2, changed);
