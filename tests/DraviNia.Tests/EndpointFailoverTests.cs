@@ -61,10 +61,7 @@ public sealed class EndpointFailoverTests
         var endpoints = new ClientEndpointService(cache, now: () => now);
         var changed = 0;
         endpoints.Changed += () => changed++;
-        using var http = new HttpClient(new DynamicEndpointHandler(endpoints, new Uri("https://config.example"), new HttpClientHandler()))
-        {
-            Timeout = TimeSpan.FromSeconds(1)
-        };
+        using var http = new HttpClient(new DynamicEndpointHandler(endpoints, new Uri("https://config.example"), new HttpClientHandler()));
 
         // The first /api/ request waits for discovery and goes to the cached line.
         Assert.Equal(first.Url, await http.GetStringAsync("https://config.example/api/ping"));
@@ -90,7 +87,11 @@ public sealed class EndpointFailoverTests
         now = now.AddSeconds(20);
         using var slow = new HttpRequestMessage(HttpMethod.Get, "https://config.example/api/ping");
         slow.Options.Set(DynamicEndpointHandler.CallerToken, CancellationToken.None);
-        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => http.SendAsync(slow));
+        using var impatient = new HttpClient(new DynamicEndpointHandler(endpoints, new Uri("https://config.example"), new HttpClientHandler()))
+        {
+            Timeout = TimeSpan.FromSeconds(1)
+        };
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(() => impatient.SendAsync(slow));
         for (var i = 0; i < 100 && endpoints.Current.BaseUrl != first.Url; i++) await Task.Delay(50);
         Assert.Equal(first.Url, endpoints.Current.BaseUrl);
     }
