@@ -64,19 +64,10 @@ public sealed partial class AboutSettingsControl : UserControl
     }
 
     /// <summary>
-    /// Unloaded unsubscribes, so loading again subscribes again (removed first, so never twice) and
-    /// catches up on what changed meanwhile.
+    /// Unloaded unsubscribes; assigning the same view model again runs the setter, which
+    /// subscribes once more and refreshes the bindings and severity.
     /// </summary>
-    private void AboutSettingsControl_Loaded(object sender, RoutedEventArgs e)
-    {
-        if (_viewModel is not null)
-        {
-            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
-            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
-            Bindings.Update();
-            SyncStatusSeverity();
-        }
-    }
+    private void AboutSettingsControl_Loaded(object sender, RoutedEventArgs e) => ViewModel = _viewModel;
 
     /// <summary>
     /// Unsubscribing stops the view model from keeping this control alive.

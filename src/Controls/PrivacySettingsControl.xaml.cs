@@ -42,18 +42,10 @@ public sealed partial class PrivacySettingsControl : UserControl
 
     private async void PrivacySettingsControl_Loaded(object sender, RoutedEventArgs e)
     {
-        if (_viewModel is null)
-        {
-            return;
-        }
-
-        // Unloaded unsubscribes, so loading again subscribes again (removed first, so never twice)
-        // and catches up on what changed meanwhile.
-        _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
-        _viewModel.PropertyChanged += ViewModel_PropertyChanged;
-        Bindings.Update();
-        SyncStatusSeverity();
-        if (_initialized)
+        // Unloaded unsubscribes; assigning the same view model again runs the setter, which
+        // subscribes once more and refreshes the bindings and severity.
+        ViewModel = _viewModel;
+        if (_initialized || _viewModel is null)
         {
             return;
         }

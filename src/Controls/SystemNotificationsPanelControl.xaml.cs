@@ -48,17 +48,11 @@ public sealed partial class SystemNotificationsPanelControl : UserControl
         }
     }
 
-    private void SystemNotificationsPanelControl_Loaded(object sender, RoutedEventArgs e)
-    {
-        if (_viewModel is not null)
-        {
-            // Unloaded unsubscribes, so loading again subscribes again (removed first, so never
-            // twice) and catches up on what changed meanwhile.
-            _viewModel.PropertyChanged -= ViewModel_PropertyChanged;
-            _viewModel.PropertyChanged += ViewModel_PropertyChanged;
-            Bindings.Update();
-        }
-    }
+    /// <summary>
+    /// Unloaded unsubscribes; assigning the same view model again runs the setter, which
+    /// subscribes once more and refreshes the bindings.
+    /// </summary>
+    private void SystemNotificationsPanelControl_Loaded(object sender, RoutedEventArgs e) => ViewModel = _viewModel;
 
     private void SystemNotificationsPanelControl_Unloaded(object sender, RoutedEventArgs e)
     {

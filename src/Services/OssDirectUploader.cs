@@ -149,28 +149,18 @@ internal sealed class OssDirectUploader
             progress?.Report(1);
             return url;
         }
-        catch (OperationCanceledException)
-        {
-            // Aborts only when a multipart upload was started. A single PUT has no upload id.
-            // CancellationToken.None lets the abort go out even though the caller's token is
-            // already cancelled, and abort errors are swallowed so the cancellation is rethrown
-            // unchanged.
-            if (uploadId is not null)
-            {
-                try { await _api.AbortAsync(grant.TaskId, uploadId, CancellationToken.None).ConfigureAwait(false); }
-                catch { }
-            }
-            throw;
-        }
         catch (Exception exception)
         {
-            // A failed multipart upload is aborted as a cancelled one is, so its parts are not
-            // left behind; the original error stays as the inner exception.
+            // A cancelled or failed multipart upload is aborted, so its parts are not left behind.
+            // A single PUT has no upload id. CancellationToken.None lets the abort go out even
+            // though the caller's token is already cancelled, and abort errors are swallowed so
+            // a cancellation is rethrown unchanged; any other error stays as the inner exception.
             if (uploadId is not null)
             {
                 try { await _api.AbortAsync(grant.TaskId, uploadId, CancellationToken.None).ConfigureAwait(false); }
                 catch { }
             }
+            if (exception is OperationCanceledException) throw;
             throw new InvalidOperationException("文件上传失败，请检查OSS对象存储服务的访问权限或网络连接后重试", exception);
         }
     }
