@@ -205,7 +205,8 @@ public sealed class ChatTests(ChatServerFixture server)
             await SendTextAsync(bob, i == 3 ? "第3条 暗号 https://example.org/doc" : $"第{i}条");
         var convId = bob.SelectedConversation!.ConvId;
 
-        await Until(() => alice.Conversations.Any(item => item.ConvId == convId && item.Unread == 25));
+        // The last one is counted before it is stored here; its preview shows once it is.
+        await Until(() => alice.Conversations.Any(item => item.ConvId == convId && item.Unread == 25 && item.LastMessage == "第25条"));
         await alice.SelectConversationAsync(With(alice, convId));
         Assert.Equal(20, alice.FilteredMessages.Count);
         Assert.Equal("第6条", alice.FilteredMessages[0].TextContent);
@@ -272,13 +273,14 @@ public sealed class ChatTests(ChatServerFixture server)
         await alice.SetConversationMuteAsync(conversation, true);
         await alice.SetBurnSecondsCommand.ExecuteAsync("1");
         Assert.True(conversation.IsPinned && conversation.IsMuted && alice.HasBurnSeconds);
+        // Bob has the chat open when it arrives, so he reads it there.
+        await bob.OpenFriendChatAsync(a.User.UserId);
         await SendTextAsync(alice, "看完即焚");
 
-        await Until(() => bob.Conversations.Any(item => item.ConvId == conversation.ConvId));
+        await Until(() => bob.FilteredMessages.Count == 1);
+        Assert.Equal(1, bob.FilteredMessages.Single().BurnSeconds);
         var bobs = With(bob, conversation.ConvId);
         Assert.False(bobs.IsPinned || bobs.IsMuted);
-        await bob.SelectConversationAsync(bobs);
-        Assert.Equal(1, bob.FilteredMessages.Single().BurnSeconds);
         // Read on both sides, the message counts down and is gone.
         await Until(() => bob.FilteredMessages.Count == 0 && alice.FilteredMessages.Count == 0);
 
