@@ -1,5 +1,7 @@
+using System.Text.Json;
 using DraviNia.Models;
 using DraviNia.Services;
+using DraviNia.Utilities;
 using Microsoft.UI.Xaml;
 using Rtc;
 
@@ -288,5 +290,58 @@ public sealed partial class ShellViewModel
         (_remoteVideoHwnd, _localVideoHwnd, _configuredRemoteVideoHwnd, _configuredLocalVideoHwnd, _configuredRemoteVideoUid) = (0, 0, 0, 0, 0);
         _callState.Reset();
         NotifyCallStateChanged();
+    }
+
+    // ---------------- 通话记录消息 ----------------
+
+    private async Task AddCallRecordMessageAsync(int durationSeconds, string content, bool fromMe)
+    {
+        if (CurrentUser == null || CallState.PeerUid <= 0)
+        {
+            return;
+        }
+
+        var convId = ConvIdUtil.BuildPrivate(CurrentUser.UserId, CallState.PeerUid);
+        var payload = new
+        {
+            callId = CallState.CallId,
+            channelId = CallState.ChannelId,
+            mediaType = CallState.MediaType == CallMediaType.Video ? "video" : "audio",
+            durationSeconds,
+            content
+        };
+
+        var message = new ChatMessage
+        {
+            MessageId = MessageIdGenerator.Generate(CurrentUser.UserId),
+            ConvId = convId,
+            FromUid = fromMe ? CurrentUser.UserId : CallState.PeerUid,
+            ToUid = fromMe ? CallState.PeerUid : CurrentUser.UserId,
+            MessageType = CallState.MediaType == CallMediaType.Video ? "video_call" : "voice_call",
+            Content = content,
+            PayloadJson = JsonSerializer.Serialize(payload),
+            Timestamp = DateTimeOffset.Now.ToUnixTimeMilliseconds(),
+            Status = "sent",
+            IsMine = fromMe
+        };
+
+        var conversation = Conversations.FirstOrDefault(item => item.ConvId == convId);
+        if (conversation != null)
+        {
+            EnrichMessageSender(message, conversation, true);
+            conversation.LastMessage = message.DisplayContent;
+            conversation.UpdatedAt = message.Timestamp;
+            UpdateConversationLastMessageState(conversation, message);
+            UpdateConversationInFilteredList(conversation);
+            await _chatRepository.UpsertConversationAsync(conversation);
+        }
+
+        if (SelectedConversation?.ConvId == convId)
+        {
+            AddMessageToCurrentView(message);
+        }
+
+        await _chatRepository.SaveMessageAsync(message);
+        NotifyConversationListStateChanged();
     }
 }

@@ -3,6 +3,8 @@ using System.Runtime.InteropServices;
 using System.Text.Json;
 using DraviNia.Models;
 using DraviNia.Utilities;
+using Windows.Graphics.Imaging;
+using Windows.Storage;
 using Windows.Storage.Pickers;
 using WinRT.Interop;
 
@@ -614,4 +616,50 @@ public sealed partial class ShellViewModel
 
     /// <summary>Saves the image on the clipboard to a file for sending; null when the clipboard holds none.</summary>
     public Task<string?> SaveClipboardImageToFileAsync() => _clipboardImage.SaveImageToFileAsync(_sessionCts.Token);
+
+    // ---------------- 群成员（@ 提及） ----------------
+
+    private async Task LoadMentionMembersAsync(long groupId)
+    {
+        var token = _sessionCts.Token;
+        var userId = CurrentUser?.UserId;
+        try
+        {
+            var members = await _api.GetGroupMembersAsync(groupId, token);
+            if (token.IsCancellationRequested || CurrentUser?.UserId != userId)
+            {
+                return;
+            }
+
+            _mentionMembers.Clear();
+            _mentionMembers.AddRange(members);
+            _mentionMembersGroupId = groupId;
+            OnPropertyChanged(nameof(CurrentMentionMembers));
+        }
+        finally
+        {
+            if (_mentionMembersLoadingGroupId == groupId)
+            {
+                _mentionMembersLoadTask = null;
+                _mentionMembersLoadingGroupId = 0;
+            }
+        }
+    }
+
+    // ---------------- 图片尺寸 ----------------
+
+    private static async Task<(int Width, int Height)> GetImageSizeAsync(string filePath)
+    {
+        try
+        {
+            var file = await StorageFile.GetFileFromPathAsync(filePath);
+            using var stream = await file.OpenReadAsync();
+            var decoder = await BitmapDecoder.CreateAsync(stream);
+            return ((int)decoder.PixelWidth, (int)decoder.PixelHeight);
+        }
+        catch
+        {
+            return (0, 0);
+        }
+    }
 }

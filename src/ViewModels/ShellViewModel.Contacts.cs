@@ -181,4 +181,39 @@ public sealed partial class ShellViewModel
             _ = RefreshContactsAndGroupsAsync();
         });
     }
+
+    // ---------------- 打开好友私聊 ----------------
+
+    public async Task OpenFriendChatAsync(long friendId)
+    {
+        if (CurrentUser == null || friendId <= 0)
+        {
+            return;
+        }
+
+        var conversation = Conversations.FirstOrDefault(item => !item.IsGroup && item.TargetId == friendId);
+        if (conversation == null)
+        {
+            var friend = Contacts.FirstOrDefault(item => item.FriendId == friendId);
+            conversation = friend == null
+                ? new ConversationItem
+                {
+                    ConvId = ConvIdUtil.BuildPrivate(CurrentUser.UserId, friendId),
+                    TargetId = friendId,
+                    IsGroup = false,
+                    Name = "好友",
+                    LastMessage = "点击开始聊天",
+                    UpdatedAt = DateTimeOffset.Now.ToUnixTimeMilliseconds()
+                }
+                : EnsureFriendConversation(friend);
+
+            if (!Conversations.Contains(conversation))
+            {
+                Conversations.Add(conversation);
+            }
+        }
+
+        ActiveSection = "chat";
+        await SelectConversationAsync(conversation);
+    }
 }
