@@ -43,25 +43,25 @@ public sealed class ChatMessage : INotifyPropertyChanged
 
         try
         {
-            using var document = System.Text.Json.JsonDocument.Parse(ReplyToJson);
+            using var document = JsonDocument.Parse(ReplyToJson);
             var root = document.RootElement;
-            if (root.ValueKind == System.Text.Json.JsonValueKind.String)
+            if (root.ValueKind == JsonValueKind.String)
             {
-                using var inner = System.Text.Json.JsonDocument.Parse(root.GetString() ?? "");
+                using var inner = JsonDocument.Parse(root.GetString() ?? "");
                 return BuildReplyPreviewParts(inner.RootElement);
             }
 
             return BuildReplyPreviewParts(root);
         }
-        catch (System.Text.Json.JsonException)
+        catch (JsonException)
         {
             return ("", "");
         }
     }
 
-    private static (string Sender, string Preview) BuildReplyPreviewParts(System.Text.Json.JsonElement root)
+    private static (string Sender, string Preview) BuildReplyPreviewParts(JsonElement root)
     {
-        if (root.ValueKind != System.Text.Json.JsonValueKind.Object)
+        if (root.ValueKind != JsonValueKind.Object)
         {
             return ("", "");
         }
@@ -80,10 +80,10 @@ public sealed class ChatMessage : INotifyPropertyChanged
         // a name.
         if (msgType == "file"
             && string.IsNullOrWhiteSpace(replyFileName)
-            && !System.Uri.TryCreate(replyContent, System.UriKind.Absolute, out _)
+            && !Uri.TryCreate(replyContent, UriKind.Absolute, out _)
             && !LooksLikeJsonObject(replyContent))
         {
-            replyFileName = replyContent.StartsWith("[文件]", System.StringComparison.Ordinal)
+            replyFileName = replyContent.StartsWith("[文件]", StringComparison.Ordinal)
                 ? replyContent[4..].Trim()
                 : replyContent;
         }
@@ -108,7 +108,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
                 msgType == "file" ? null : ReadString(root, "name")) ?? "").Trim();
         // Splitting with no separators breaks on any whitespace. Rejoining collapses newlines and
         // runs of spaces into one line: "a\n\n  b" becomes "a b".
-        var preview = string.Join(" ", replySummary.Split((char[]?)null, System.StringSplitOptions.RemoveEmptyEntries));
+        var preview = string.Join(" ", replySummary.Split((char[]?)null, StringSplitOptions.RemoveEmptyEntries));
         return (replyAuthor, preview);
     }
 
@@ -124,11 +124,11 @@ public sealed class ChatMessage : INotifyPropertyChanged
 
         try
         {
-            using var document = System.Text.Json.JsonDocument.Parse(ReplyToJson);
+            using var document = JsonDocument.Parse(ReplyToJson);
             var root = document.RootElement;
-            if (root.ValueKind == System.Text.Json.JsonValueKind.String && LooksLikeJsonObject(root.GetString() ?? ""))
+            if (root.ValueKind == JsonValueKind.String && LooksLikeJsonObject(root.GetString() ?? ""))
             {
-                using var inner = System.Text.Json.JsonDocument.Parse(root.GetString() ?? "");
+                using var inner = JsonDocument.Parse(root.GetString() ?? "");
                 return ReadReplyMessageId(inner.RootElement);
             }
 
@@ -144,7 +144,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
     /// Tries the id-like keys on this object first, then descends into the listed containers in
     /// order, including ones held as JSON-encoded strings. The first non-blank id wins.
     /// </summary>
-    private static string ReadReplyMessageId(System.Text.Json.JsonElement root)
+    private static string ReadReplyMessageId(JsonElement root)
     {
         var primary = FirstNonEmpty(
             ReadString(root, "msg_id"),
@@ -167,19 +167,19 @@ public sealed class ChatMessage : INotifyPropertyChanged
             if (!root.TryGetProperty(property, out var nested))
                 continue;
 
-            if (nested.ValueKind == System.Text.Json.JsonValueKind.Object)
+            if (nested.ValueKind == JsonValueKind.Object)
             {
                 var nestedId = ReadReplyMessageId(nested);
                 if (!string.IsNullOrWhiteSpace(nestedId))
                     return nestedId;
             }
 
-            if (nested.ValueKind == System.Text.Json.JsonValueKind.String &&
+            if (nested.ValueKind == JsonValueKind.String &&
                 LooksLikeJsonObject(nested.GetString() ?? ""))
             {
                 try
                 {
-                    using var inner = System.Text.Json.JsonDocument.Parse(nested.GetString() ?? "");
+                    using var inner = JsonDocument.Parse(nested.GetString() ?? "");
                     var nestedId = ReadReplyMessageId(inner.RootElement);
                     if (!string.IsNullOrWhiteSpace(nestedId))
                         return nestedId;
@@ -309,7 +309,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
         set => SetField(ref _senderAvatarImage, value);
     }
 
-    public string TimeLabel => System.DateTimeOffset.FromUnixTimeMilliseconds(Timestamp)
+    public string TimeLabel => DateTimeOffset.FromUnixTimeMilliseconds(Timestamp)
         .LocalDateTime.ToString("HH:mm");
 
     public string TimeSeparatorLabel => FormatMessageTimestamp(Timestamp);
@@ -405,15 +405,15 @@ public sealed class ChatMessage : INotifyPropertyChanged
     /// </summary>
     public bool IsSystemNotice =>
         NormalizedMessageType is "system" or "system_global" or "recall" or "revoke" or "withdraw"
-            || TextContent.Contains("撤回了一条消息", System.StringComparison.Ordinal)
-            || DisplayContent.Contains("撤回了一条消息", System.StringComparison.Ordinal);
+            || TextContent.Contains("撤回了一条消息", StringComparison.Ordinal)
+            || DisplayContent.Contains("撤回了一条消息", StringComparison.Ordinal);
 
     public bool CanSelect => !IsSystemNotice;
 
     /// <summary>
     /// Any "视频" in the text makes this a video call, even when the type says voicecall.
     /// </summary>
-    public string CallTitle => TextContent.Contains("视频", System.StringComparison.Ordinal) ||
+    public string CallTitle => TextContent.Contains("视频", StringComparison.Ordinal) ||
         NormalizedMessageType is "videocall"
             ? "视频通话"
             : "语音通话";
@@ -462,8 +462,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
     {
         get
         {
-            var normalizedType = NormalizedMessageType;
-            return normalizedType is "image" or "file" or "video" or "voice" or "sticker"
+            return NormalizedMessageType is "image" or "file" or "video" or "voice" or "sticker"
                 && !string.IsNullOrWhiteSpace(AttachmentUrl);
         }
     }
@@ -714,18 +713,18 @@ public sealed class ChatMessage : INotifyPropertyChanged
     private IReadOnlyList<MessageMention> ResolveMentions()
     {
         if (string.IsNullOrWhiteSpace(PayloadJson))
-            return System.Array.Empty<MessageMention>();
+            return Array.Empty<MessageMention>();
 
         try
         {
-            using var document = System.Text.Json.JsonDocument.Parse(PayloadJson);
-            var mentions = new System.Collections.Generic.List<MessageMention>();
+            using var document = JsonDocument.Parse(PayloadJson);
+            var mentions = new List<MessageMention>();
             ReadMentionMetadata(document.RootElement, mentions, 0);
             return DeduplicateMentions(mentions);
         }
         catch
         {
-            return System.Array.Empty<MessageMention>();
+            return Array.Empty<MessageMention>();
         }
     }
 
@@ -735,30 +734,30 @@ public sealed class ChatMessage : INotifyPropertyChanged
     /// failures are ignored. Mentions from every level are collected and merged later.
     /// </summary>
     private static void ReadMentionMetadata(
-        System.Text.Json.JsonElement root,
-        System.Collections.Generic.List<MessageMention> mentions,
+        JsonElement root,
+        List<MessageMention> mentions,
         int depth)
     {
         if (depth > 5)
             return;
 
-        if (root.ValueKind == System.Text.Json.JsonValueKind.String)
+        if (root.ValueKind == JsonValueKind.String)
         {
             var raw = root.GetString()?.Trim();
             if (string.IsNullOrEmpty(raw) || (raw[0] != '{' && raw[0] != '"'))
                 return;
             try
             {
-                using var document = System.Text.Json.JsonDocument.Parse(raw);
+                using var document = JsonDocument.Parse(raw);
                 ReadMentionMetadata(document.RootElement, mentions, depth + 1);
             }
-            catch (System.Text.Json.JsonException)
+            catch (JsonException)
             {
             }
             return;
         }
 
-        if (root.ValueKind != System.Text.Json.JsonValueKind.Object)
+        if (root.ValueKind != JsonValueKind.Object)
             return;
 
         ReadMentionArrays(root, mentions);
@@ -772,13 +771,13 @@ public sealed class ChatMessage : INotifyPropertyChanged
     }
 
     private static void ReadMentionArrays(
-        System.Text.Json.JsonElement root,
-        System.Collections.Generic.List<MessageMention> mentions)
+        JsonElement root,
+        List<MessageMention> mentions)
     {
         foreach (var name in new[] { "mentions", "atUsers", "at_users", "mentionUsers", "mention_users" })
         {
             if (!root.TryGetProperty(name, out var value) ||
-                value.ValueKind != System.Text.Json.JsonValueKind.Array)
+                value.ValueKind != JsonValueKind.Array)
             {
                 continue;
             }
@@ -793,13 +792,13 @@ public sealed class ChatMessage : INotifyPropertyChanged
     }
 
     private static void ReadMentionAtList(
-        System.Text.Json.JsonElement root,
-        System.Collections.Generic.List<MessageMention> mentions)
+        JsonElement root,
+        List<MessageMention> mentions)
     {
         foreach (var name in new[] { "atList", "at_list", "at", "atUids", "at_uids", "mentionIds" })
         {
             if (!root.TryGetProperty(name, out var value) ||
-                value.ValueKind != System.Text.Json.JsonValueKind.Array)
+                value.ValueKind != JsonValueKind.Array)
             {
                 continue;
             }
@@ -815,7 +814,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
         // -1 stands for everyone. ReadMentionDisplayName gives any negative id the same label, so
         // an "at" entry of -1 merges with this one during deduplication.
         if ((root.TryGetProperty("atAll", out var atAll) || root.TryGetProperty("at_all", out atAll)) &&
-            atAll.ValueKind == System.Text.Json.JsonValueKind.True)
+            atAll.ValueKind == JsonValueKind.True)
         {
             mentions.Add(new MessageMention(-1, "全体成员"));
         }
@@ -825,27 +824,27 @@ public sealed class ChatMessage : INotifyPropertyChanged
     /// Accepts a bare number, a numeric string, or an object carrying one of the id keys. 0 means
     /// no id and is never added. A number that is not an integer also yields 0.
     /// </summary>
-    private static long ReadMentionUserId(System.Text.Json.JsonElement item)
+    private static long ReadMentionUserId(JsonElement item)
     {
-        if (item.ValueKind == System.Text.Json.JsonValueKind.Number && item.TryGetInt64(out var direct))
+        if (item.ValueKind == JsonValueKind.Number && item.TryGetInt64(out var direct))
             return direct;
 
-        if (item.ValueKind == System.Text.Json.JsonValueKind.String &&
+        if (item.ValueKind == JsonValueKind.String &&
             long.TryParse(item.GetString(), out var parsed))
         {
             return parsed;
         }
 
-        if (item.ValueKind != System.Text.Json.JsonValueKind.Object)
+        if (item.ValueKind != JsonValueKind.Object)
             return 0;
 
         foreach (var name in new[] { "userId", "user_id", "uid", "id", "memberId", "member_id" })
         {
             if (!item.TryGetProperty(name, out var value))
                 continue;
-            if (value.ValueKind == System.Text.Json.JsonValueKind.Number && value.TryGetInt64(out var number))
+            if (value.ValueKind == JsonValueKind.Number && value.TryGetInt64(out var number))
                 return number;
-            if (value.ValueKind == System.Text.Json.JsonValueKind.String &&
+            if (value.ValueKind == JsonValueKind.String &&
                 long.TryParse(value.GetString(), out var parsedNumber))
             {
                 return parsedNumber;
@@ -855,17 +854,17 @@ public sealed class ChatMessage : INotifyPropertyChanged
         return 0;
     }
 
-    private static string ReadMentionDisplayName(System.Text.Json.JsonElement item, long userId)
+    private static string ReadMentionDisplayName(JsonElement item, long userId)
     {
         if (userId < 0)
             return "全体成员";
-        if (item.ValueKind != System.Text.Json.JsonValueKind.Object)
+        if (item.ValueKind != JsonValueKind.Object)
             return "";
 
         foreach (var name in new[] { "displayName", "display_name", "nickname", "remark", "name", "username" })
         {
             if (item.TryGetProperty(name, out var value) &&
-                value.ValueKind == System.Text.Json.JsonValueKind.String)
+                value.ValueKind == JsonValueKind.String)
             {
                 var text = value.GetString()?.Trim();
                 if (!string.IsNullOrWhiteSpace(text))
@@ -881,7 +880,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
     /// name: (42, "") and (42, "name") become one (42, "name").
     /// </summary>
     private static IReadOnlyList<MessageMention> DeduplicateMentions(
-        System.Collections.Generic.IEnumerable<MessageMention> mentions)
+        IEnumerable<MessageMention> mentions)
     {
         return mentions
             .Where(item => item.UserId != 0)
@@ -923,8 +922,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
             return NormalizeAttachmentUrl(fromPayload);
         }
 
-        var normalizedType = NormalizedMessageType;
-        if (normalizedType is "image" or "video" or "voice" or "sticker" or "file" &&
+        if (NormalizedMessageType is "image" or "video" or "voice" or "sticker" or "file" &&
             LooksLikeAttachmentValue(Content))
         {
             return NormalizeAttachmentUrl(Content);
@@ -942,8 +940,8 @@ public sealed class ChatMessage : INotifyPropertyChanged
     private static string NormalizeMessageType(string value)
     {
         var normalized = value.Trim()
-            .Replace("_", "", System.StringComparison.Ordinal)
-            .Replace("-", "", System.StringComparison.Ordinal)
+            .Replace("_", "", StringComparison.Ordinal)
+            .Replace("-", "", StringComparison.Ordinal)
             .ToLowerInvariant();
 
         return normalized switch
@@ -969,21 +967,21 @@ public sealed class ChatMessage : INotifyPropertyChanged
             return false;
         }
 
-        return value.Contains("语音通话", System.StringComparison.Ordinal)
-            || value.Contains("视频通话", System.StringComparison.Ordinal)
-            || value.Contains("[voice call]", System.StringComparison.OrdinalIgnoreCase)
-            || value.Contains("[video call]", System.StringComparison.OrdinalIgnoreCase);
+        return value.Contains("语音通话", StringComparison.Ordinal)
+            || value.Contains("视频通话", StringComparison.Ordinal)
+            || value.Contains("[voice call]", StringComparison.OrdinalIgnoreCase)
+            || value.Contains("[video call]", StringComparison.OrdinalIgnoreCase);
     }
 
     private static string NormalizeAttachmentUrl(string value)
     {
         var result = value.Trim().Trim('"');
-        if (result.StartsWith("//", System.StringComparison.Ordinal))
+        if (result.StartsWith("//", StringComparison.Ordinal))
         {
             return "https:" + result;
         }
 
-        if (result.StartsWith("/", System.StringComparison.Ordinal))
+        if (result.StartsWith("/", StringComparison.Ordinal))
         {
             return ServerConfig.ApiHost + result;
         }
@@ -1005,22 +1003,22 @@ public sealed class ChatMessage : INotifyPropertyChanged
         }
 
         var candidate = value.Trim();
-        if (System.Uri.TryCreate(candidate, System.UriKind.Absolute, out var uri) &&
-            (uri.IsFile || uri.Scheme.StartsWith("http", System.StringComparison.OrdinalIgnoreCase)))
+        if (Uri.TryCreate(candidate, UriKind.Absolute, out var uri) &&
+            (uri.IsFile || uri.Scheme.StartsWith("http", StringComparison.OrdinalIgnoreCase)))
         {
             return true;
         }
 
         var extension = Path.GetExtension(candidate);
-        return extension.Equals(".png", System.StringComparison.OrdinalIgnoreCase)
-            || extension.Equals(".jpg", System.StringComparison.OrdinalIgnoreCase)
-            || extension.Equals(".jpeg", System.StringComparison.OrdinalIgnoreCase)
-            || extension.Equals(".gif", System.StringComparison.OrdinalIgnoreCase)
-            || extension.Equals(".webp", System.StringComparison.OrdinalIgnoreCase)
-            || extension.Equals(".mp4", System.StringComparison.OrdinalIgnoreCase)
-            || extension.Equals(".mov", System.StringComparison.OrdinalIgnoreCase)
-            || extension.Equals(".m4a", System.StringComparison.OrdinalIgnoreCase)
-            || extension.Equals(".mp3", System.StringComparison.OrdinalIgnoreCase)
+        return extension.Equals(".png", StringComparison.OrdinalIgnoreCase)
+            || extension.Equals(".jpg", StringComparison.OrdinalIgnoreCase)
+            || extension.Equals(".jpeg", StringComparison.OrdinalIgnoreCase)
+            || extension.Equals(".gif", StringComparison.OrdinalIgnoreCase)
+            || extension.Equals(".webp", StringComparison.OrdinalIgnoreCase)
+            || extension.Equals(".mp4", StringComparison.OrdinalIgnoreCase)
+            || extension.Equals(".mov", StringComparison.OrdinalIgnoreCase)
+            || extension.Equals(".m4a", StringComparison.OrdinalIgnoreCase)
+            || extension.Equals(".mp3", StringComparison.OrdinalIgnoreCase)
             || File.Exists(candidate);
     }
 
@@ -1028,7 +1026,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
     /// Only checks for a leading "{", so the text may still fail to parse.
     /// </summary>
     private static bool LooksLikeJsonObject(string? value) =>
-        !string.IsNullOrWhiteSpace(value) && value.TrimStart().StartsWith("{", System.StringComparison.Ordinal);
+        !string.IsNullOrWhiteSpace(value) && value.TrimStart().StartsWith("{", StringComparison.Ordinal);
 
     /// <summary>
     /// Parses PayloadJson on every call and caches nothing. A new payload is seen on the next read,
@@ -1086,7 +1084,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
                 return value;
             }
 
-            if (!string.IsNullOrWhiteSpace(value) && value.TrimStart().StartsWith("{", System.StringComparison.Ordinal))
+            if (!string.IsNullOrWhiteSpace(value) && value.TrimStart().StartsWith("{", StringComparison.Ordinal))
             {
                 try
                 {
@@ -1180,7 +1178,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
         if (element.ValueKind == JsonValueKind.String)
         {
             var value = element.GetString();
-            if (!string.IsNullOrWhiteSpace(value) && value.TrimStart().StartsWith("{", System.StringComparison.Ordinal))
+            if (!string.IsNullOrWhiteSpace(value) && value.TrimStart().StartsWith("{", StringComparison.Ordinal))
             {
                 try
                 {
@@ -1313,12 +1311,12 @@ public sealed class ChatMessage : INotifyPropertyChanged
             return SanitizeFileName(name);
         }
 
-        if (AttachmentUrl is not null && System.Uri.TryCreate(AttachmentUrl, System.UriKind.Absolute, out var uri))
+        if (AttachmentUrl is not null && Uri.TryCreate(AttachmentUrl, UriKind.Absolute, out var uri))
         {
             var segments = uri.Segments;
             if (segments.Length > 0)
             {
-                var lastSegment = System.Uri.UnescapeDataString(segments[^1]);
+                var lastSegment = Uri.UnescapeDataString(segments[^1]);
                 if (!string.IsNullOrWhiteSpace(lastSegment) && lastSegment.Contains('.'))
                 {
                     return SanitizeFileName(lastSegment);
@@ -1356,7 +1354,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
             return null;
         }
 
-        if (System.Uri.TryCreate(attachmentPath, System.UriKind.Absolute, out var uri))
+        if (Uri.TryCreate(attachmentPath, UriKind.Absolute, out var uri))
         {
             return uri.IsFile && File.Exists(uri.LocalPath) ? uri.LocalPath : null;
         }
@@ -1412,8 +1410,8 @@ public sealed class ChatMessage : INotifyPropertyChanged
             return "";
         }
 
-        var localTime = System.DateTimeOffset.FromUnixTimeMilliseconds(timestamp).LocalDateTime;
-        var today = System.DateTime.Today;
+        var localTime = DateTimeOffset.FromUnixTimeMilliseconds(timestamp).LocalDateTime;
+        var today = DateTime.Today;
         if (localTime.Date == today)
         {
             return localTime.ToString("HH:mm");
@@ -1443,8 +1441,8 @@ public sealed class ChatMessage : INotifyPropertyChanged
             return false;
         }
 
-        var sentAt = System.DateTimeOffset.FromUnixTimeMilliseconds(Timestamp);
-        return System.DateTimeOffset.Now - sentAt <= System.TimeSpan.FromMinutes(5);
+        var sentAt = DateTimeOffset.FromUnixTimeMilliseconds(Timestamp);
+        return DateTimeOffset.Now - sentAt <= TimeSpan.FromMinutes(5);
     }
 
     /// <summary>
@@ -1454,8 +1452,7 @@ public sealed class ChatMessage : INotifyPropertyChanged
     /// </summary>
     private string ResolveTextContent()
     {
-        var normalizedType = NormalizedMessageType;
-        if (normalizedType is not ("text" or "system" or "system_global"))
+        if (NormalizedMessageType is not ("text" or "system" or "system_global"))
         {
             return Content;
         }
