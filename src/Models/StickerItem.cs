@@ -18,7 +18,7 @@ public sealed class StickerItem
     /// <summary>
     /// Prefers the cover image for previews and falls back to the sticker URL when no cover is set.
     /// </summary>
-    public string PreviewUrl => string.IsNullOrWhiteSpace(Cover) ? Url : Cover!;
+    public string PreviewUrl => string.IsNullOrWhiteSpace(Cover) ? Url : Cover;
     /// <summary>
     /// Falls back to PackId when PackName is blank, e.g. "p1 s3".
     /// </summary>

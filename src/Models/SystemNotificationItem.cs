@@ -40,7 +40,7 @@ public sealed class SystemNotificationItem
         Content = message.Content;
         if (!string.IsNullOrWhiteSpace(message.PayloadJson))
         {
-            TryApplyPayload(message.PayloadJson!);
+            TryApplyPayload(message.PayloadJson);
         }
 
         if (string.IsNullOrWhiteSpace(Content))
