@@ -18,7 +18,7 @@ public sealed class DetachedChatWindow : Window
     {
         _viewModel = viewModel; _ownsViewModel = ownsViewModel;
         // A blank or whitespace-only name gives just the app name, with no leading " - ".
-        Title = string.IsNullOrWhiteSpace(conversation.Name) ? "兔工通" : $"{conversation.Name} - 兔工通";
+        Title = string.IsNullOrWhiteSpace(conversation.Name) ? AppBrand.DisplayName : $"{conversation.Name} - {AppBrand.DisplayName}";
         _chatPanel = new ChatPanelControl { ViewModel = viewModel, HorizontalAlignment = HorizontalAlignment.Stretch, VerticalAlignment = VerticalAlignment.Stretch };
         Content = new Grid { Background = Application.Current.Resources["LayerFillColorDefaultBrush"] as Brush, Children = { _chatPanel } };
         InitializeWindow();
