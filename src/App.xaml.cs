@@ -28,7 +28,7 @@ public partial class App : Application
         // Registered in the constructor so failures during OnLaunched are already logged.
         UnhandledException += App_UnhandledException;
         AppDomain.CurrentDomain.UnhandledException += CurrentDomain_UnhandledException;
-        System.Threading.Tasks.TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
+        TaskScheduler.UnobservedTaskException += TaskScheduler_UnobservedTaskException;
     }
 
     private static void App_UnhandledException(object sender, Microsoft.UI.Xaml.UnhandledExceptionEventArgs e)
@@ -43,7 +43,7 @@ public partial class App : Application
         WriteStartupCrashLog("AppDomain", e.ExceptionObject as Exception);
     }
 
-    private static void TaskScheduler_UnobservedTaskException(object? sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)
+    private static void TaskScheduler_UnobservedTaskException(object? sender, UnobservedTaskExceptionEventArgs e)
     {
         WriteStartupCrashLog("TaskScheduler", e.Exception);
     }
@@ -52,13 +52,13 @@ public partial class App : Application
     {
         try
         {
-            var folder = System.IO.Path.Combine(
+            var folder = Path.Combine(
                 Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
                 "DraviNia");
-            System.IO.Directory.CreateDirectory(folder);
+            Directory.CreateDirectory(folder);
             // Entries are appended, so the log keeps every crash across runs.
-            System.IO.File.AppendAllText(
-                System.IO.Path.Combine(folder, "startup-crash.log"),
+            File.AppendAllText(
+                Path.Combine(folder, "startup-crash.log"),
                 $"[{DateTimeOffset.Now:O}] {source}{Environment.NewLine}{exception}{Environment.NewLine}");
         }
         catch

@@ -206,7 +206,7 @@ public static class ContentDialogQueue
         await DialogGate.WaitAsync();
         try
         {
-            var appLock = Services.AppLockService.Shared;
+            var appLock = AppLockService.Shared;
             // While the app is locked no dialog is shown, and the caller gets None exactly as if
             // it had been dismissed.
             if (appLock.IsLocked) return ContentDialogResult.None;
