@@ -27,20 +27,20 @@ public sealed class RealtimeTests(ChatServerFixture server)
                 Session = await server.RegisterAsync("rt" + Guid.NewGuid().ToString("N")[..10], ChatServerFixture.NewPhone()),
                 Client = new RealtimeClient(new ClientEndpointService(server.EndpointCachePath))
             };
-            var c = peer.Client;
-            c.ConnectionChanged += up => peer.Add(up);
-            c.MessageReceived += peer.Add;
-            c.MessageRead += peer.Add;
-            c.MessageRecalled += peer.Add;
-            c.UnreadSynced += peer.Add;
-            c.ConversationEventReceived += peer.Add;
-            c.GroupEventReceived += peer.Add;
-            c.FriendRequestReceived += peer.Add;
-            c.SendFailed += peer.Add;
-            c.CallSignalReceived += peer.Add;
-            c.ClearLocalChatRequested += peer.Add;
-            c.SystemNoticeReceived += peer.Add;
-            await c.ConnectAsync(peer.Session.Token, CancellationToken.None);
+            var client = peer.Client;
+            client.ConnectionChanged += up => peer.Add(up);
+            client.MessageReceived += peer.Add;
+            client.MessageRead += peer.Add;
+            client.MessageRecalled += peer.Add;
+            client.UnreadSynced += peer.Add;
+            client.ConversationEventReceived += peer.Add;
+            client.GroupEventReceived += peer.Add;
+            client.FriendRequestReceived += peer.Add;
+            client.SendFailed += peer.Add;
+            client.CallSignalReceived += peer.Add;
+            client.ClearLocalChatRequested += peer.Add;
+            client.SystemNoticeReceived += peer.Add;
+            await client.ConnectAsync(peer.Session.Token, CancellationToken.None);
             await peer.NextAsync<ConversationUnreadSyncEvent>();
             return peer;
         }

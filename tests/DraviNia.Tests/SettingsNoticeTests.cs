@@ -15,8 +15,6 @@ public sealed class SettingsNoticeTests(ChatServerFixture server)
 
     private static string NewName(string prefix) => prefix + Guid.NewGuid().ToString("N")[..8];
 
-    /// <summary>The shell as MainWindow builds it after a login, without a window.</summary>
-
     [Fact]
     public async Task ChangedPasswordIsTheOneThatLogsIn()
     {
