@@ -1,11 +1,11 @@
 namespace DraviNia.Models;
 
 /// <summary>
-/// Описывает заявку на открытие вложения пользователем.
+/// A user's request to open an attachment.
 /// </summary>
-/// <param name="Message">Исходное сообщение с вложением.</param>
+/// <param name="Message">The message that carries the attachment.</param>
 /// <param name="Progress">
-/// Получает ход подготовки файла, если он задан.
+/// Receives the progress of preparing the file, when given.
 /// </param>
 public sealed record AttachmentOpenRequest(
     ChatMessage Message,
