@@ -34,32 +34,32 @@ public static class EditedImageRenderService
         // Loaded on the shared device so the bitmap and the render target below can be drawn
         // together.
         using var sourceBitmap = await CanvasBitmap.LoadAsync(device, sourcePath);
-        var sourceWidthInt = (float)sourceBitmap.Size.Width;
-        var sourceHeightInt = (float)sourceBitmap.Size.Height;
+        var sourceWidth = (float)sourceBitmap.Size.Width;
+        var sourceHeight = (float)sourceBitmap.Size.Height;
         // A quarter turn swaps the output axes, e.g. a 400×300 source rotated 90 gives a 300×400
         // target.
         var swapAxes = normalizedRotation == 90 || normalizedRotation == 270;
-        var targetWidthInt = swapAxes ? sourceHeightInt : sourceWidthInt;
-        var targetHeightInt = swapAxes ? sourceWidthInt : sourceHeightInt;
+        var targetWidth = swapAxes ? sourceHeight : sourceWidth;
+        var targetHeight = swapAxes ? sourceWidth : sourceHeight;
 
-        using var targetBitmap = new CanvasRenderTarget(device, targetWidthInt, targetHeightInt, sourceBitmap.Dpi);
+        using var targetBitmap = new CanvasRenderTarget(device, targetWidth, targetHeight, sourceBitmap.Dpi);
         using (var drawSession = targetBitmap.CreateDrawingSession())
         {
             drawSession.Clear(Microsoft.UI.Colors.Transparent);
             // The transform stays set while annotations are drawn, so marks given in source
             // coordinates are mirrored and rotated with the image.
             drawSession.Transform = BuildImageTransform(
-                sourceWidthInt,
-                sourceHeightInt,
-                targetWidthInt,
-                targetHeightInt,
+                sourceWidth,
+                sourceHeight,
+                targetWidth,
+                targetHeight,
                 normalizedRotation,
                 flipHorizontal,
                 flipVertical);
             drawSession.DrawImage(sourceBitmap);
             // Source width and height are passed, not target, because annotation points are scaled
             // in the unrotated source space.
-            DrawAnnotations(drawSession, sourceWidthInt, sourceHeightInt, annotations);
+            DrawAnnotations(drawSession, sourceWidth, sourceHeight, annotations);
         }
 
         await targetBitmap.SaveAsync(destinationPath, CanvasBitmapFileFormat.Png);
@@ -106,7 +106,7 @@ public static class EditedImageRenderService
     }
 
     /// <summary>
-    /// 涂抹按序连接落点；Point 已是 0~1 归一化坐标，乘以导出图宽高还原为像素。
+    /// 涂抹按序连接落点；Point 已是 0~1 归一化坐标，乘以原图宽高还原为像素。
     /// </summary>
     private static void DrawDoodle(
         CanvasDrawingSession session,
