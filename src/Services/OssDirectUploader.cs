@@ -67,7 +67,7 @@ internal sealed class OssDirectUploader
                     // Clamps each part's count to that part's real length and never lets it go
                     // down, so a retried part that restarts at zero doesn't pull the bar back. For
                     // size 20 MiB with 8 MiB parts, part 2 holds at most 4 MiB.
-                    progressBytes[index] = Math.Max(progressBytes[index], Math.Min(sent, Math.Min((long)partSize, size - (long)index * partSize)));
+                    progressBytes[index] = Math.Max(progressBytes[index], Math.Min(sent, Math.Min(partSize, size - (long)index * partSize)));
                     // Transfer fills only 0 to 0.98, leaving 0.99 and 1 for the backend
                     // confirmation. The lock keeps Sum from reading a half-updated array while
                     // parts run in parallel.
@@ -76,7 +76,7 @@ internal sealed class OssDirectUploader
             }
 
             // Files up to 100 MiB, including empty ones, go up in one PUT.
-            if (size == 0 || size <= direct)
+            if (size <= direct)
             {
                 await ExecuteAsync(async ct =>
                 {
@@ -108,7 +108,7 @@ internal sealed class OssDirectUploader
                     new ParallelOptions { MaxDegreeOfParallelism = 8, CancellationToken = token },
                     async (index, ct) =>
                 {
-                    var length = Math.Min((long)partSize, size - (long)index * partSize);
+                    var length = Math.Min(partSize, size - (long)index * partSize);
                     var part = await ExecuteAsync(async attemptToken =>
                     {
                         // The stream is opened inside the attempt so a retry after a credential
