@@ -12,7 +12,7 @@ namespace DraviNia.Services;
 public sealed class DynamicEndpointHandler : DelegatingHandler
 {
     private readonly ClientEndpointService endpoints;
-    private readonly System.Uri initialBase;
+    private readonly Uri initialBase;
 
     /// <summary>
     /// The caller's own token, set on the request by the sender. The token SendAsync gets is also
@@ -20,7 +20,7 @@ public sealed class DynamicEndpointHandler : DelegatingHandler
     /// </summary>
     public static readonly HttpRequestOptionsKey<CancellationToken> CallerToken = new(nameof(CallerToken));
 
-    public DynamicEndpointHandler(ClientEndpointService endpoints, System.Uri initialBase, HttpMessageHandler inner) : base(inner)
+    public DynamicEndpointHandler(ClientEndpointService endpoints, Uri initialBase, HttpMessageHandler inner) : base(inner)
     {
         this.endpoints = endpoints;
         this.initialBase = initialBase;

@@ -70,7 +70,7 @@ public sealed partial class PelnorioApiClient
         SendAsync<JsonElement>(HttpMethod.Post, $"groups/{groupId}/members", new { userIds }, token);
 
     /// <summary>
-    /// One message in the wire form (protocol §9): payload and replyTo may come as JSON text or as
+    /// One message in the wire form: payload and replyTo may come as JSON text or as
     /// objects; both are kept as JSON text, which ChatMessage reads.
     /// </summary>
     private static ChatMessage ReadMessage(JsonElement row) => new()
