@@ -27,7 +27,7 @@ public sealed partial class ServerState
 
     public bool IsFriend(long userId, long friendId) => FriendsOf(userId).ContainsKey(friendId);
 
-    public bool AreFriends(long a, long b) => IsFriend(a, b) && IsFriend(b, a);
+    public bool AreFriends(long uidA, long uidB) => IsFriend(uidA, uidB) && IsFriend(uidB, uidA);
 
     /// <summary>True when blocker has put userId on its blacklist.</summary>
     public bool IsBlocked(long blocker, long userId) => BlockedBy(blocker).Contains(userId);

@@ -28,7 +28,7 @@ public sealed partial class ServerState
     public Func<long, long, string?>? RefusePrivateMessage { get; set; }
 
     /// <summary>Same rule as the client's ConvIdUtil.BuildPrivate: smaller uid * 100000000 + larger.</summary>
-    public static long PrivateConvId(long a, long b) => Math.Min(a, b) * 100_000_000L + Math.Max(a, b);
+    public static long PrivateConvId(long uidA, long uidB) => Math.Min(uidA, uidB) * 100_000_000L + Math.Max(uidA, uidB);
 
     /// <summary>Sends {type, data} to every open device of the user; false when none is online.</summary>
     public bool Push(long userId, string type, object? data)

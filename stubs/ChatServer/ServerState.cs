@@ -5,7 +5,7 @@ namespace ChatServer;
 
 /// <summary>
 /// Chat server stand-in: every piece of data lives here, in memory, guarded by the one lock Gate.
-/// Later features add their own collections in further partial files.
+/// Each feature keeps its own collections in a further partial file.
 /// </summary>
 public sealed partial class ServerState
 {
