@@ -1,5 +1,6 @@
 using System.Text.Json;
 using DraviNia.Models;
+using DraviNia.Utilities;
 
 namespace DraviNia.ViewModels;
 
@@ -59,7 +60,7 @@ public sealed partial class ShellViewModel
                 var copy = new ChatMessage
                 {
                     ConvId = conversation.ConvId,
-                    MessageId = Utilities.MessageIdGenerator.Generate(CurrentUser.UserId),
+                    MessageId = MessageIdGenerator.Generate(CurrentUser.UserId),
                     FromUid = CurrentUser.UserId,
                     ToUid = conversation.TargetId > 0 ? conversation.TargetId : conversation.ConvId,
                     MessageType = original.MessageType,
