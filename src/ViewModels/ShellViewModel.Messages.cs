@@ -318,7 +318,7 @@ public sealed partial class ShellViewModel
             var found = FilteredMessages.FirstOrDefault(item => item.MessageId == message.MessageId);
             if (found is not null)
                 return found;
-            // Older than the oldest shown means it can only be further back.
+            // Newer than the newest shown means paging back cannot find it.
             if (Messages.Count > 0 && message.Timestamp > 0 && message.Timestamp > Messages[^1].Timestamp)
                 return null;
             if (await LoadOlderMessagesAsync() <= 0)
