@@ -6,11 +6,11 @@ namespace DraviNia.ViewModels;
 
 public sealed partial class RegisterViewModel : ObservableObject, IDisposable
 {
+    private readonly PelnorioApiClient _api;
     /// <summary>
     /// Owns the lifetime of every request and the countdown; Dispose cancels it, so in-flight
     /// sends, registration and the timer all stop together.
     /// </summary>
-    private readonly PelnorioApiClient _api;
     private readonly CancellationTokenSource _cts = new();
     /// <summary>
     /// Linked to _cts and replaced on each successful send, so only one countdown ever runs at a
