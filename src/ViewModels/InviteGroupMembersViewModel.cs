@@ -216,7 +216,7 @@ public sealed class InviteGroupMembersViewModel : ObservableObject
 
         var groups = FilteredFriends
             .GroupBy(GetFriendLetter)
-            .OrderBy(item => item.Key == "#" ? "ZZZ" : item.Key);
+            .OrderBy(group => group.Key == "#" ? "ZZZ" : group.Key);
         foreach (var group in groups)
         {
             AlphabetLetters.Add(group.Key);
