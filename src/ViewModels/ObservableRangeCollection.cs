@@ -14,7 +14,7 @@ public sealed class ObservableRangeCollection<T> : ObservableCollection<T>
     {
         CheckReentrancy();
         // Out-of-range indexes are clamped, e.g. -3 inserts at the start and past the end appends.
-        var insertIndex = System.Math.Clamp(index, 0, Items.Count);
+        var insertIndex = Math.Clamp(index, 0, Items.Count);
         foreach (var item in items)
         {
             Items.Insert(insertIndex, item);
