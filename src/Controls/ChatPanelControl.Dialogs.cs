@@ -42,14 +42,14 @@ public sealed partial class ChatPanelControl : UserControl
 		var dialog = new ContentDialog
 		{
 			Content = searchControl,
-			Background = (Brush)Microsoft.UI.Xaml.Application.Current.Resources["SolidBackgroundFillColorBaseBrush"],
+			Background = (Brush)Application.Current.Resources["SolidBackgroundFillColorBaseBrush"],
 			XamlRoot = XamlRoot
 		};
 
 		// Padding and content margin are zeroed so the search control fills the dialog edge to
 		// edge and the sizes computed above hold.
-		dialog.Resources["ContentDialogPadding"] = new Microsoft.UI.Xaml.Thickness(0);
-		dialog.Resources["ContentDialogContentMargin"] = new Microsoft.UI.Xaml.Thickness(0);
+		dialog.Resources["ContentDialogPadding"] = new Thickness(0);
+		dialog.Resources["ContentDialogContentMargin"] = new Thickness(0);
 		// The dialog's min and max width are both pinned to the content width plus 40, so the
 		// ContentDialog cannot grow or shrink away from the size passed to ConfigureLayout.
 		dialog.Resources["ContentDialogMinWidth"] = dialogWidth + 40;
@@ -312,8 +312,8 @@ public sealed partial class ChatPanelControl : UserControl
 		{
 			MaxHeight = 320,
 			SelectionMode = ListViewSelectionMode.None,
-			HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Stretch,
-			HorizontalContentAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Stretch,
+			HorizontalAlignment = HorizontalAlignment.Stretch,
+			HorizontalContentAlignment = HorizontalAlignment.Stretch,
 			ItemsSource = filePaths.Select(path =>
 				new DroppedFilePreview(
 					Path.GetFileName(path),
@@ -409,15 +409,15 @@ public sealed partial class ChatPanelControl : UserControl
 			{
 				Source = TryCreateBitmapImage(imagePaths[0], 900),
 				Width = 520,
-				Stretch = Microsoft.UI.Xaml.Media.Stretch.Uniform,
-				HorizontalAlignment = Microsoft.UI.Xaml.HorizontalAlignment.Left,
+				Stretch = Stretch.Uniform,
+				HorizontalAlignment = HorizontalAlignment.Left,
 				VerticalAlignment = VerticalAlignment.Top
 			};
 
 			var imageBorder = new Border
 			{
-				Background = Microsoft.UI.Xaml.Application.Current.Resources["LayerFillColorDefaultBrush"] as Brush,
-				CornerRadius = new Microsoft.UI.Xaml.CornerRadius(8),
+				Background = Application.Current.Resources["LayerFillColorDefaultBrush"] as Brush,
+				CornerRadius = new CornerRadius(8),
 				Child = image
 			};
 
@@ -451,7 +451,7 @@ public sealed partial class ChatPanelControl : UserControl
 			panel.Children.Add(new TextBlock
 			{
 				Text = Path.GetFileName(imagePaths[0]),
-				Foreground = Microsoft.UI.Xaml.Application.Current.Resources["TextFillColorSecondaryBrush"] as Brush,
+				Foreground = Application.Current.Resources["TextFillColorSecondaryBrush"] as Brush,
 				TextTrimming = TextTrimming.CharacterEllipsis
 			});
 			return panel;

@@ -491,7 +491,7 @@ public sealed partial class ChatPanelControl : UserControl
                 var buffer = new StringBuilder((int)pathLength + 1);
                 DragQueryFile(handle, i, buffer, (uint)buffer.Capacity);
                 var path = buffer.ToString();
-                if (!string.IsNullOrWhiteSpace(path) && System.IO.File.Exists(path))
+                if (!string.IsNullOrWhiteSpace(path) && File.Exists(path))
                 {
                     paths.Add(path);
                 }
@@ -653,14 +653,14 @@ public sealed partial class ChatPanelControl : UserControl
     /// </summary>
     private async void MessageSearchBox_KeyDown(object sender, KeyRoutedEventArgs e)
     {
-        if (e.Key == Windows.System.VirtualKey.Escape)
+        if (e.Key == VirtualKey.Escape)
         {
             e.Handled = true;
             CloseMessageSearchPanel();
             return;
         }
 
-        if (e.Key != Windows.System.VirtualKey.Enter)
+        if (e.Key != VirtualKey.Enter)
         {
             return;
         }
