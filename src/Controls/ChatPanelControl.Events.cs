@@ -83,7 +83,7 @@ public sealed partial class ChatPanelControl
         {
             // Only the user's own messages pull the view down. Messages from others never start a
             // stick.
-            var messages = e.NewItems.OfType<ChatMessage>().Where(message => message.IsMine).ToList();
+            var ownMessages = e.NewItems.OfType<ChatMessage>().Where(message => message.IsMine).ToList();
             // Older history prepended at the top returns before any scroll work, so the view does
             // not move.
             if (_isPrependingOlderMessages)
@@ -91,9 +91,9 @@ public sealed partial class ChatPanelControl
                 return;
             }
 
-            var shouldStick = messages.Count > 0;
+            var shouldStick = ownMessages.Count > 0;
             // Media and inline text bubbles get the longer stick window.
-            var hasMedia = messages.Any(IsLayoutSensitiveBubble) || messages.Any(message => message.HasInlineText);
+            var hasMedia = ownMessages.Any(IsLayoutSensitiveBubble) || ownMessages.Any(message => message.HasInlineText);
             if (shouldStick)
             {
                 // Any automatic scroll is cancelled and the interaction version bumped, so earlier
@@ -101,9 +101,9 @@ public sealed partial class ChatPanelControl
                 // batch becomes the anchor.
                 CancelAutomaticBottomScroll();
                 _messageScrollInteractionVersion++;
-                _bottomScrollAnchor = messages[^1];
+                _bottomScrollAnchor = ownMessages[^1];
                 BeginStickToBottom(
-                    messages[^1].ConvId,
+                    ownMessages[^1].ConvId,
                     hasMedia ? MediaBottomStickDuration : OutgoingBottomStickDuration);
             }
             else
@@ -447,14 +447,14 @@ public sealed partial class ChatPanelControl
 
         // For example, a control 300 wide gives 268, and one 1000 wide gives 420.
         var width = Math.Clamp(ActualWidth - 32, 120, 420);
-        const double top = 60.0;
+        const double minAvailableHeight = 60.0;
         var composerTop = ComposerSurface
             .TransformToVisual(this)
             .TransformPoint(new Windows.Foundation.Point(0, 0))
             .Y;
         // For example, a composer at Y 400 gives 388 available. The emoji list caps at 220, and
         // the popup is lifted to -230.
-        var available = Math.Max(top, composerTop - 12);
+        var available = Math.Max(minAvailableHeight, composerTop - 12);
         EmojiPopupSurface.Width = StickerPopupSurface.Width = width;
         EmojiPopupScroll.MaxHeight = Math.Min(220, available);
         StickerPopupScroll.MaxHeight = Math.Min(260, available);
