@@ -328,8 +328,8 @@ public sealed partial class ChatPanelControl : UserControl
 
 	private static DataTemplate BuildDroppedFileTemplate()
 	{
-		// A template that fails to load falls back to an empty DataTemplate, so the list still
-		// builds.
+		// If the markup does not load as a DataTemplate, an empty DataTemplate is used instead, so
+		// the list still builds.
 		return XamlReader.Load("""
 <DataTemplate xmlns="http://schemas.microsoft.com/winfx/2006/xaml/presentation">
     <Grid Padding="8" ColumnDefinitions="Auto,*,Auto" ColumnSpacing="10" HorizontalAlignment="Stretch">
