@@ -311,7 +311,7 @@ namespace DraviNia.Controls
                     var message = Message;
                     // Measure is invalidated only for properties that can change the bubble's
                     // size.
-                    if (message is not null && IsLayoutProperty(e.PropertyName!))
+                    if (message is not null && IsLayoutProperty(e.PropertyName))
                     {
                         InvalidateMeasure();
                         NotifyMediaLayoutChanged(message);
@@ -446,59 +446,59 @@ namespace DraviNia.Controls
             if (string.IsNullOrEmpty(text)) return;
             var mentions = BuildMentionMatches(text);
             var mentionIndex = 0;
-            var linkScanIndex = 0;
-            while (linkScanIndex < text.Length)
+            var scanIndex = 0;
+            while (scanIndex < text.Length)
             {
                 // Skips mentions that start inside a link or number already consumed.
-                while (mentionIndex < mentions.Count && mentions[mentionIndex].Index < linkScanIndex)
+                while (mentionIndex < mentions.Count && mentions[mentionIndex].Index < scanIndex)
                     mentionIndex++;
-                var markdownMatch = LinkRegex.Match(text, linkScanIndex);
-                var copyableNumberMatch = FindCopyableNumberMatch(text, linkScanIndex);
+                var linkMatch = LinkRegex.Match(text, scanIndex);
+                var copyableNumberMatch = FindCopyableNumberMatch(text, scanIndex);
                 var mentionMatch = mentionIndex < mentions.Count ? mentions[mentionIndex] : null;
-                var hasMarkdownLink = markdownMatch.Success;
+                var hasLink = linkMatch.Success;
                 var hasCopyableNumber = copyableNumberMatch.Success;
                 var hasMention = mentionMatch != null;
-                if (!hasMarkdownLink && !hasMention && !hasCopyableNumber) break;
+                if (!hasLink && !hasMention && !hasCopyableNumber) break;
                 // The earliest match wins. On equal start positions a link beats a number and a
                 // number beats a mention, because the mention and number checks need a strictly
                 // smaller index.
                 if (hasMention &&
-                    (!hasMarkdownLink || mentionMatch!.Index < markdownMatch.Index) &&
+                    (!hasLink || mentionMatch!.Index < linkMatch.Index) &&
                     (!hasCopyableNumber || mentionMatch!.Index < copyableNumberMatch.Index))
                 {
-                    AddPlainRun(text[linkScanIndex..mentionMatch!.Index]);
+                    AddPlainRun(text[scanIndex..mentionMatch!.Index]);
                     AddMentionRun(mentionMatch.Mention, mentionMatch.Text);
-                    linkScanIndex = mentionMatch.Index + mentionMatch.Length;
+                    scanIndex = mentionMatch.Index + mentionMatch.Length;
                     mentionIndex++;
                     continue;
                 }
                 if (hasCopyableNumber &&
-                    (!hasMarkdownLink || copyableNumberMatch.Index < markdownMatch.Index))
+                    (!hasLink || copyableNumberMatch.Index < linkMatch.Index))
                 {
-                    AddPlainRun(text[linkScanIndex..copyableNumberMatch.Index]);
+                    AddPlainRun(text[scanIndex..copyableNumberMatch.Index]);
                     AddCopyableNumberRun(copyableNumberMatch.Value);
-                    linkScanIndex = copyableNumberMatch.Index + copyableNumberMatch.Length;
+                    scanIndex = copyableNumberMatch.Index + copyableNumberMatch.Length;
                     continue;
                 }
-                var target = TrimTrailingPunctuation(markdownMatch.Value, out var trailing);
+                var target = TrimTrailingPunctuation(linkMatch.Value, out var trailing);
                 // When trimming leaves nothing, the whole match stays plain text and scanning
                 // moves past it, so the loop always advances.
                 if (target.Length == 0)
                 {
-                    AddPlainRun(text[linkScanIndex..(markdownMatch.Index + markdownMatch.Length)]);
-                    linkScanIndex = markdownMatch.Index + markdownMatch.Length;
+                    AddPlainRun(text[scanIndex..(linkMatch.Index + linkMatch.Length)]);
+                    scanIndex = linkMatch.Index + linkMatch.Length;
                     continue;
                 }
-                AddPlainRun(text[linkScanIndex..markdownMatch.Index]);
+                AddPlainRun(text[scanIndex..linkMatch.Index]);
                 AddLinkRun(target);
                 // Punctuation trimmed off a link is put back as plain text, so no characters are
                 // lost.
                 if (trailing.Length > 0) AddPlainRun(trailing);
-                linkScanIndex = markdownMatch.Index + markdownMatch.Length;
+                scanIndex = linkMatch.Index + linkMatch.Length;
             }
             // Appends the tail after the last match; this is empty when the last match ended the
             // text.
-            AddPlainRun(text[linkScanIndex..]);
+            AddPlainRun(text[scanIndex..]);
         }
 
         private enum AttachmentAction
