@@ -443,7 +443,6 @@ public sealed partial class MediaPreviewOverlayControl : UserControl
 
     private void AddAnnotationLine(Point start, Point end, EditedImageAnnotation annotation)
     {
-        var children = EditAnnotationCanvas.Children;
         var line = new Line
         {
             X1 = start.X,
@@ -456,7 +455,7 @@ public sealed partial class MediaPreviewOverlayControl : UserControl
             StrokeEndLineCap = PenLineCap.Round,
             IsHitTestVisible = false
         };
-        children.Add(line);
+        EditAnnotationCanvas.Children.Add(line);
     }
 
     private void ClearEditAnnotations()
@@ -743,11 +742,11 @@ public sealed partial class MediaPreviewOverlayControl : UserControl
     private BitmapImage CreatePreviewBitmap(Uri uri)
     {
         var scale = XamlRoot?.RasterizationScale ?? 1;
-        var root = XamlRoot?.Size ?? new Windows.Foundation.Size(1600, 1000);
+        var windowSize = XamlRoot?.Size ?? new Windows.Foundation.Size(1600, 1000);
         // Decode width is the window width in physical pixels × 1.25, clamped to 900..4096. For
         // example, 1600 × 1.5 scale gives 3000. Without a XamlRoot the 1600×1000 fallback gives
         // 2000.
-        var targetWidth = (int)Math.Clamp(root.Width * scale * 1.25, 900, 4096);
+        var targetWidth = (int)Math.Clamp(windowSize.Width * scale * 1.25, 900, 4096);
         return new BitmapImage
         {
             DecodePixelWidth = targetWidth,
@@ -937,7 +936,7 @@ public sealed partial class MediaPreviewOverlayControl : UserControl
         {
             // TransformToVisual can throw when the control is not in the live tree. In that case
             // no offset is applied.
-            return this.TransformToVisual(null).TransformPoint(new Point(0, 0));
+            return TransformToVisual(null).TransformPoint(new Point(0, 0));
         }
         catch
         {
