@@ -438,14 +438,14 @@ public sealed partial class MessageBubbleControl : UserControl
         BindToControl(SystemMessagePanel, UIElement.VisibilityProperty, nameof(SystemMessageVisibility));
 
         // Both avatars get the same sender fields, and only their Visibility properties decide
-        // which one shows. The host has to set IncomingVisibility and MineVisibility so that the
-        // intended side appears.
+        // which one shows. IncomingVisibility and MineVisibility follow the message's IsMine, so
+        // only the intended side appears.
         BindSenderAvatar(IncomingAvatar);
         BindToControl(IncomingAvatar, UIElement.VisibilityProperty, nameof(IncomingVisibility));
         BindToControl(IncomingGuestAvatar, UIElement.VisibilityProperty, nameof(IncomingGuestAvatarVisibility));
 
-        // The normal bubble row and SystemMessagePanel follow separate properties, so the host
-        // switches between them by setting both.
+        // The normal bubble row and SystemMessagePanel follow separate properties;
+        // ApplyMessageState sets both, so exactly one of them shows.
         BindToControl(BubbleRow, UIElement.VisibilityProperty, nameof(NormalMessageVisibility));
         BindToControl(BubbleRow, FrameworkElement.MaxWidthProperty, nameof(BubbleRowMaxWidth));
         BindToControl(BubbleRow, FrameworkElement.MarginProperty, nameof(BubbleOuterMargin));
@@ -541,8 +541,8 @@ public sealed partial class MessageBubbleControl : UserControl
         BindToControl(ReplyQuote, UIElement.VisibilityProperty, "Message.HasReply", boolToVisibility);
 
         BindToControl(MessageText, FrameworkElement.MaxWidthProperty, nameof(TextMaxWidth));
-        // MaxLines comes from the host, with a default of 120. InlineTextVisibility decides
-        // whether this block shows at all.
+        // MaxLines folds long text to 12 lines until it is expanded (0 means no limit).
+        // InlineTextVisibility decides whether this block shows at all.
         BindToControl(MessageText, TextBlock.MaxLinesProperty, nameof(MessageTextMaxLines));
         BindToControl(MessageText, UIElement.VisibilityProperty, nameof(InlineTextVisibility));
 
