@@ -166,7 +166,7 @@ public sealed partial class AboutSettingsControl : UserControl
 
     private static async Task ShowRestoreErrorAsync(string message, XamlRoot xamlRoot)
     {
-        var success = new ContentDialog
+        var errorDialog = new ContentDialog
         {
             Title = "恢复失败",
             Content = string.IsNullOrWhiteSpace(message) ? "恢复聊天记录失败，请稍后重试。" : message,
@@ -174,7 +174,7 @@ public sealed partial class AboutSettingsControl : UserControl
             DefaultButton = ContentDialogButton.Close,
             XamlRoot = xamlRoot
         };
-        await ContentDialogQueue.ShowAsync(success);
+        await ContentDialogQueue.ShowAsync(errorDialog);
     }
 
     private void SyncStatusSeverity()

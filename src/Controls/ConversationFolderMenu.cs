@@ -28,13 +28,13 @@ internal static class ConversationFolderMenu
         }
 
         var currentFolderId = viewModel.GetConversationFolderId(conversation.ConvId);
-        var all = new MenuFlyoutItem { Text = "移出分组" };
+        var removeItem = new MenuFlyoutItem { Text = "移出分组" };
         // "Remove from folder" only applies when the conversation currently has a folder.
-        all.IsEnabled = currentFolderId.HasValue;
-        all.Click += async (_, _) => await RunAsync(
+        removeItem.IsEnabled = currentFolderId.HasValue;
+        removeItem.Click += async (_, _) => await RunAsync(
             viewModel,
             () => viewModel.AssignConversationFolderAsync([conversation], null));
-        menu.Items.Add(all);
+        menu.Items.Add(removeItem);
 
         foreach (var folder in viewModel.CustomConversationFolders)
         {
@@ -88,7 +88,7 @@ internal static class ConversationFolderMenu
         _createDialogOpen = true;
         try
         {
-            var name = new TextBox
+            var nameBox = new TextBox
             {
                 Header = "分组名称",
                 PlaceholderText = "例如：工作、客户、朋友",
@@ -106,7 +106,7 @@ internal static class ConversationFolderMenu
                 Spacing = 12,
                 MinWidth = 300
             };
-            content.Children.Add(name);
+            content.Children.Add(nameBox);
             if (conversation != null)
             {
                 content.Children.Add(new TextBlock
@@ -128,8 +128,8 @@ internal static class ConversationFolderMenu
             };
 
             // Create stays disabled until the name has a non-whitespace character.
-            name.TextChanged += (_, _) => dialog.IsPrimaryButtonEnabled =
-                !string.IsNullOrWhiteSpace(name.Text);
+            nameBox.TextChanged += (_, _) => dialog.IsPrimaryButtonEnabled =
+                !string.IsNullOrWhiteSpace(nameBox.Text);
 
             long? createdId = null;
             dialog.PrimaryButtonClick += async (_, args) =>
@@ -142,10 +142,10 @@ internal static class ConversationFolderMenu
                     // Assigns only when createdId is still null. If the folder was created but
                     // assigning the conversation then failed, a second press of Create retries
                     // only the assignment and does not make a duplicate folder.
-                    createdId ??= await viewModel.CreateConversationFolderAsync(name.Text);
+                    createdId ??= await viewModel.CreateConversationFolderAsync(nameBox.Text);
                     // Locks the name once the folder exists, so later retries can't suggest that a
                     // rename will happen.
-                    name.IsEnabled = false;
+                    nameBox.IsEnabled = false;
                     if (conversation != null)
                     {
                         await viewModel.AssignConversationFolderAsync(

@@ -260,13 +260,13 @@ public sealed partial class FriendDetailDialog : UserControl
         e.Handled = true;
     }
 
-    private void FriendAvatarPicture_PointerEntered(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
+    private void FriendAvatarPicture_PointerEntered(object sender, PointerRoutedEventArgs e)
     {
         if (!string.IsNullOrWhiteSpace(ViewModel.AvatarUrl))
             ProtectedCursor = InputSystemCursor.Create(InputSystemCursorShape.Hand);
     }
 
-    private void FriendAvatarPicture_PointerExited(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
+    private void FriendAvatarPicture_PointerExited(object sender, PointerRoutedEventArgs e)
     {
         ProtectedCursor = null;
     }
@@ -274,24 +274,24 @@ public sealed partial class FriendDetailDialog : UserControl
     private void AccountLabelChip_Tapped(object sender, TappedRoutedEventArgs e)
     {
         // The copied text is CopyableUserId, not the AccountLabel shown in the chip.
-        var accountLabel = ViewModel.CopyableUserId;
-        if (string.IsNullOrWhiteSpace(accountLabel))
+        var userId = ViewModel.CopyableUserId;
+        if (string.IsNullOrWhiteSpace(userId))
             return;
 
         DataPackage dataPackage = new();
-        dataPackage.SetText(accountLabel);
+        dataPackage.SetText(userId);
         Clipboard.SetContent(dataPackage);
         FlyoutBase.ShowAttachedFlyout(AccountLabelChip);
         e.Handled = true;
     }
 
-    private void AccountLabelChip_PointerEntered(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
+    private void AccountLabelChip_PointerEntered(object sender, PointerRoutedEventArgs e)
     {
         if (ViewModel.CanShowAccountLabel)
             ProtectedCursor = InputSystemCursor.Create(InputSystemCursorShape.Hand);
     }
 
-    private void AccountLabelChip_PointerExited(object sender, Microsoft.UI.Xaml.Input.PointerRoutedEventArgs e)
+    private void AccountLabelChip_PointerExited(object sender, PointerRoutedEventArgs e)
     {
         ProtectedCursor = null;
     }
