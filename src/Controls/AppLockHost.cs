@@ -33,12 +33,12 @@ namespace DraviNia.Controls
             _card = new Border
             {
                 MaxWidth = 376,
-                Margin = new Microsoft.UI.Xaml.Thickness(24),
-                Padding = new Microsoft.UI.Xaml.Thickness(28),
+                Margin = new Thickness(24),
+                Padding = new Thickness(28),
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 VerticalAlignment = VerticalAlignment.Center,
-                CornerRadius = new Microsoft.UI.Xaml.CornerRadius(18),
-                BorderThickness = new Microsoft.UI.Xaml.Thickness(1),
+                CornerRadius = new CornerRadius(18),
+                BorderThickness = new Thickness(1),
             };
             _password = new PasswordBox
             {

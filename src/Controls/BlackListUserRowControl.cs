@@ -72,7 +72,7 @@ namespace DraviNia.Controls
                 Friend.PropertyChanged -= Friend_PropertyChanged;
         }
 
-        private void Friend_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        private void Friend_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             // Any property change refreshes all bindings; the property name is not checked.
             Bindings.Update();

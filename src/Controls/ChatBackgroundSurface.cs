@@ -75,7 +75,7 @@ public sealed class ChatBackgroundSurface : UserControl
     private void DrawPattern(bool force = false)
     {
         // 透明 Canvas 也会参与合成，裁剪宿主区域，避免图案溢出聊天区域。
-        _surface.Clip = new Microsoft.UI.Xaml.Media.RectangleGeometry
+        _surface.Clip = new RectangleGeometry
         {
             Rect = new Windows.Foundation.Rect(0, 0, ActualWidth, ActualHeight)
         };
@@ -133,13 +133,13 @@ public sealed class ChatBackgroundSurface : UserControl
                 path.Opacity = 0.65 + (h >> 24) % 36 / 100.0;
                 path.Stroke = ink;
                 path.StrokeThickness = 1.65;
-                path.StrokeStartLineCap = Microsoft.UI.Xaml.Media.PenLineCap.Round;
-                path.StrokeEndLineCap = Microsoft.UI.Xaml.Media.PenLineCap.Round;
-                path.StrokeLineJoin = Microsoft.UI.Xaml.Media.PenLineJoin.Round;
+                path.StrokeStartLineCap = PenLineCap.Round;
+                path.StrokeEndLineCap = PenLineCap.Round;
+                path.StrokeLineJoin = PenLineJoin.Round;
                 // The size factor ranges from 0.52 to 0.79 of s. With s = 1 a 40-unit motif stays
                 // inside one 64-unit cell.
                 double scale = s * (0.52 + (h >> 8) % 28 / 100.0);
-                path.RenderTransform = new Microsoft.UI.Xaml.Media.CompositeTransform
+                path.RenderTransform = new CompositeTransform
                 {
                     ScaleX = scale,
                     ScaleY = scale,

@@ -15,16 +15,16 @@ using Windows.Foundation.Collections;
 using Windows.UI;
 namespace DraviNia.Controls
 {
-    public sealed partial class ForgetPasswordDialog : global::Microsoft.UI.Xaml.Controls.UserControl
+    public sealed partial class ForgetPasswordDialog : UserControl
     {
-        private DraviNia.ViewModels.ForgetPasswordViewModel _viewModel;
-        public ForgetPasswordDialog(DraviNia.ViewModels.ForgetPasswordViewModel viewModel)
+        private ForgetPasswordViewModel _viewModel;
+        public ForgetPasswordDialog(ForgetPasswordViewModel viewModel)
         {
             InitializeComponent();
             ViewModel = viewModel;
-            this.Unloaded += ForgetPasswordDialog_Unloaded;
+            Unloaded += ForgetPasswordDialog_Unloaded;
         }
-        public DraviNia.ViewModels.ForgetPasswordViewModel ViewModel
+        public ForgetPasswordViewModel ViewModel
         {
             get => _viewModel;
             private set
@@ -47,7 +47,7 @@ namespace DraviNia.Controls
         public InfoBarSeverity StatusSeverity => ViewModel.HasError
             ? InfoBarSeverity.Error
             : InfoBarSeverity.Success;
-        private void NewPasswordBox_PasswordChanged(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+        private void NewPasswordBox_PasswordChanged(object sender, RoutedEventArgs e)
         {
             // The password is copied on every change because the PasswordBox has no binding.
             ViewModel.NewPassword = NewPasswordBox.Password;
@@ -56,11 +56,11 @@ namespace DraviNia.Controls
         {
             // Only these names refresh the UI; a new displayed property must be added here, and
             // Phone, Code and NewPassword changes are skipped.
-            if (e.PropertyName == nameof(DraviNia.ViewModels.ForgetPasswordViewModel.HasError)
-                || e.PropertyName == nameof(DraviNia.ViewModels.ForgetPasswordViewModel.HasStatus)
-                || e.PropertyName == nameof(DraviNia.ViewModels.ForgetPasswordViewModel.Status)
-                || e.PropertyName == nameof(DraviNia.ViewModels.ForgetPasswordViewModel.IsBusy)
-                || e.PropertyName == nameof(DraviNia.ViewModels.ForgetPasswordViewModel.SendCodeLabel))
+            if (e.PropertyName == nameof(ForgetPasswordViewModel.HasError)
+                || e.PropertyName == nameof(ForgetPasswordViewModel.HasStatus)
+                || e.PropertyName == nameof(ForgetPasswordViewModel.Status)
+                || e.PropertyName == nameof(ForgetPasswordViewModel.IsBusy)
+                || e.PropertyName == nameof(ForgetPasswordViewModel.SendCodeLabel))
             {
                 Bindings.Update();
                 SyncStatusSeverity();
@@ -71,7 +71,7 @@ namespace DraviNia.Controls
             // Severity has no binding in the XAML, so it is set here to follow HasError.
             StatusInfoBar.Severity = StatusSeverity;
         }
-        private void ForgetPasswordDialog_Unloaded(object sender, Microsoft.UI.Xaml.RoutedEventArgs e)
+        private void ForgetPasswordDialog_Unloaded(object sender, RoutedEventArgs e)
         {
             if (_viewModel != null)
             {

@@ -20,8 +20,8 @@ public sealed partial class FriendRequestsDialog : UserControl
     {
         ViewModel = viewModel;
         InitializeComponent();
-        this.Loaded += FriendRequestsDialog_Loaded;
-        this.Unloaded += FriendRequestsDialog_Unloaded;
+        Loaded += FriendRequestsDialog_Loaded;
+        Unloaded += FriendRequestsDialog_Unloaded;
     }
 
     private async void FriendRequestsDialog_Loaded(object sender, RoutedEventArgs e)
