@@ -69,10 +69,9 @@ public sealed partial class ConversationListItemControl : UserControl
 
     private void Conversation_PropertyChanged(object? sender, PropertyChangedEventArgs e)
     {
-        var propertyName = e.PropertyName;
         // Only these names trigger the full refresh and the compact-badge update. The compact
         // badges do not follow a name left out of this list.
-        if (propertyName is nameof(ConversationItem.IsMuted) or
+        if (e.PropertyName is nameof(ConversationItem.IsMuted) or
             nameof(ConversationItem.Initial) or
             nameof(ConversationItem.Name) or
             nameof(ConversationItem.DisplayName) or
