@@ -2,11 +2,10 @@ using Microsoft.UI.Xaml;
 using Microsoft.UI.Xaml.Controls;
 using Microsoft.UI.Xaml.Input;
 using DraviNia.ViewModels;
-using UiControl = Microsoft.UI.Xaml.Controls.UserControl;
 
 namespace DraviNia.Controls;
 
-public sealed partial class SelectableFriendListItemControl : UiControl
+public sealed partial class SelectableFriendListItemControl : UserControl
 {
     public static readonly DependencyProperty FriendProperty =
         DependencyProperty.Register(
@@ -17,7 +16,7 @@ public sealed partial class SelectableFriendListItemControl : UiControl
 
     public SelectableFriendListItemControl()
     {
-        this.InitializeComponent();
+        InitializeComponent();
     }
 
     public SelectableFriendItem Friend
