@@ -266,7 +266,7 @@ namespace DraviNia.Controls
 
                 // Member or its Avatar may have changed during the await. A bitmap for a URL that
                 // no longer matches is dropped rather than shown.
-                if (avatarUrl != (Member?.Avatar))
+                if (avatarUrl != Member?.Avatar)
                 {
                     return;
                 }

@@ -96,9 +96,7 @@ public sealed partial class StickerTileControl : UserControl
             return;
         }
 
-        var image = new BitmapImage { UriSource = uri };
-
-        StickerImage.Source = image;
+        StickerImage.Source = new BitmapImage { UriSource = uri };
         LoadingRing.IsActive = false;
         LoadingRing.Visibility = Visibility.Collapsed;
         FallbackPanel.Visibility = Visibility.Collapsed;
