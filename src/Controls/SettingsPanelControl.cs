@@ -36,7 +36,7 @@ public sealed partial class SettingsPanelControl : UserControl
         {
             // The setter assumes a non-null value: null throws at the first Create call. Each
             // assignment replaces all three child view models.
-            _viewModel = value!;
+            _viewModel = value;
             _profileViewModel = value!.CreateProfileSettingsViewModel();
             _privacyViewModel = value.CreatePrivacySettingsViewModel();
             _aboutViewModel = value.CreateAboutSettingsViewModel();
