@@ -122,14 +122,6 @@ public sealed partial class ChatPanelControl
                     _pendingScrollRestoreConversationId = 0;
                 }
             }
-
-            var queuedInteractionVersion = _messageScrollInteractionVersion;
-            var queuedConversationId = _viewModel?.SelectedConversation?.ConvId;
-            DispatcherQueue.TryEnqueue(() =>
-            {
-                if (queuedInteractionVersion != _messageScrollInteractionVersion ||
-                    queuedConversationId != _viewModel?.SelectedConversation?.ConvId) return;
-            });
         }
     }
 

@@ -7,7 +7,7 @@ using DraviNia.ViewModels;
 namespace DraviNia.Controls
 {
     /// <summary>
-    /// CreateGroupDialog
+    /// The body of the create-group dialog: the group name and the friends to pick, listed by letter.
     /// </summary>
     public sealed partial class CreateGroupDialog : UserControl
     {

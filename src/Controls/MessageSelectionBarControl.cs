@@ -1,9 +1,13 @@
+using System.Windows.Input;
+using Microsoft.UI.Xaml;
+using Microsoft.UI.Xaml.Controls;
+
 namespace DraviNia.Controls {
-    public sealed partial class MessageSelectionBarControl : global::Microsoft.UI.Xaml.Controls.UserControl {
+    public sealed partial class MessageSelectionBarControl : UserControl {
 
         // ── Bindable properties ──
-        public static readonly global::Microsoft.UI.Xaml.DependencyProperty SummaryProperty =
-            global::Microsoft.UI.Xaml.DependencyProperty.Register("Summary", typeof(string), typeof(MessageSelectionBarControl), new global::Microsoft.UI.Xaml.PropertyMetadata(""));
+        public static readonly DependencyProperty SummaryProperty =
+            DependencyProperty.Register(nameof(Summary), typeof(string), typeof(MessageSelectionBarControl), new PropertyMetadata(""));
 
         /// <summary>
         /// Registered as a dependency property so the OneWay x:Bind refreshes the text whenever the
@@ -18,31 +22,31 @@ namespace DraviNia.Controls {
         /// Defaults to null, which leaves the button clickable but doing nothing. Once a command is
         /// set, its CanExecute decides whether the button is enabled.
         /// </summary>
-        public static readonly global::Microsoft.UI.Xaml.DependencyProperty CancelCommandProperty =
-            global::Microsoft.UI.Xaml.DependencyProperty.Register("CancelCommand", typeof(global::System.Windows.Input.ICommand), typeof(MessageSelectionBarControl), new global::Microsoft.UI.Xaml.PropertyMetadata(null));
+        public static readonly DependencyProperty CancelCommandProperty =
+            DependencyProperty.Register(nameof(CancelCommand), typeof(ICommand), typeof(MessageSelectionBarControl), new PropertyMetadata(null));
 
         /// <summary>
         /// Keep these accessors to GetValue and SetValue only, because bindings set the value
         /// through SetValue and skip them.
         /// </summary>
-        public global::System.Windows.Input.ICommand CancelCommand {
-            get { return (global::System.Windows.Input.ICommand)GetValue(CancelCommandProperty); }
+        public ICommand CancelCommand {
+            get { return (ICommand)GetValue(CancelCommandProperty); }
             set { SetValue(CancelCommandProperty, value); }
         }
 
-        public static readonly global::Microsoft.UI.Xaml.DependencyProperty DeleteCommandProperty =
-            global::Microsoft.UI.Xaml.DependencyProperty.Register("DeleteCommand", typeof(global::System.Windows.Input.ICommand), typeof(MessageSelectionBarControl), new global::Microsoft.UI.Xaml.PropertyMetadata(null));
+        public static readonly DependencyProperty DeleteCommandProperty =
+            DependencyProperty.Register(nameof(DeleteCommand), typeof(ICommand), typeof(MessageSelectionBarControl), new PropertyMetadata(null));
 
-        public global::System.Windows.Input.ICommand DeleteCommand {
-            get { return (global::System.Windows.Input.ICommand)GetValue(DeleteCommandProperty); }
+        public ICommand DeleteCommand {
+            get { return (ICommand)GetValue(DeleteCommandProperty); }
             set { SetValue(DeleteCommandProperty, value); }
         }
 
-        public static readonly global::Microsoft.UI.Xaml.DependencyProperty ForwardCommandProperty =
-            global::Microsoft.UI.Xaml.DependencyProperty.Register("ForwardCommand", typeof(global::System.Windows.Input.ICommand), typeof(MessageSelectionBarControl), new global::Microsoft.UI.Xaml.PropertyMetadata(null));
+        public static readonly DependencyProperty ForwardCommandProperty =
+            DependencyProperty.Register(nameof(ForwardCommand), typeof(ICommand), typeof(MessageSelectionBarControl), new PropertyMetadata(null));
 
-        public global::System.Windows.Input.ICommand ForwardCommand {
-            get { return (global::System.Windows.Input.ICommand)GetValue(ForwardCommandProperty); }
+        public ICommand ForwardCommand {
+            get { return (ICommand)GetValue(ForwardCommandProperty); }
             set { SetValue(ForwardCommandProperty, value); }
         }
 

@@ -31,7 +31,7 @@ public sealed class InviteGroupMembersViewModel : ObservableObject
         // in the set.
         _existingMemberIds = existingMembers.Select(item => item.UserId).Where(id => id > 0).ToHashSet();
         LoadFriendsCommand = new AsyncRelayCommand(LoadFriendsAsync, () => !IsBusy);
-        SubmitCommand = new AsyncRelayCommand(async () => await SubmitAsync(), () => CanSubmit);
+        SubmitCommand = new AsyncRelayCommand(SubmitAsync, () => CanSubmit);
         ClearSearchCommand = new AsyncRelayCommand(ClearSearchAsync, () => HasSearchText);
     }
 
