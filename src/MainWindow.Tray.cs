@@ -62,8 +62,8 @@ public sealed partial class MainWindow
     {
         if (e.PropertyName != nameof(ViewModels.ShellViewModel.TotalUnread) || sender is not ViewModels.ShellViewModel shell)
             return;
-        var unread = shell.Conversations.Where(item => item.Unread > 0 && !item.IsMuted).Select(item => item.ConvId).ToHashSet();
-        unread.Add(ViewModels.ShellViewModel.FriendRequestsTrayConversationId);
-        _trayMessages.SyncUnreadState(shell.TotalUnread, unread);
+        var unreadConversationIds = shell.Conversations.Where(item => item.Unread > 0 && !item.IsMuted).Select(item => item.ConvId).ToHashSet();
+        unreadConversationIds.Add(ViewModels.ShellViewModel.FriendRequestsTrayConversationId);
+        _trayMessages.SyncUnreadState(shell.TotalUnread, unreadConversationIds);
     }
 }

@@ -228,8 +228,8 @@ public sealed partial class MainWindow : Window
 
     private void ShowSection(string section)
     {
-        var list = section is "chat" or "contacts" or "groups";
-        ChatListColumn.Visibility = list ? Visibility.Visible : Visibility.Collapsed;
+        var showsList = section is "chat" or "contacts" or "groups";
+        ChatListColumn.Visibility = showsList ? Visibility.Visible : Visibility.Collapsed;
         ChatPanel.Visibility = ChatListColumn.Visibility;
         ConversationList.Visibility = section == "chat" ? Visibility.Visible : Visibility.Collapsed;
         ContactListPanel.Visibility = section == "contacts" ? Visibility.Visible : Visibility.Collapsed;

@@ -317,7 +317,7 @@ public sealed partial class ChatPanelControl
         }
     }
 
-    private async void ComposerBox_KeyDown(object sender, KeyRoutedEventArgs e)
+    private async void ComposerBox_PreviewKeyDown(object sender, KeyRoutedEventArgs e)
     {
         if (ViewModel.HasMentionSuggestions)
         {

@@ -95,7 +95,7 @@ public sealed partial class ChatPanelControl
                     if (resizeState.WasAtBottom)
                         SaveCurrentConversationScrollState(conversationId);
                     else
-                        CommitRestoredScrollState(conversationId, resizeState);
+                        CommitConversationScrollState(conversationId, resizeState);
 
                     MaintainMessageBottomAfterLayout();
                 }
@@ -565,10 +565,10 @@ public sealed partial class ChatPanelControl
             return;
         }
 
-        CommitRestoredScrollState(conversationId, CreateCurrentConversationScrollState());
+        CommitConversationScrollState(conversationId, CreateCurrentConversationScrollState());
     }
 
-    private void CommitRestoredScrollState(long conversationId, ConversationScrollState state)
+    private void CommitConversationScrollState(long conversationId, ConversationScrollState state)
     {
         _stableConversationScrollState = state;
         _viewModel?.ScrollPositions?.Set(conversationId, state);

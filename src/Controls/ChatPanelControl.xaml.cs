@@ -152,7 +152,7 @@ public sealed partial class ChatPanelControl : UserControl
             }
         };
         MediaPreviewOverlay.LocateMessageRequested += async (_, message) => await LocateMessageByIdAsync(message);
-        MediaPreviewOverlay.SendEditedImageRequested += async (_, filePath) => await ViewModel.SendUploadedFileAsync(filePath);
+        MediaPreviewOverlay.SendEditedImageRequested += async (_, filePath) => await ViewModel.SendLocalFileAsync(filePath);
     }
 
     private CancellationTokenSource? _inlinePanelCloseCts;
@@ -399,7 +399,7 @@ public sealed partial class ChatPanelControl : UserControl
         {
             try
             {
-                await ViewModel.SendUploadedFileAsync(filePath);
+                await ViewModel.SendLocalFileAsync(filePath);
             }
             catch (Exception ex)
             {
@@ -553,7 +553,7 @@ public sealed partial class ChatPanelControl : UserControl
 
             if (await ContentDialogQueue.ShowAsync(dialog) == ContentDialogResult.Primary)
             {
-                await ViewModel.SendUploadedFileAsync(filePath);
+                await ViewModel.SendLocalFileAsync(filePath);
                 return;
             }
 

@@ -134,7 +134,7 @@ public sealed partial class ConversationListItemControl : UserControl
         // recomputed.
         if (isCompact == _isCompact)
         {
-            UpdateCompactUnreadBadge();
+            UpdateBadges();
             return;
         }
 
@@ -182,10 +182,10 @@ public sealed partial class ConversationListItemControl : UserControl
             DetailsStack.Visibility = Visibility.Visible;
         }
 
-        UpdateCompactUnreadBadge();
+        UpdateBadges();
     }
 
-    private void UpdateCompactUnreadBadge()
+    private void UpdateBadges()
     {
         PinBadge.Visibility = Conversation?.PinBadgeVisibility ?? Visibility.Collapsed;
         CompactPinMarker.Visibility = _isCompact

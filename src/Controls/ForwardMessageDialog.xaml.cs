@@ -67,9 +67,9 @@ public sealed partial class ForwardMessageDialog : UserControl
 
         // Contacts entries include letter headers with no Target, so clicking a header toggles
         // nothing and raises no event.
-        if (e.ClickedItem is ForwardTargetGroupEntry group && group.Target is not null)
+        if (e.ClickedItem is ForwardTargetGroupEntry entry && entry.Target is not null)
         {
-            ViewModel.ToggleTarget(group.Target);
+            ViewModel.ToggleTarget(entry.Target);
             SelectionChanged?.Invoke(this, EventArgs.Empty);
         }
     }

@@ -23,7 +23,7 @@ public sealed class CallState : ObservableObject
     /// <summary>
     /// Ringing countdown starts at 30 seconds, matching the value Reset restores.
     /// </summary>
-    private int _incomingLeft = 30;
+    private int _ringSecondsLeft = 30;
     private bool _micMuted;
     private bool _cameraMuted;
     private bool _speakerOn;
@@ -101,13 +101,13 @@ public sealed class CallState : ObservableObject
         }
     }
 
-    public int IncomingLeft
+    public int RingSecondsLeft
     {
-        get => _incomingLeft;
+        get => _ringSecondsLeft;
         set
         {
             // Clamped at 0 so the countdown text stops at 0s rather than going negative.
-            if (SetProperty(ref _incomingLeft, Math.Max(0, value)))
+            if (SetProperty(ref _ringSecondsLeft, Math.Max(0, value)))
             {
                 OnPropertyChanged(nameof(PrimaryStatus));
             }
@@ -137,12 +137,12 @@ public sealed class CallState : ObservableObject
     public string DurationLabel => $"{Seconds / 60:00}:{Seconds % 60:00}";
     /// <summary>
     /// Outgoing and ringing append the countdown, so PrimaryStatus must be re-raised when
-    /// IncomingLeft changes.
+    /// RingSecondsLeft changes.
     /// </summary>
     public string PrimaryStatus => Phase switch
     {
-        CallPhase.Outgoing => $"{Status} {IncomingLeft}s",
-        CallPhase.Ringing => $"{MediaLabel}来电，{IncomingLeft}s",
+        CallPhase.Outgoing => $"{Status} {RingSecondsLeft}s",
+        CallPhase.Ringing => $"{MediaLabel}来电，{RingSecondsLeft}s",
         _ => Status
     };
 
@@ -163,7 +163,7 @@ public sealed class CallState : ObservableObject
         PeerName = "";
         Status = "";
         Seconds = 0;
-        IncomingLeft = 30;
+        RingSecondsLeft = 30;
         MicMuted = false;
         CameraMuted = false;
         SpeakerOn = false;

@@ -8,7 +8,7 @@ public sealed class ClientEndpointService
 {
     private readonly string _path;
     private readonly HttpClient _transport;
-    private readonly SemaphoreSlim _refresh = new(1, 1);
+    private readonly SemaphoreSlim _refreshGate = new(1, 1);
     private readonly object _startLock = new();
     private readonly Func<DateTimeOffset> _now;
     private Task? _initial;
@@ -82,7 +82,7 @@ public sealed class ClientEndpointService
     public async Task RefreshAsync(bool force = false)
     {
         // A refresh already in progress makes this call return at once instead of queuing.
-        if (!await _refresh.WaitAsync(0).ConfigureAwait(false)) return;
+        if (!await _refreshGate.WaitAsync(0).ConfigureAwait(false)) return;
         try
         {
             var now = _now();
@@ -122,7 +122,7 @@ public sealed class ClientEndpointService
             // 300 cap is never reached.
             _nextCheck = _now().AddSeconds(Math.Min(15 * (1 << (_failures - 1)), 300));
         }
-        finally { _refresh.Release(); }
+        finally { _refreshGate.Release(); }
     }
 
     public async Task ConnectionFailedAsync(string host)

@@ -43,7 +43,7 @@ internal sealed class OssDirectUploader
         using var credentials = new UploadCredentials(_api, grant);
         try
         {
-            const long direct = 100L * 1024 * 1024;
+            const long maxSinglePutSize = 100L * 1024 * 1024;
             var configuration = Configuration.LoadDefault();
             configuration.Retryer = ExponentialBackoff.Shared();
             configuration.ConnectTimeout = TimeSpan.FromSeconds(10);
@@ -76,7 +76,7 @@ internal sealed class OssDirectUploader
             }
 
             // Files up to 100 MiB, including empty ones, go up in one PUT.
-            if (size <= direct)
+            if (size <= maxSinglePutSize)
             {
                 await ExecuteAsync(async ct =>
                 {
@@ -184,7 +184,7 @@ internal sealed class OssDirectUploader
     {
         private readonly IOssUploadApi _api;
         private OssUploadGrant _grant;
-        private readonly SemaphoreSlim _refresh = new(1, 1);
+        private readonly SemaphoreSlim _refreshGate = new(1, 1);
 
         public UploadCredentials(IOssUploadApi api, OssUploadGrant initial)
         {
@@ -205,7 +205,7 @@ internal sealed class OssDirectUploader
         /// </summary>
         public async Task EnsureFreshAsync(string? failedToken, CancellationToken token)
         {
-            await _refresh.WaitAsync(token).ConfigureAwait(false);
+            await _refreshGate.WaitAsync(token).ConfigureAwait(false);
             try
             {
                 var current = _grant;
@@ -225,10 +225,10 @@ internal sealed class OssDirectUploader
                 // while transfers are in flight.
                 Volatile.Write(ref _grant, fresh);
             }
-            finally { _refresh.Release(); }
+            finally { _refreshGate.Release(); }
         }
 
-        public void Dispose() => _refresh.Dispose();
+        public void Dispose() => _refreshGate.Dispose();
     }
 
     private static async Task<T> ExecuteAsync<T>(Func<CancellationToken, Task<T>> operation,

@@ -74,7 +74,7 @@ public sealed partial class ShellViewModel
 
     // ---------------- 计时 ----------------
 
-    /// <summary>The callee rings for IncomingLeft seconds; unanswered, the call ends as missed.</summary>
+    /// <summary>The callee rings for RingSecondsLeft seconds; unanswered, the call ends as missed.</summary>
     private void StartIncomingCountdown()
     {
         StopIncomingCountdown();
@@ -93,7 +93,7 @@ public sealed partial class ShellViewModel
         _incomingCallCts = null;
     }
 
-    /// <summary>The caller waits IncomingLeft seconds for an answer, then cancels the invite.</summary>
+    /// <summary>The caller waits RingSecondsLeft seconds for an answer, then cancels the invite.</summary>
     private void StartOutgoingCountdown()
     {
         StopOutgoingCountdown();
@@ -116,13 +116,13 @@ public sealed partial class ShellViewModel
     {
         try
         {
-            while (_callState.IncomingLeft > 0)
+            while (_callState.RingSecondsLeft > 0)
             {
                 await Task.Delay(1000, token);
                 await _dispatcher.RunAsync(() =>
                 {
                     if (_callState.CallId == callId)
-                        _callState.IncomingLeft--;
+                        _callState.RingSecondsLeft--;
                     RaiseCallBannerChanged();
                 });
                 if (_callState.CallId != callId)

@@ -471,7 +471,7 @@ public sealed partial class ShellViewModel
         message.Status = "sending";
         if (message.HasAttachment && !string.IsNullOrWhiteSpace(message.LocalAttachmentPath) && !IsRemoteUrl(message.AttachmentUrl))
         {
-            await UploadAndSendAsync(message, message.LocalAttachmentPath!);
+            await UploadAndSendAsync(message, message.LocalAttachmentPath);
             return;
         }
         await _chatRepository.SaveMessageAsync(message);
@@ -484,7 +484,7 @@ public sealed partial class ShellViewModel
     {
         var path = kind == "image" ? await _filePicker.PickImageFilePathAsync() : await PickAttachmentFilePathAsync(kind);
         if (!string.IsNullOrWhiteSpace(path))
-            await SendUploadedFileAsync(path);
+            await SendLocalFileAsync(path);
     }
 
     /// <summary>The open-file picker for a video or any file, owned by the active window.</summary>
@@ -511,20 +511,20 @@ public sealed partial class ShellViewModel
     public async Task SendImageFilesAsync(string[] filePaths)
     {
         foreach (var path in filePaths)
-            await SendUploadedFileAsync(path);
+            await SendLocalFileAsync(path);
     }
 
     public async Task SendFilesAsync(string[] filePaths)
     {
         foreach (var path in filePaths)
-            await SendUploadedFileAsync(path);
+            await SendLocalFileAsync(path);
     }
 
     /// <summary>
     /// Sends one local file: shown at once from the local copy with upload progress, uploaded,
     /// then sent with the file's URL. The kind (image, video, voice, file) follows the extension.
     /// </summary>
-    public async Task SendUploadedFileAsync(string filePath)
+    public async Task SendLocalFileAsync(string filePath)
     {
         if (!File.Exists(filePath))
         {

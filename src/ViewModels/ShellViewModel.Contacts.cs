@@ -142,10 +142,10 @@ public sealed partial class ShellViewModel
             return;
         try
         {
-            if (!_messageAvatarImages.TryGetValue(url, out var image))
+            if (!_avatarImagesByUrl.TryGetValue(url, out var image))
             {
                 image = await _avatarCache.GetAvatarAsync(url, _sessionCts.Token);
-                _messageAvatarImages[url] = image;
+                _avatarImagesByUrl[url] = image;
             }
             await _dispatcher.RunAsync(() => friend.AvatarImage = image);
         }

@@ -408,10 +408,10 @@ public sealed partial class ShellViewModel
     /// </summary>
     public async Task MarkConversationReadAsync(ConversationItem conversation)
     {
-        var unreadIds = ReferenceEquals(conversation, SelectedConversation)
+        var unreadMessages = ReferenceEquals(conversation, SelectedConversation)
             ? Messages.Where(message => !message.IsMine && message.Status != "read" && !string.IsNullOrWhiteSpace(message.MessageId)).ToList()
             : [];
-        if (conversation.Unread == 0 && unreadIds.Count == 0)
+        if (conversation.Unread == 0 && unreadMessages.Count == 0)
             return;
 
         conversation.Unread = 0;
@@ -419,17 +419,17 @@ public sealed partial class ShellViewModel
         await _chatRepository.UpsertConversationAsync(conversation);
         try
         {
-            var readIds = unreadIds.Count > 0 ? unreadIds
+            var readMessages = unreadMessages.Count > 0 ? unreadMessages
                 : await _api.GetMessagesAsync(conversation.ConvId, 0, "", 1, _sessionCts.Token);
-            await _realtime.SendReadAsync(conversation.ConvId, readIds.Select(message => message.MessageId).ToList());
-            foreach (var message in unreadIds)
+            await _realtime.SendReadAsync(conversation.ConvId, readMessages.Select(message => message.MessageId).ToList());
+            foreach (var message in unreadMessages)
             {
                 message.Status = "read";
                 // Text burns once read here; an attachment only once it is opened.
                 if (!message.HasAttachment)
-                    StartBurnAfterUserOpened(message);
+                    StartBurnCountdown(message);
             }
-            await _chatRepository.SaveMessagesAsync(unreadIds);
+            await _chatRepository.SaveMessagesAsync(unreadMessages);
         }
         catch (Exception exception)
         {

@@ -192,7 +192,7 @@ public sealed partial class ShellViewModel
         message.SenderAvatarUrl = normalizedUrl;
         if (string.IsNullOrWhiteSpace(normalizedUrl))
             return;
-        if (_messageAvatarImages.TryGetValue(normalizedUrl, out var cached))
+        if (_avatarImagesByUrl.TryGetValue(normalizedUrl, out var cached))
             message.SenderAvatarImage = cached;
         else if (loadAvatar)
             _ = LoadMessageAvatarAsync(message, normalizedUrl);
@@ -203,7 +203,7 @@ public sealed partial class ShellViewModel
         try
         {
             var image = await _avatarCache.GetAvatarAsync(avatarUrl, _sessionCts.Token);
-            _messageAvatarImages[avatarUrl] = image;
+            _avatarImagesByUrl[avatarUrl] = image;
             await _dispatcher.RunAsync(() =>
             {
                 if (message.SenderAvatarUrl == avatarUrl)
@@ -567,7 +567,7 @@ public sealed partial class ShellViewModel
             foreach (var message in changed)
             {
                 message.Status = "read";
-                StartBurnAfterUserOpened(message);
+                StartBurnCountdown(message);
             }
             await _chatRepository.SaveMessagesAsync(changed);
 
@@ -605,7 +605,7 @@ public sealed partial class ShellViewModel
     /// Starts the countdown of a burn-after-reading message once it has been seen; at zero the
     /// message is removed from this machine.
     /// </summary>
-    private void StartBurnAfterUserOpened(ChatMessage message)
+    private void StartBurnCountdown(ChatMessage message)
     {
         if (!message.IsBurnMessage || message.IsBurning || _burnTimers.ContainsKey(message.MessageId))
             return;

@@ -191,7 +191,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
 
         // The current user's avatar shares one image cache with message sender avatars, keyed by
         // the trimmed URL.
-        if (_messageAvatarImages.TryGetValue(normalizedUrl, out var cachedImage))
+        if (_avatarImagesByUrl.TryGetValue(normalizedUrl, out var cachedImage))
         {
             SetCurrentUserAvatar(cachedImage, normalizedUrl);
             return;
@@ -200,7 +200,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
         try
         {
             var image = await _avatarCache.GetAvatarAsync(normalizedUrl, _sessionCts.Token);
-            _messageAvatarImages[normalizedUrl] = image;
+            _avatarImagesByUrl[normalizedUrl] = image;
             await _dispatcher.RunAsync(() =>
             {
                 // The avatar download is awaited, so the user's avatar may have changed meanwhile.
@@ -257,7 +257,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
             await _launcher.OpenUriAsync(localPath);
             // The burn-after-reading countdown starts only after the file was actually handed to
             // the launcher.
-            StartBurnAfterUserOpened(message);
+            StartBurnCountdown(message);
         }
         catch (OperationCanceledException)
         {
@@ -368,7 +368,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
         }
 
         ShowInfo("正在保存附件...");
-        await _attachmentDownload.SaveAsync(message.AttachmentUrl!, destinationPath, null, _sessionCts.Token);
+        await _attachmentDownload.SaveAsync(message.AttachmentUrl, destinationPath, null, _sessionCts.Token);
         // Only downloaded files are recorded as the cached path. A local copy leaves
         // CachedAttachmentPath unchanged.
         message.CachedAttachmentPath = destinationPath;
@@ -568,7 +568,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
             _callState.AppId = rtcToken.AppId ?? string.Empty;
             _callState.Token = rtcToken.CallerToken ?? string.Empty;
             // Both the countdown and the incoming side start at 30 seconds.
-            _callState.IncomingLeft = 30;
+            _callState.RingSecondsLeft = 30;
             _callState.Status = "等待对方接听...";
             NotifyCallStateChanged();
             // 先启动超时计时，避免发送信令时的网络等待导致主叫端无超时感知。
@@ -801,7 +801,7 @@ public sealed partial class ShellViewModel : ObservableObject, IDisposable
         _callState.PeerUid = data.FromUid;
         _callState.PeerName = FirstNonEmpty(data.FromNick, data.PeerNick, "对方");
         _callState.Status = mediaType == CallMediaType.Video ? "视频来电" : "语音来电";
-        _callState.IncomingLeft = 30;
+        _callState.RingSecondsLeft = 30;
         _callState.SpeakerOn = mediaType == CallMediaType.Video;
         NotifyCallStateChanged();
         _callRingtone.PlayLoop();

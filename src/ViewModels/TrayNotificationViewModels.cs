@@ -127,13 +127,13 @@ public sealed class TrayMessageListViewModel : ObservableObject
 
     public void SyncUnreadState(
         int unreadCount,
-        IReadOnlySet<long> activeConversationIds)
+        IReadOnlySet<long> unreadConversationIds)
     {
         UnreadCount = unreadCount;
         for (var index = Messages.Count - 1; index >= 0; index--)
         {
             var item = Messages[index];
-            if (!activeConversationIds.Contains(item.ConversationId))
+            if (!unreadConversationIds.Contains(item.ConversationId))
             {
                 _conversationCounts.Remove(item.ConversationId);
                 Messages.RemoveAt(index);

@@ -124,7 +124,7 @@ public sealed class CallTests(ChatServerFixture server)
         Assert.True(bob.CallState.IsRinging);
 
         // Nobody answers: the callee's countdown runs out (shortened here) and it declines.
-        bob.CallState.IncomingLeft = 1;
+        bob.CallState.RingSecondsLeft = 1;
         await Until(() => bob.CallState.Status == "未接听" && LastRecord(bob) == "未接语音通话");
         await Until(() => alice.CallState.Status == "对方已拒绝");
 
