@@ -85,7 +85,7 @@ namespace DraviNia.Controls
             });
             stack.Children.Add(new TextBlock
             {
-                Text = "输入应用锁密码，继续使用兔工通",
+                Text = "输入应用锁密码，继续使用" + AppBrand.DisplayName,
                 TextWrapping = TextWrapping.Wrap,
                 HorizontalAlignment = HorizontalAlignment.Center,
             });
@@ -240,7 +240,7 @@ namespace DraviNia.Controls
             // this exact text.
             string title = window.Title;
             void updateTitle(object sender, EventArgs args) =>
-                window.Title = AppLockService.Shared.IsLocked ? "兔工通 · 已锁定" : title;
+                window.Title = AppLockService.Shared.IsLocked ? AppBrand.DisplayName + " · 已锁定" : title;
             AppLockService.Shared.Changed += updateTitle;
             updateTitle(null, EventArgs.Empty);
             // Handlers on the shared service are removed on close so the closed window and its

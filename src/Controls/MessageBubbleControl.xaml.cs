@@ -210,7 +210,7 @@ namespace DraviNia.Controls
                 GetAttachmentAction(message) == AttachmentAction.Retry &&
                 RetryCommand?.CanExecute(message) == true)
             {
-                RetryCommand.Execute(message!);
+                RetryCommand.Execute(message);
             }
             // Reports the click as the attachment's when either the pressed or the current action
             // is not Ignore, even if nothing ran.

@@ -38,7 +38,7 @@ public sealed class TrayPreviewViewModel : ObservableObject, IDisposable
         // AvatarColorKey is a computed pass-through with no backing field, so it must be raised by
         // hand to reach bindings.
         OnPropertyChanged(nameof(AvatarColorKey));
-        UserName = string.IsNullOrWhiteSpace(_shell.CurrentUserName) ? "兔工通" : _shell.CurrentUserName;
+        UserName = string.IsNullOrWhiteSpace(_shell.CurrentUserName) ? AppBrand.DisplayName : _shell.CurrentUserName;
         // Takes the first UTF-16 char; UserName is never blank here because of the fallback above,
         // so the second branch is only a guard.
         Initial = string.IsNullOrWhiteSpace(UserName) ? "兔" : UserName[..1];

@@ -45,5 +45,5 @@ public sealed class DetachedChatWindow : Window
     /// its owner.
     /// </summary>
     private void DetachedChatWindow_Closed(object sender, WindowEventArgs args) { _chatPanel.PersistConversationScrollPosition(); if (_ownsViewModel) { _viewModel.Dispose(); } }
-    private void InitializeWindow() { var appWindow = Microsoft.UI.Windowing.AppWindow.GetFromWindowId(Microsoft.UI.Win32Interop.GetWindowIdFromWindow(WinRT.Interop.WindowNative.GetWindowHandle(this))); appWindow.Title = Title; appWindow.SetIcon(System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", "AppIcon", "AppIcon.ico")); appWindow.Resize(new Windows.Graphics.SizeInt32(920, 720)); }
+    private void InitializeWindow() { var appWindow = Microsoft.UI.Windowing.AppWindow.GetFromWindowId(Microsoft.UI.Win32Interop.GetWindowIdFromWindow(WinRT.Interop.WindowNative.GetWindowHandle(this))); appWindow.Title = Title; appWindow.SetIcon(System.IO.Path.Combine(AppContext.BaseDirectory, AppBrand.IconRelativePath)); appWindow.Resize(new Windows.Graphics.SizeInt32(920, 720)); }
 }
